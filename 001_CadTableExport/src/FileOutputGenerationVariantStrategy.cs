@@ -1,0 +1,80 @@
+using EplotPlugin_Cad_Core.Common;
+using EplotPlugin_Cad_Core.Design;
+using EplotPlugin_Cad_Core.Interface.PlotStrategy.SubStrategy;
+using System.IO;
+using System.Threading.Tasks;
+using ZwSoft.ZwCAD.PlottingServices;
+
+namespace CadTableExport
+{
+    /// <summary>
+    /// 调用策略 FileOutputGenerationVariantStrategy 异步方法出图，出到 文件
+    /// </summary>
+    public class FileOutputGenerationVariantStrategy : IFileGenerationStrategy
+    {
+        /// <summary>
+        /// Same file output as the other file strategy: one page, one copy, errors only logged.
+        /// </summary>
+        public void FileGeneration(object plotEngine, object plotInfo, object plotPageInfo, string deviceName, string filePath)
+        {
+            // 获取 PlotEngine 和 PlotInfo 对象
+            PlotEngine plotEngineInv = (PlotEngine)plotEngine;
+            PlotInfo plotInfoInv = (PlotInfo)plotInfo;
+            PlotPageInfo plotPageInfoInv = (PlotPageInfo)plotPageInfo;
+            // GetDirectoryName needs a full path; the folder is made before plotting.
+            string directoryPath = Path.GetDirectoryName(filePath);
+            if (!Directory.Exists(directoryPath))
+            {
+                Directory.CreateDirectory(directoryPath);
+            }
+            try
+            {
+                // 开始执行打印
+                plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
+                plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
+                plotEngineInv.BeginGenerateGraphics(null);
+                plotEngineInv.EndGenerateGraphics(null);
+                // 完成打印
+                plotEngineInv.EndPage(null);
+                plotEngineInv.EndDocument(null);
+            }
+            catch (System.Exception ex)
+            {
+                Singleton<Logger>.Instance.Error(ex.Message);
+            }
+        }
+        /// <summary>
+        /// Runs the engine calls on a pool thread; the directory is prepared beforehand on the
+        /// calling thread.
+        /// </summary>
+        public async Task FileGenerationAsync(object plotEngine, object plotInfo, object plotPageInfo, string deviceName, string filePath)
+        {
+            PlotEngine plotEngineInv = (PlotEngine)plotEngine;
+            PlotInfo plotInfoInv = (PlotInfo)plotInfo;
+            PlotPageInfo plotPageInfoInv = (PlotPageInfo)plotPageInfo;
+            string directoryPath = Path.GetDirectoryName(filePath);
+            if (!Directory.Exists(directoryPath))
+            {
+                Directory.CreateDirectory(directoryPath);
+            }
+            try
+            {
+                // Awaiting inside try makes task exceptions reach the catch and the logger.
+                await Task.Run(() =>
+                {
+                    plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
+                    plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
+                    plotEngineInv.BeginGenerateGraphics(null);
+                    plotEngineInv.EndGenerateGraphics(null);
+                    // 完成打印
+                    plotEngineInv.EndPage(null);
+                    plotEngineInv.EndDocument(null);
+                });
+            }
+            catch (System.Exception ex)
+            {
+                Singleton<Logger>.Instance.Error(ex.Message);
+            }
+        }
+    }
+}
