@@ -131,8 +131,8 @@ namespace CadTableExport
                             }
                             var min = new global::ZwSoft.ZwCAD.Geometry.Point3d(Math.Min(Math.Min(Math.Min(corners[0].X, corners[1].X), corners[2].X), corners[3].X), Math.Min(Math.Min(Math.Min(corners[0].Y, corners[1].Y), corners[2].Y), corners[3].Y), Math.Min(Math.Min(Math.Min(corners[0].Z, corners[1].Z), corners[2].Z), corners[3].Z));
                             var max = new global::ZwSoft.ZwCAD.Geometry.Point3d(Math.Max(Math.Max(Math.Max(corners[0].X, corners[1].X), corners[2].X), corners[3].X), Math.Max(Math.Max(Math.Max(corners[0].Y, corners[1].Y), corners[2].Y), corners[3].Y), Math.Max(Math.Max(Math.Max(corners[0].Z, corners[1].Z), corners[2].Z), corners[3].Z));
-                            var minVector = min.ToVector3();
-                            var maxVector = max.ToVector3();
+                            var minVector = ToVector3(min);
+                            var maxVector = ToVector3(max);
                             // Only the min and max corners are transformed. This is enough for an
                             // axis-aligned box under quarter-turn rotation, and the result is
                             // re-sorted below.
@@ -246,7 +246,7 @@ namespace CadTableExport
                                 // The child's extents are already in the child reference's own
                                 // space, that is, this block's definition space. They are moved
                                 // once more by this reference.
-                                childExtents = childExtents.Value.TransformExtents(blockReference);
+                                childExtents = TransformExtents(childExtents.Value, blockReference);
                                 double childArea = (childExtents.Value.MaxPoint.X - childExtents.Value.MinPoint.X) * (childExtents.Value.MaxPoint.Y - childExtents.Value.MinPoint.Y);
                                 if (childArea > bestArea)
                                 {

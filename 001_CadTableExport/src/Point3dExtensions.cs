@@ -54,7 +54,7 @@ namespace CadTableExport
         public static Vector3 TransformPoint(this Vector3 d, BlockReference blockReference)
         {
             var scale = blockReference.ScaleFactors;
-            Vector3 point = blockReference.Position.ToVector3();
+            Vector3 point = ToVector3(blockReference.Position);
             Vector3 deviation = new Vector3(point.X * scale.X, point.Y * scale.Y, point.Z * scale.Z);
             PlotVariant roAngle = blockReference.GetQuarterTurn();
             var matrix3D = blockReference.CompoundObjectTransform;

@@ -45,8 +45,8 @@ namespace CadTableExport
             var frames = new List<PlotFrame>();
             foreach (var box in boxes)
             {
-                var minPoint = box.Extents().Value.MinPoint;
-                var maxPoint = box.Extents().Value.MaxPoint;
+                var minPoint = box.Extents.Value.MinPoint;
+                var maxPoint = box.Extents.Value.MaxPoint;
                 frames.Add(new PlotFrame(new Core_Point2d(minPoint.X, minPoint.Y), new Core_Point2d(maxPoint.X, maxPoint.Y)));
             }
 
@@ -78,8 +78,8 @@ namespace CadTableExport
             var frames = new List<PlotFrame>();
             foreach (var box in boxes)
             {
-                var minPoint = box.Extents().Value.MinPoint;
-                var maxPoint = box.Extents().Value.MaxPoint;
+                var minPoint = box.Extents.Value.MinPoint;
+                var maxPoint = box.Extents.Value.MaxPoint;
                 frames.Add(new PlotFrame(new Core_Point2d(minPoint.X, minPoint.Y), new Core_Point2d(maxPoint.X, maxPoint.Y)));
             }
 
@@ -214,8 +214,8 @@ namespace CadTableExport
 
                 // Boxes are ordered by top edge descending and then by left edge. The synchronous
                 // entry point returns them in this order, with no row grouping.
-                boxes = boxes.OrderByDescending(box => box.Extents().Value.MaxPoint.Y)
-                             .ThenBy(box => box.Extents().Value.MinPoint.X).ToList();
+                boxes = boxes.OrderByDescending(box => box.Extents.Value.MaxPoint.Y)
+                             .ThenBy(box => box.Extents.Value.MinPoint.X).ToList();
                 transaction.Commit();
             }
 
@@ -246,8 +246,8 @@ namespace CadTableExport
                     foreach (var extents in await FindFrameExtentsAsync(objectIds, transaction)) boxes.Add(new ExtentsBox(extents));
                 }
 
-                boxes = boxes.OrderByDescending(box => box.Extents().Value.MaxPoint.Y)
-                             .ThenBy(box => box.Extents().Value.MinPoint.X).ToList();
+                boxes = boxes.OrderByDescending(box => box.Extents.Value.MaxPoint.Y)
+                             .ThenBy(box => box.Extents.Value.MinPoint.X).ToList();
                 transaction.Commit();
             }
 

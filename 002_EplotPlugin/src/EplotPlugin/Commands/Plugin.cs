@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Windows;
+using CadTableExport;
 using DevExpress.Xpf.Core;
 using EplotPlugin_Cad_Core;
 using EplotPlugin_Cad_Core.Common;
@@ -347,7 +348,7 @@ namespace EplotPlugin.Commands
 
             base.Initialize();
             
-            var ta = new AiLispHostAdapter();
+            var ta = new ToolboxLispBridge();
             // Uses the AutoLispSavePath value from the shared Config instance as the folder to
             // verify.
             ta.VerifyTrustedFolder(Singleton<Config>.Instance.AutoLispSavePath);
@@ -367,17 +368,17 @@ namespace EplotPlugin.Commands
         {
             InvokeUiThreadService.RegisterFactory(
                 new ViewInvokeUiThreadFactory(new VoidWindow()));
-            CoreServiceLocator.RegisterFactory(CacheFactoryService.Instance);
+            CoreServiceLocator.RegisterFactory(PlotterFactory.Instance);
             CoreServiceLocator.RegisterCadTableOperation(new CadTableXlsxLoader(0.1f));
 
-            CoreServiceLocator.RegisterTableBuilder(new TableBuilder());
+            CoreServiceLocator.RegisterTableBuilder(new CadTableFromCoreBuilder());
             
 
             CoreServiceLocator.RegisterCustomSplashManager(CustomSplashManager.Instance);
 
             CoreServiceLocator.RegisterDrawingDirectoryGenerator(new DrawingDirectoryGenerator());
 
-            CoreServiceLocator.RegisterEntityPropertyPick(new EplotEntityPropertyPick());
+            CoreServiceLocator.RegisterEntityPropertyPick(new EntityPicker());
             CoreServiceLocator.RegisterAuthorizationManager(RegisterAuthorizationManagerEvents());
             // Command methods in EplotCommands resolve CommandFactory at call time, so they depend
             // on this registration having run first.
@@ -785,6 +786,28 @@ namespace EplotPlugin.Commands
             return string.Empty;
         }
         
+        /// <summary>
+        /// 新建文档时，把字体文件找不到的文字样式换成配置中的替换字体
+        /// </summary>
+        private void ReplaceCadFonts(object sender, DocumentCollectionEventArgs e)
+        {
+            Database db = e.Document.Database;
+            using (e.Document.LockDocument())
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                TextStyleTable styles = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForRead);
+                foreach (ObjectId id in styles)
+                {
+                    TextStyleTableRecord style = (TextStyleTableRecord)tr.GetObject(id, OpenMode.ForWrite);
+                    if (!string.IsNullOrEmpty(style.FileName) && !CheckExistsFont(style.FileName))
+                    {
+                        style.FileName = Singleton<Config>.Instance.ReplaceFontName;
+                    }
+                }
+                tr.Commit();
+            }
+        }
+
         private bool CheckExistsFont(string fontName)
         {
             string zwPath = GetFontPath();

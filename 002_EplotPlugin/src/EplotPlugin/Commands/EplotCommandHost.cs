@@ -1,19 +1,19 @@
-using CyleriaPlugin_Cad_Business_Zwcad2022;
-using CyleriaPlugin_Cad_Core;
-using CyleriaPlugin_Cad_Core.AbstractClass;
-using CyleriaPlugin_Cad_Core.Common;
-using CyleriaPlugin_Cad_Core.Common.CadToExcel;
-using CyleriaPlugin_Cad_Core.Design;
-using CyleriaPlugin_Cad_Core.Enum;
-using CyleriaPlugin_Cad_ViewPlus.Common;
-using CyleriaPlugin_Cad_ViewPlus.UI;
-using CyleriaPlugin_Cad_ViewPlus.UI.CongfigSetting;
-using CyleriaPlugin_Cad_ViewPlus.UI.MultiTask;
-using CyleriaPlugin_Cad_ViewPlus.UI.Other;
-using CyleriaPlugin_Cad_ViewPlus.UI.Toolbox;
-using CyleriaPlugin_Cad_ViewPlus.UI.WebViewer;
-using CyleriaPlugin_Cad_ViewPlus.UI.Workspace;
-using CyleriaPlugin_Cad_ViewPlus.Net.ViewModels;
+using CadTableExport;
+using EplotPlugin_Cad_Core;
+using EplotPlugin_Cad_Core.AbstractClass;
+using EplotPlugin_Cad_Core.Common;
+using EplotPlugin_Cad_Core.Common.CadToExcel;
+using EplotPlugin_Cad_Core.Design;
+using EplotPlugin_Cad_Core.Enum;
+using EplotPlugin_Cad_ViewPlus.Common;
+using EplotPlugin_Cad_ViewPlus.UI;
+using EplotPlugin_Cad_ViewPlus.UI.CongfigSetting;
+using EplotPlugin_Cad_ViewPlus.UI.MultiTask;
+using EplotPlugin_Cad_ViewPlus.UI.Other;
+using EplotPlugin_Cad_ViewPlus.UI.Toolbox;
+using EplotPlugin_Cad_ViewPlus.UI.WebViewer;
+using EplotPlugin_Cad_ViewPlus.UI.Workspace;
+using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -29,11 +29,11 @@ using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.EditorInput;
 
-using CyleriaPlugin_Cad_Core.Interface;
+using EplotPlugin_Cad_Core.Interface;
 using MessageBox = DevExpress.Xpf.Core.DXMessageBox;
-using DataClassEnumTypePlotterName = CyleriaPlugin_Cad_Core.DataClass.Enum_Type_PlotterName;
-using DataClassEnumTypeFeatureKey = CyleriaPlugin_Cad_Core.DataClass.Enum_Type_FeatureKey;
-using PrintEntrySource = CyleriaPlugin_Cad_Core.DataClass.PrintEntrySource;
+using DataClassEnumTypePlotterName = EplotPlugin_Cad_Core.DataClass.Enum_Type_PlotterName;
+using DataClassEnumTypeFeatureKey = EplotPlugin_Cad_Core.DataClass.Enum_Type_FeatureKey;
+using PrintEntrySource = EplotPlugin_Cad_Core.DataClass.PrintEntrySource;
 using ZwTypedValue = ZwSoft.ZwCAD.DatabaseServices.TypedValue;
 using ZwRuntime = ZwSoft.ZwCAD.Runtime;
 using ZwApplication = ZwSoft.ZwCAD.ApplicationServices.Application;
@@ -41,12 +41,12 @@ using ZwPaletteSet = ZwSoft.ZwCAD.Windows.PaletteSet;
 using ZwPaletteSetStyles = ZwSoft.ZwCAD.Windows.PaletteSetStyles;
 using ZwDockSides = ZwSoft.ZwCAD.Windows.DockSides;
 
-namespace CyleriaPlugin.Commands
+namespace EplotPlugin.Commands
 {
-    public class CyleriaCommandHost : CommandFactory
+    public class EplotCommandHost : CommandFactory
     {
         //导入Excel到CAD表格
-        public override void CyleriaImportXlsxToTable()
+        public override void EplotImportXlsxToTable()
         {
             var doc = ZwApplication.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
@@ -88,7 +88,7 @@ namespace CyleriaPlugin.Commands
         }
 
         //将CAD图纸表格导出为Excel
-        public override void CyleriaExportXlsxFromTable()
+        public override void EplotExportXlsxFromTable()
         {
             var doc = ZwApplication.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
@@ -154,7 +154,7 @@ namespace CyleriaPlugin.Commands
         }
 
         //将CAD图纸绘制的表格导出为Excel文件以便可以直接输出PDF
-        public override void CyleriaExportXlsxFromGraphics()
+        public override void EplotExportXlsxFromGraphics()
         {
             var doc = ZwApplication.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
@@ -218,7 +218,7 @@ namespace CyleriaPlugin.Commands
         }
 
         //易普官网
-        public override void CyleriaOpenHomePage()
+        public override void EplotOpenHomePage()
         {
             try
             {
@@ -233,11 +233,11 @@ namespace CyleriaPlugin.Commands
             }
         }
         //用户中心
-        public override void CyleriaOpenUserCenter()
+        public override void EplotOpenUserCenter()
         {
             try
             {
-                WebViewCommonWindow webViewCommonWindow = new WebViewCommonWindow(Singleton<Config>.Instance.CyleriaWebUserUrl);
+                WebViewCommonWindow webViewCommonWindow = new WebViewCommonWindow(Singleton<Config>.Instance.EplotWebUserUrl);
                 webViewCommonWindow.Show();
             }
             catch (System.Exception ex)
@@ -247,7 +247,7 @@ namespace CyleriaPlugin.Commands
         }
 
         //打开多任务批量打印
-        public override void CyleriaOpenBatchPrint()
+        public override void EplotOpenBatchPrint()
         {
             ZwApplication.ShowModelessWindow(new MultiDrawingPlotWindow(new CommandParameters
             {
@@ -265,7 +265,7 @@ namespace CyleriaPlugin.Commands
         private static ElementHost s_toolboxHost;
 
         // 打开工作区
-        public override void CyleriaOpenWorkspace()
+        public override void EplotOpenWorkspace()
         {
             // The palette is built only once. Later calls just show it again and give it focus, so
             // the user's size and dock position are kept.
@@ -337,18 +337,18 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         ///    打开高级配置面板
         /// </summary>
-        public override void CyleriaOpenConfigSettings()
+        public override void EplotOpenConfigSettings()
         {
             ZwApplication.ShowModelessWindow(new ConfigSettingWindow());
         }
 
-        public override void CyleriaOpenSinglePlot()
+        public override void EplotOpenSinglePlot()
         {
             // The overload without arguments reports the entry source as Other.
-            CyleriaOpenSinglePlot(PrintEntrySource.Other);
+            EplotOpenSinglePlot(PrintEntrySource.Other);
         }
         /// <summary>单独按流程打印界面</summary>
-        public override void CyleriaOpenSinglePlot(PrintEntrySource entrySource)
+        public override void EplotOpenSinglePlot(PrintEntrySource entrySource)
         {
             ZwApplication.ShowModelessWindow(new SingleDrawingPlotWindow(new CommandParameters
             {
@@ -357,7 +357,7 @@ namespace CyleriaPlugin.Commands
                 PostOpenBehavior = PostOpenBehavior.OpenPdfToConfig
             },BusinessMode.JustPrint));
         }
-        public override void CyleriaOpenSingleDWGSplit()
+        public override void EplotOpenSingleDWGSplit()
         {
             //按DWG文件拆分打印
             ZwApplication.ShowModelessWindow(new SingleDrawingPlotWindow(new CommandParameters
@@ -367,7 +367,7 @@ namespace CyleriaPlugin.Commands
             },BusinessMode.DWGSplit));
         }
 
-        public override void CyleriaOpenDwgMerge()
+        public override void EplotOpenDwgMerge()
         {
             //DWG文件合并
             ZwApplication.ShowModelessWindow(new DwgMergeWindow(new CommandParameters
@@ -377,7 +377,7 @@ namespace CyleriaPlugin.Commands
             }));
         }
 
-        public override void CyleriaPlotSelectedEntity()
+        public override void EplotPlotSelectedEntity()
         {
             //小框打印读取所有可能的纸张信息
             AbstractPlotter abstractPlotter = Singleton<Config>.Instance.PlotterType == Enum_Type_PlotterType.EX_PLOT
@@ -413,7 +413,7 @@ namespace CyleriaPlugin.Commands
             if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
                 return;
 
-            Singleton<CyleriaPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
+            Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
 
             // 按当前实体源（框选）打开出图窗口
             ZwApplication.ShowModelessWindow(
@@ -426,7 +426,7 @@ namespace CyleriaPlugin.Commands
                 );
         }
 
-        public override void CyleriaOpenSingleRealPrint()
+        public override void EplotOpenSingleRealPrint()
         {
             //纯净版，实际打印不打印DWF，生成的PDF缺少支持的格式
             ZwApplication.ShowModelessWindow(new SingleDrawingPlotWindow(new CommandParameters
@@ -436,7 +436,7 @@ namespace CyleriaPlugin.Commands
             },BusinessMode.RealPrint));
         }
 
-        public override void CyleriaAILispAssistant()
+        public override void EplotAILispAssistant()
         {
             // AL插件AI代码助手仅登录用户和付费用户可使用
             // 这里的检查是前置检查, 这样子, 未登录用户也不会弹出AI窗口
@@ -444,7 +444,7 @@ namespace CyleriaPlugin.Commands
             CoreServiceLocator.AuthorizationManager.ExecuteOnlyUser(ShowAiAssistantPalette, DataClassEnumTypeFeatureKey.FK_Toobox);
         }
 
-        public override void CyleriaOpenToolbox()
+        public override void EplotOpenToolbox()
         {
             // The toolbox needs a signed-in user only, with no feature key, unlike the AI
             // assistant.
@@ -491,7 +491,7 @@ namespace CyleriaPlugin.Commands
             s_toolboxHost?.Focus();
         }
 
-        public override Task<ToolboxExecutionResult> CyleriaExecuteToolboxAsync(
+        public override Task<ToolboxExecutionResult> EplotExecuteToolboxAsync(
             ToolboxExecutionImplementation execution,
             string imageToolUrl,
             string supportedModels,
@@ -507,7 +507,7 @@ namespace CyleriaPlugin.Commands
                 throw new InvalidOperationException("当前没有可执行脚本的 CAD 文档。");
 
             return ToolboxLispExecutionRunner.ExecuteAsync(
-                new AiLispHostAdapter(),
+                new ToolboxLispBridge(),
                 execution,
                 imageToolUrl,
                 supportedModels,
@@ -518,7 +518,7 @@ namespace CyleriaPlugin.Commands
                 cancellationToken);
         }
 
-        public override Task<ToolboxExecutionResult> CyleriaExecuteToolboxRpcAsync(
+        public override Task<ToolboxExecutionResult> EplotExecuteToolboxRpcAsync(
             ToolboxExecutionImplementation execution,
             string imageToolUrl,
             string supportedModels,
@@ -534,13 +534,13 @@ namespace CyleriaPlugin.Commands
             // callers cannot rely on both.
             if (execution.Protocol != "eptool-lisp-rpc-v2")
             {
-                return CyleriaExecuteToolboxAsync(
+                return EplotExecuteToolboxAsync(
                     execution, imageToolUrl, supportedModels, model, sessionId,
                     timeoutMilliseconds, statusChanged, cancellationToken);
             }
 
             return ToolboxLispRpcRuntime.ExecuteAsync(
-                new AiLispHostAdapter(),
+                new ToolboxLispBridge(),
                 execution,
                 imageToolUrl,
                 supportedModels,
@@ -562,7 +562,7 @@ namespace CyleriaPlugin.Commands
                 : doc.Name + "|" + System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(doc.Database).ToString(CultureInfo.InvariantCulture);
         }
 
-        public override Task<string> CyleriaSaveToolboxExportAsync(ToolboxExportFile export, CancellationToken cancellationToken)
+        public override Task<string> EplotSaveToolboxExportAsync(ToolboxExportFile export, CancellationToken cancellationToken)
         {
             // Cancellation is checked only once, before the dialog opens. Once the user picks a
             // path the write runs to the end.
@@ -649,7 +649,7 @@ namespace CyleriaPlugin.Commands
         }
 
         //打开帮助文档
-        public override void CyleriaHelp()
+        public override void EplotHelp()
         {
             try
             {
@@ -657,7 +657,7 @@ namespace CyleriaPlugin.Commands
                 // failure to launch is ignored silently.
                 Process.Start(new ProcessStartInfo
                 {
-                    FileName = Singleton<Config>.Instance.CyleRiaHelpUrl,
+                    FileName = Singleton<Config>.Instance.EplotHelpUrl,
                     UseShellExecute = true
                 });
             }
@@ -666,21 +666,21 @@ namespace CyleriaPlugin.Commands
             }
         }
 
-        public override void CyleriaAbout()
+        public override void EplotAbout()
         {
             // 创建并显示自定义窗口
-            var aboutWindow = new CyleriaAboutWindow();
+            var aboutWindow = new EplotAboutWindow();
             ZwApplication.ShowModelessWindow(aboutWindow);
         }
 
         /// <summary>
         /// 反馈我们
         /// </summary>
-        public override void CyleriaFeedbacks()
+        public override void EplotFeedbacks()
         {
             try
             {
-                WebViewCommonWindow webViewCommonWindow = new WebViewCommonWindow(Singleton<Config>.Instance.CyleriaFeedbackURL);
+                WebViewCommonWindow webViewCommonWindow = new WebViewCommonWindow(Singleton<Config>.Instance.EplotFeedbackURL);
                 webViewCommonWindow.Show();
             }
             catch (System.Exception ex)
@@ -689,13 +689,13 @@ namespace CyleriaPlugin.Commands
             }
         }
 
-        public override void CyleriaDirectoryTemplateConfigWindow()
+        public override void EplotDirectoryTemplateConfigWindow()
         {
             var directoryTemplateConfigWindow = new DirectoryTemplateConfigWindow();
             ZwApplication.ShowModelessWindow(directoryTemplateConfigWindow);
         }
 
-        public override void CyleriaDirectoryGenerateWindow()
+        public override void EplotDirectoryGenerateWindow()
         {
             var directoryGenerateWindow = new DirectoryGenerateWindow();
             ZwApplication.ShowModelessWindow(directoryGenerateWindow);
@@ -709,7 +709,7 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// PDF打印当前标签（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintCurrentPdf()
+        public override void EplotAICommand_PrintCurrentPdf()
         {
             ZwApplication.ShowModelessWindow(new SingleDrawingPlotWindow(new CommandParameters
             {
@@ -720,7 +720,7 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// DWF增强打印当前标签（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintCurrentDwf()
+        public override void EplotAICommand_PrintCurrentDwf()
         {
             ZwApplication.ShowModelessWindow(new SingleDrawingPlotWindow(new CommandParameters
             {
@@ -732,7 +732,7 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// 标准打印当前标签（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintCurrentReal()
+        public override void EplotAICommand_PrintCurrentReal()
         {
             // The AI standard print uses RealPrint with the default output format, the same mode
             // as the plain real-print command.
@@ -745,14 +745,14 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// PDF打印框选实体（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintSelectionPdf()
+        public override void EplotAICommand_PrintSelectionPdf()
         {
             SelectObjectIdsData modelessModelfreeSelectData = ZwSelectEntityCadPrintingWindow();
 
             if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
                 return;
 
-            Singleton<CyleriaPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
+            Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
 
             // 按当前实体源（框选）打开出图窗口
             ZwApplication.ShowModelessWindow(
@@ -767,14 +767,14 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// DWF打印框选实体（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintSelectionDwf()
+        public override void EplotAICommand_PrintSelectionDwf()
         {
             SelectObjectIdsData modelessModelfreeSelectData = ZwSelectEntityCadPrintingWindow();
 
             if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
                 return;
 
-            Singleton<CyleriaPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
+            Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
 
             // 按当前实体源（框选）打开出图窗口
             ZwApplication.ShowModelessWindow(
@@ -821,14 +821,14 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// 标准打印框选实体（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintSelectionReal()
+        public override void EplotAICommand_PrintSelectionReal()
         {
             SelectObjectIdsData modelessModelfreeSelectData = ZwSelectEntityCadPrintingWindow();
 
             if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
                 return;
 
-            Singleton<CyleriaPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
+            Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
 
             // 按当前实体源（框选）打开出图窗口
             ZwApplication.ShowModelessWindow(
@@ -843,7 +843,7 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// PDF批量打印（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintBatchPdf()
+        public override void EplotAICommand_PrintBatchPdf()
         {
             // No PostOpenBehavior is set here, so the window receives that property's default
             // value.
@@ -855,7 +855,7 @@ namespace CyleriaPlugin.Commands
         /// <summary>
         /// DWF批量打印（AI对话指令）
         /// </summary>
-        public override void CyleriaAICommand_PrintBatchDwf()
+        public override void EplotAICommand_PrintBatchDwf()
         {
             ZwApplication.ShowModelessWindow(new MultiDrawingPlotWindow(new CommandParameters
             {
@@ -881,7 +881,7 @@ namespace CyleriaPlugin.Commands
                 s_aiAssistantPaletteSet.DockEnabled = ZwDockSides.Left | ZwDockSides.Right;
 
                 // 创建视图
-                s_webViewer = new WebViewCommonControl(Singleton<Config>.Instance.CyleriaChatURL);
+                s_webViewer = new WebViewCommonControl(Singleton<Config>.Instance.EplotChatURL);
 
                 // 宿主
                 var host = new ElementHost
@@ -897,7 +897,7 @@ namespace CyleriaPlugin.Commands
             }
             // This navigates to the chat address on every call, including when the palette is only
             // being reshown, so the page reloads each time.
-            s_webViewer.NavigateTo(Singleton<Config>.Instance.CyleriaChatURL);
+            s_webViewer.NavigateTo(Singleton<Config>.Instance.EplotChatURL);
             s_aiAssistantPaletteSet.Visible = true;
         }
     }
