@@ -83,7 +83,7 @@ namespace CadHost
                     }
                 });
             }
-            foreach (Type type in types.Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface))
+            foreach (Type type in types.Where(IsApplication))
             {
                 Try(() =>
                 {
@@ -91,6 +91,19 @@ namespace CadHost
                     Applications.Add(application);
                     application.Initialize();
                 });
+            }
+        }
+
+        // A type whose fields cannot load here (WPF under Mono) is not an application to start.
+        private static bool IsApplication(Type type)
+        {
+            try
+            {
+                return typeof(IExtensionApplication).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
 

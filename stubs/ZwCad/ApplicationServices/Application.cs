@@ -49,6 +49,14 @@ namespace ZwSoft.ZwCAD.ApplicationServices
                     {
                         Directory.CreateDirectory(Local(folder));
                     }
+                    // A fresh host install ships these style sheets and fonts.
+                    foreach (string file in new[] { PlotStylesFolder + @"\monochrome.ctb", PlotStylesFolder + @"\acad.ctb", fonts + @"\txt.shx", fonts + @"\simplex.shx" })
+                    {
+                        if (!File.Exists(Local(file)))
+                        {
+                            File.WriteAllText(Local(file), "");
+                        }
+                    }
                     variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
                     {
                         ["ZWCADPREFIX"] = support,

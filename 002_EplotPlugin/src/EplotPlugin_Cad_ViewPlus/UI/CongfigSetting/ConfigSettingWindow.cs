@@ -62,6 +62,8 @@ namespace EplotPlugin_Cad_ViewPlus.UI.CongfigSetting
                         ("自定义DPI", PropertyEditor(config, nameof(Config.CustomDPI))),
                         ("忽略长度阈值", PropertyEditor(config, nameof(Config.IgnoreLengthThreshold))),
                         ("忽略图层(逗号分隔)", layers),
+                        ("图名属性", PropertyEditor(config, nameof(Config.FrameNameTag))),
+                        ("图号属性", PropertyEditor(config, nameof(Config.FrameNoTag))),
                         ("离线授权", PropertyEditor(config, nameof(Config.UseOfflineAuthentication))))
                 },
                 Row(MakeButton("保存", () =>

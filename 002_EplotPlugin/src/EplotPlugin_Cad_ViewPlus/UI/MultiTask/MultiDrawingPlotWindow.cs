@@ -37,6 +37,7 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
         {
             List<string> files = drawings.Files;
             AbstractPlotter plotter = PlotJobBuilder.SelectPlotter(parameters.BusinessOutPutType);
+            plotter.ReloadWithPrintCachingPapers();
             Singleton<ExportTaskShut>.Instance.TaskShut = false;
             progress.Value = 0;
             for (int i = 0; i < files.Count && !Singleton<ExportTaskShut>.Instance.TaskShut; i++)

@@ -37,8 +37,11 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
             plotter = PlotJobBuilder.SelectPlotter(parameters.BusinessOutPutType, mode);
             plotter.OnExecuteTaskUpdateAsync = (percent, index, milliseconds, succeeded) =>
             {
-                progress.Value = percent;
-                status.Text = "图框 " + index + (succeeded ? " 完成" : " 失败");
+                Dispatcher.Invoke(() =>
+                {
+                    progress.Value = percent;
+                    status.Text = "图框 " + index + (succeeded ? " 完成" : " 失败");
+                });
                 return Task.CompletedTask;
             };
 
@@ -46,7 +49,12 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
             if (mode == BusinessMode.RealPrint)
             {
                 devices.ItemsSource = plotter.GetAllPlotterNames();
-                devices.SelectionChanged += (s, e) => medias.ItemsSource = plotter.GetPlotterContent(devices.SelectedItem as string)?.Papers;
+                devices.SelectionChanged += (s, e) =>
+                {
+                    medias.ItemsSource = plotter.GetPlotterContent(devices.SelectedItem as string)?.Papers;
+                    medias.SelectedIndex = 0;
+                };
+                devices.SelectedIndex = 0;
                 top = Row(new TextBlock { Text = "打印机" }, devices, new TextBlock { Text = "纸张" }, medias);
             }
             grid.MouseDoubleClick += (s, e) =>
