@@ -27,48 +27,4 @@ namespace EplotPlugin_Cad_ViewPlus.Net.ViewModels
         public string Paper => Data.PaperFrame?.LocalName;
         public string Size => Data.PlotFrame.Width.ToString("0") + " x " + Data.PlotFrame.Height.ToString("0");
     }
-
-    public static class PlotJobBuilder
-    {
-        public static AbstractPlotter SelectPlotter(OutputFormat format, BusinessMode mode = BusinessMode.JustPrint)
-        {
-            AbstractFactory factory = CoreServiceLocator.Factory;
-            if (mode == BusinessMode.RealPrint)
-                return factory.GetRealPlotter();
-            if (format == OutputFormat.Default)
-                format = Singleton<Config>.Instance.PlotterType == Enum_Type_PlotterType.EX_PLOT ? OutputFormat.PDF : OutputFormat.DWF;
-            return format == OutputFormat.PDF ? factory.GetPlotter() : factory.GetDWFPlotter();
-        }
-
-        public static List<PlotFrameRow> ToRows(AbstractPlotter plotter, List<PlotFrame> frames)
-        {
-            if (frames == null || frames.Count == 0)
-                return new List<PlotFrameRow>();
-            return new PlotFrameBusinessHeadLessConverter(plotter).GetRowPlotData(frames).Select(r => new PlotFrameRow(r)).ToList();
-        }
-
-        public static List<PlotFrameInfo> ToFrameInfos(AbstractPlotter plotter, IEnumerable<RowPlotData> rows, string drawingName, string device = null, string media = null)
-        {
-            string extension = plotter.GetOutPutFileExtension();
-            string folder = Path.Combine(Singleton<Config>.Instance.DefaultPdfOutputPath, drawingName);
-            Directory.CreateDirectory(folder);
-            return rows.Select(row => new PlotFrameInfo
-            {
-                PlotFrame = row.PlotFrame,
-                Index = row.Index,
-                FileSavePath = Path.Combine(folder, drawingName + "_" + row.Index + "." + extension),
-                Plotsize = plotter.GetDevicePaperMediaNames(row.PlotFrame),
-                Rotation = row.PlotFrame.Width >= row.PlotFrame.Height ? Enum_Type_Rotation.Landscape : Enum_Type_Rotation.Portrait,
-                PlotCenter = true,
-                Offset = new Core_Point2d(0, 0),
-                RealPlotterName = device,
-                RealPlotterPlotSize = media
-            }).ToList();
-        }
-
-        public static void OpenOutputFolder(string folder = null)
-        {
-            Process.Start("explorer.exe", "\"" + (folder ?? Singleton<Config>.Instance.DefaultPdfOutputPath) + "\"");
-        }
-    }
 }

@@ -47,7 +47,7 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
                 try
                 {
                     List<PlotFrame> frames = await plotter.GetPlotFrameFormDwgAsync(document);
-                    List<PlotFrameInfo> infos = PlotJobBuilder.ToFrameInfos(plotter, PlotJobBuilder.ToRows(plotter, frames).Select(r => r.Data), Path.GetFileNameWithoutExtension(files[i]));
+                    List<PlotFrameInfo> infos = PlotJobBuilder.ToFrameInfos(plotter, PlotJobBuilder.ToRows(plotter, frames), Path.GetFileNameWithoutExtension(files[i]));
                     if (infos.Count > 0)
                         await plotter.ExecutePlotTaskAsync(infos, document);
                 }

@@ -88,7 +88,7 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
             List<PlotFrame> frames = selectObjects != null
                 ? await plotter.GetPlotFrameFormSelectObjectIdsAsync(selectObjects)
                 : await plotter.GetPlotFrameFormActiveDocumentAsync();
-            rows = PlotJobBuilder.ToRows(plotter, frames);
+            rows = PlotJobBuilder.ToRows(plotter, frames).Select(r => new PlotFrameRow(r)).ToList();
             grid.ItemsSource = rows;
             status.Text = "共 " + rows.Count + " 个图框";
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core;
 using EplotPlugin_Cad_Core.AbstractClass;
 using EplotPlugin_Cad_Core.Enum;
@@ -30,7 +31,7 @@ namespace EplotPlugin_Cad_ViewPlus.UI.Other
         {
             AbstractPlotter plotter = PlotJobBuilder.SelectPlotter(OutputFormat.Default);
             plotter.ReloadWithPrintCachingPapers();
-            rows = DirectoryTemplateStore.BuildRows(PlotJobBuilder.ToRows(plotter, await plotter.GetPlotFrameFormActiveDocumentAsync()).Select(r => r.Data));
+            rows = DirectoryTemplateStore.BuildRows(PlotJobBuilder.ToRows(plotter, await plotter.GetPlotFrameFormActiveDocumentAsync()));
             preview.ItemsSource = rows.Select(r => string.Join(" | ", r.Values)).ToList();
             status.Text = "共 " + rows.Count + " 行";
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core.DataClass;
 using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
 using static EplotPlugin_Cad_ViewPlus.ViewControls;

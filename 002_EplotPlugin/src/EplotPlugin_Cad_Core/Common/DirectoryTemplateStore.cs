@@ -6,7 +6,7 @@ using EplotPlugin_Cad_Core;
 using EplotPlugin_Cad_Core.DataClass;
 using Newtonsoft.Json;
 
-namespace EplotPlugin_Cad_ViewPlus.Net.ViewModels
+namespace EplotPlugin_Cad_Core.Common
 {
     public static class DirectoryTemplateStore
     {
