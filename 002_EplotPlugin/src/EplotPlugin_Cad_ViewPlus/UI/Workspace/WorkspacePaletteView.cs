@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using EplotPlugin_Cad_Core;
+using Application = ZwSoft.ZwCAD.ApplicationServices.Application;
 
 namespace EplotPlugin_Cad_ViewPlus.UI.Workspace
 {
@@ -11,31 +11,33 @@ namespace EplotPlugin_Cad_ViewPlus.UI.Workspace
 
         public WorkspacePaletteView()
         {
-            Add("单张出图", f => f.EplotOpenSinglePlot());
-            Add("批量出图", f => f.EplotOpenBatchPrint());
-            Add("框选出图", f => f.EplotPlotSelectedEntity());
-            Add("实体打印", f => f.EplotOpenSingleRealPrint());
-            Add("按图框拆分DWG", f => f.EplotOpenSingleDWGSplit());
-            Add("合并DWG", f => f.EplotOpenDwgMerge());
-            Add("导入Excel表格", f => f.EplotImportXlsxToTable());
-            Add("导出表格为Excel", f => f.EplotExportXlsxFromTable());
-            Add("框选导出Excel", f => f.EplotExportXlsxFromGraphics());
-            Add("图纸目录模板", f => f.EplotDirectoryTemplateConfigWindow());
-            Add("生成图纸目录", f => f.EplotDirectoryGenerateWindow());
-            Add("高级设置", f => f.EplotOpenConfigSettings());
-            Add("AI助手", f => f.EplotAILispAssistant());
-            Add("工具箱", f => f.EplotOpenToolbox());
-            Add("官网主页", f => f.EplotOpenHomePage());
-            Add("用户中心", f => f.EplotOpenUserCenter());
-            Add("帮助", f => f.EplotHelp());
-            Add("反馈", f => f.EplotFeedbacks());
-            Add("关于", f => f.EplotAbout());
+            Add("单张出图", "EPPLOT");
+            Add("批量出图", "EPBATCH");
+            Add("框选出图", "EPFRAME");
+            Add("实体打印", "EPPRINTER");
+            Add("按图框拆分DWG", "EPSPLIT");
+            Add("合并DWG", "EPMERGE");
+            Add("导入Excel表格", "EPXLIN");
+            Add("导出表格为Excel", "EPXLOUT");
+            Add("框选导出Excel", "EPXLAREA");
+            Add("图纸目录模板", "EPDIRTPL");
+            Add("生成图纸目录", "EPDIRGEN");
+            Add("高级设置", "EPSETTING");
+            Add("AI助手", "EPAI");
+            Add("工具箱", "EPTOOL");
+            Add("官网主页", "EPHOME");
+            Add("用户中心", "EPUSER");
+            Add("帮助", "EPHELP");
+            Add("反馈", "EPFEEDBACK");
+            Add("关于", "EPABOUT");
             Content = new ScrollViewer { Content = buttons, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         }
 
-        private void Add(string text, Action<CommandFactory> command)
+        // 按钮把命令发送到当前文档，由 CAD 在文档上下文中执行
+        private void Add(string text, string command)
         {
-            buttons.Children.Add(ViewControls.MakeButton(text, () => command(CoreServiceLocator.CommandFactory)));
+            buttons.Children.Add(ViewControls.MakeButton(text,
+                () => Application.DocumentManager.MdiActiveDocument?.SendStringToExecute(command + " ", true, false, true)));
         }
 
         public void Dispose()
