@@ -365,6 +365,22 @@ namespace CadTableExport
             var ed = doc.Editor;
             var db = doc.Database;
 
+            // A template without a template drawing has no page block: one table, grown to hold
+            // every row, is placed at the point picked with the grid preview.
+            if (string.IsNullOrEmpty(template.FileName))
+            {
+                template.RowCount = Math.Max(template.RowCount, dataRows?.Count ?? 0);
+                TableGridJig gridJig = new TableGridJig(template, dataRows, Point3d.Origin);
+                using (doc.LockDocument())
+                {
+                    PromptResult gridResult = ed.Drag(gridJig);
+                    if (gridResult.Status != PromptStatus.OK && gridResult.Status != PromptStatus.None)
+                        return false;
+                    GenerateDrawingDirectory(template, dataRows, gridJig.GetBasePoint());
+                }
+                return true;
+            }
+
             #region 查询定位点（块内图元最小点）
 
             //获取模板所在的完整路径

@@ -134,8 +134,8 @@ namespace CadTableExport
 					string value = string.Empty;
 					if (dictionary != null)
 					{
-						string columnText = ((val.ColumnText != null) ? val.ColumnText : val.ColumnText);
-						// A cell stays blank when the column has no name, the row lacks that key,
+						string columnText = val.ColumnKey;
+						// A cell stays blank when the column has no key, the row lacks that key,
 						// or the value is null.
 						if (!string.IsNullOrEmpty(columnText) && dictionary.ContainsKey(columnText) && dictionary[columnText] != null)
 						{
