@@ -200,9 +200,15 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         {
         }
 
+        // Saving over a drawing keeps the old one as <name>.bak, as the host does.
         public void SaveAs(string fileName, DwgVersion version)
         {
-            File.WriteAllText(fileName.Replace('\\', Path.DirectorySeparatorChar), JsonConvert.SerializeObject(this, DwgJson.Settings(id => id.Handle, this)));
+            string path = fileName.Replace('\\', Path.DirectorySeparatorChar);
+            if (File.Exists(path))
+            {
+                File.Copy(path, Path.ChangeExtension(path, ".bak"), true);
+            }
+            File.WriteAllText(path, JsonConvert.SerializeObject(this, DwgJson.Settings(id => id.Handle, this)));
             FileName = fileName;
         }
 

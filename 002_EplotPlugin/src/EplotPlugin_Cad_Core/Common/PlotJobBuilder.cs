@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using EplotPlugin_Cad_Core.AbstractClass;
 using EplotPlugin_Cad_Core.DataClass;
 using EplotPlugin_Cad_Core.Design;
@@ -45,6 +47,49 @@ namespace EplotPlugin_Cad_Core.Common
                 RealPlotterName = device,
                 RealPlotterPlotSize = media
             }).ToList();
+        }
+
+        // Batch: each drawing is opened, its frames plotted and the drawing closed; returns the failures.
+        public static async Task<List<string>> PlotDrawingsAsync(AbstractPlotter plotter, List<string> files, Action<double, string> progress)
+        {
+            List<string> failures = new List<string>();
+            plotter.ReloadWithPrintCachingPapers();
+            Singleton<ExportTaskShut>.Instance.TaskShut = false;
+            for (int i = 0; i < files.Count && !Singleton<ExportTaskShut>.Instance.TaskShut; i++)
+            {
+                progress(i * 100.0 / files.Count, "(" + (i + 1) + "/" + files.Count + ") " + Path.GetFileName(files[i]));
+                // OpenDwg falls back to the active drawing for a missing file, which must not be closed.
+                if (!File.Exists(files[i]))
+                {
+                    failures.Add(Path.GetFileName(files[i]) + ": 文件不存在");
+                    continue;
+                }
+                object document = plotter.OpenDwg(files[i]);
+                try
+                {
+                    List<PlotFrame> frames = await plotter.GetPlotFrameFormDwgAsync(document);
+                    List<PlotFrameInfo> infos = ToFrameInfos(plotter, ToRows(plotter, frames), Path.GetFileNameWithoutExtension(files[i]));
+                    if (infos.Count > 0)
+                        await plotter.ExecutePlotTaskAsync(infos, document);
+                }
+                catch (Exception ex)
+                {
+                    failures.Add(Path.GetFileName(files[i]) + ": " + ex.Message);
+                }
+                finally
+                {
+                    plotter.CloseDwg(document);
+                }
+            }
+            progress(100, Singleton<ExportTaskShut>.Instance.TaskShut ? "已取消" : "完成");
+            return failures;
+        }
+
+        // The split writes into a new folder below <output>\<drawing>; the newest one holds its files.
+        public static string SplitFolder(string drawingName)
+        {
+            DirectoryInfo folder = new DirectoryInfo(Path.Combine(Singleton<Config>.Instance.DefaultPdfOutputPath, drawingName));
+            return folder.GetDirectories().OrderBy(d => d.CreationTimeUtc).LastOrDefault()?.FullName ?? folder.FullName;
         }
 
         public static void OpenOutputFolder(string folder = null)

@@ -33,5 +33,15 @@ namespace EplotPlugin_Cad_ViewPlus.UI
             foreach (string file in SelectedItems.Cast<string>().ToList())
                 files.Remove(file);
         }
+
+        public void MoveSelected(int step)
+        {
+            int from = SelectedIndex, to = from + step;
+            if (from >= 0 && to >= 0 && to < files.Count)
+            {
+                files.Move(from, to);
+                SelectedIndex = to;
+            }
+        }
     }
 }

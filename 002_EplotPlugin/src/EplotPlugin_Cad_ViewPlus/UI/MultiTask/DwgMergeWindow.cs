@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Controls;
 using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core.DataClass;
+using EplotPlugin_Cad_Core.Design;
 using EplotPlugin_Cad_Core.Enum;
 using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
 using Microsoft.Win32;
@@ -26,7 +27,8 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
             bottom.Children.Add(Row(new TextBlock { Text = "输出文件" }, output, MakeButton("...", Browse)));
             bottom.Children.Add(status);
             bottom.Children.Add(Row(MakeButton("合并", Merge), MakeButton("关闭", Close)));
-            Content = Frame(Row(MakeButton("添加图纸", drawings.AddFiles), MakeButton("移除", drawings.RemoveSelected)), drawings, bottom);
+            Content = Frame(Row(MakeButton("添加图纸", drawings.AddFiles), MakeButton("移除", drawings.RemoveSelected),
+                MakeButton("上移", () => drawings.MoveSelected(-1)), MakeButton("下移", () => drawings.MoveSelected(1))), drawings, bottom);
         }
 
         private void Browse()
@@ -45,6 +47,8 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
                 return;
             }
             status.Text = "正在合并...";
+            // A batch cancelled before leaves the flag set, and the merge would stop before saving.
+            Singleton<ExportTaskShut>.Instance.TaskShut = false;
             try
             {
                 List<MergeFile> merge = files.Select((file, i) => new MergeFile { Index = i + 1, FilePath = file }).ToList();

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Windows.Controls;
-using EplotPlugin_Cad_Core.AbstractClass;
 using EplotPlugin_Cad_Core.Common;
-using EplotPlugin_Cad_Core.DataClass;
 using EplotPlugin_Cad_Core.Design;
 using EplotPlugin_Cad_Core.Enum;
 using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
@@ -36,32 +32,13 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
         private async void PlotAll()
         {
             List<string> files = drawings.Files;
-            AbstractPlotter plotter = PlotJobBuilder.SelectPlotter(parameters.BusinessOutPutType);
-            plotter.ReloadWithPrintCachingPapers();
-            Singleton<ExportTaskShut>.Instance.TaskShut = false;
-            progress.Value = 0;
-            for (int i = 0; i < files.Count && !Singleton<ExportTaskShut>.Instance.TaskShut; i++)
+            List<string> failures = await PlotJobBuilder.PlotDrawingsAsync(PlotJobBuilder.SelectPlotter(parameters.BusinessOutPutType), files, (percent, text) =>
             {
-                status.Text = "(" + (i + 1) + "/" + files.Count + ") " + Path.GetFileName(files[i]);
-                object document = plotter.OpenDwg(files[i]);
-                try
-                {
-                    List<PlotFrame> frames = await plotter.GetPlotFrameFormDwgAsync(document);
-                    List<PlotFrameInfo> infos = PlotJobBuilder.ToFrameInfos(plotter, PlotJobBuilder.ToRows(plotter, frames), Path.GetFileNameWithoutExtension(files[i]));
-                    if (infos.Count > 0)
-                        await plotter.ExecutePlotTaskAsync(infos, document);
-                }
-                catch (Exception ex)
-                {
-                    status.Text = Path.GetFileName(files[i]) + " 失败：" + ex.Message;
-                }
-                finally
-                {
-                    plotter.CloseDwg(document);
-                }
-                progress.Value = (i + 1) * 100.0 / files.Count;
-            }
-            status.Text = Singleton<ExportTaskShut>.Instance.TaskShut ? "已取消" : "完成";
+                progress.Value = percent;
+                status.Text = text;
+            });
+            if (failures.Count > 0)
+                status.Text = string.Join(Environment.NewLine, failures);
             if (parameters.PostOpenBehavior == PostOpenBehavior.OpenPdfToConfig && files.Count > 0)
                 PlotJobBuilder.OpenOutputFolder();
         }

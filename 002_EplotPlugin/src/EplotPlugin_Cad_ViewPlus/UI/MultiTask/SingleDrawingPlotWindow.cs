@@ -125,13 +125,18 @@ namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask
             try
             {
                 object document = plotter.GetCurrentMdiActiveDocument();
+                string folder = null;
                 if (mode == BusinessMode.DWGSplit)
+                {
+                    string drawing = Path.GetFileNameWithoutExtension(plotter.GetCurrentDocumentFullName());
                     await plotter.ExecuteSplitTaskAsync(frames, document);
+                    folder = PlotJobBuilder.SplitFolder(drawing);
+                }
                 else
                     await plotter.ExecutePlotTaskAsync(frames, document);
-                status.Text = Singleton<ExportTaskShut>.Instance.TaskShut ? "已取消" : "完成";
+                status.Text = Singleton<ExportTaskShut>.Instance.TaskShut ? "已取消" : folder == null ? "完成" : "完成：" + folder;
                 if (parameters.PostOpenBehavior == PostOpenBehavior.OpenPdfToConfig && mode != BusinessMode.RealPrint)
-                    PlotJobBuilder.OpenOutputFolder();
+                    PlotJobBuilder.OpenOutputFolder(folder);
             }
             catch (Exception ex)
             {
