@@ -1096,7 +1096,7 @@ namespace CadTableExport
         }
         /// <summary>
         /// Lets the user window-select exactly one standard frame and reads its name and number. A
-        /// validated and saved row gives HandlerFail, and any other outcome gives Success.
+        /// validated and saved row gives Success, and any other outcome gives HandlerFail.
         /// </summary>
         public override GetFrameNameAndNoHeadlessResultData GetFrameNameAndNoHeadless()
         {
@@ -1112,7 +1112,7 @@ namespace CadTableExport
             }
             RowPlotData rowPlotData = new PlotFrameBusinessHeadLessConverter(this).GetRowPlotData(selectPlotFrames)[0];
             FrameHandler frameHandler = new FrameHandler(this);
-            if (frameHandler.ValidateSelectedRow(rowPlotData) && frameHandler.SaveFrameNameAndNoJson(rowPlotData))
+            if (!frameHandler.ValidateSelectedRow(rowPlotData) || !frameHandler.SaveFrameNameAndNoJson(rowPlotData))
             {
                 return new GetFrameNameAndNoHeadlessResultData(Enum_Type_GetFrameNameAndNoHeadlessResultDataCode.HandlerFail, "", "");
             }

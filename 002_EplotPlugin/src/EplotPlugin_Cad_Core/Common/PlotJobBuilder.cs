@@ -32,14 +32,14 @@ namespace EplotPlugin_Cad_Core.Common
         {
             string extension = plotter.GetOutPutFileExtension();
             string folder = Path.Combine(Singleton<Config>.Instance.DefaultPdfOutputPath, drawingName);
-            Directory.CreateDirectory(folder);
             return rows.Select(row => new PlotFrameInfo
             {
                 PlotFrame = row.PlotFrame,
                 Index = row.Index,
                 FileSavePath = Path.Combine(folder, drawingName + "_" + row.Index + "." + extension),
                 Plotsize = plotter.GetDevicePaperMediaNames(row.PlotFrame),
-                Rotation = row.PlotFrame.Width >= row.PlotFrame.Height ? Enum_Type_Rotation.Landscape : Enum_Type_Rotation.Portrait,
+                // The frame's orientation is in PaperFrame.IsWidthHightReverse; the validator turns the plot by it.
+                Rotation = Enum_Type_Rotation.Landscape,
                 PlotCenter = true,
                 Offset = new Core_Point2d(0, 0),
                 RealPlotterName = device,
