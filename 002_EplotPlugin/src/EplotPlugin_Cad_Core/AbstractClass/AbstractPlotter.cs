@@ -45,11 +45,6 @@ namespace EplotPlugin_Cad_Core.AbstractClass
             plotStrategy = strategy;
         }
 
-        private static NotImplementedException Cad()
-        {
-            return new NotImplementedException("overridden by the CAD-side plotter");
-        }
-
         public virtual void Init()
         {
             Singleton<ExportTaskShut>.Instance.TaskShut = false;
@@ -101,62 +96,62 @@ namespace EplotPlugin_Cad_Core.AbstractClass
             }
         }
 
-        public virtual void AddCustomPaper(List<PaperFrame>? papers) => throw Cad();
-        public virtual object OpenDwg(ExportInfo exportInfo) => throw Cad();
-        public virtual object OpenDwg(string filePath) => throw Cad();
-        public virtual bool OpenDwgFileToMdiActiveDocument(string FilePath) => throw Cad();
-        public virtual void CloseDwgDocument(string filePath) => throw Cad();
-        public virtual int MdiActiveDocumentCustomPlotPDFWithEditorTitle(List<PlotFrameInfo> frames, string title) => throw Cad();
-        public virtual void CloseDwg(object document) => throw Cad();
-        public virtual string GetDeviceName() => throw Cad();
+        public abstract void AddCustomPaper(List<PaperFrame>? papers);
+        public abstract object OpenDwg(ExportInfo exportInfo);
+        public abstract object OpenDwg(string filePath);
+        public abstract bool OpenDwgFileToMdiActiveDocument(string FilePath);
+        public abstract void CloseDwgDocument(string filePath);
+        public abstract int MdiActiveDocumentCustomPlotPDFWithEditorTitle(List<PlotFrameInfo> frames, string title);
+        public abstract void CloseDwg(object document);
+        public abstract string GetDeviceName();
         public virtual string GetDevicePaperMediaNames(PlotFrame plotFrame) => FindBestMatchPaper(plotFrame).Id;
-        public virtual Dictionary<string, PaperFrame> GetDeviceRecordPaperFrameDic() => throw Cad();
-        public virtual List<PlotFrame> GetPlotFrameFormDwg(object document) => throw Cad();
-        public virtual void RemoveCustomPaper() => throw Cad();
+        public abstract Dictionary<string, PaperFrame> GetDeviceRecordPaperFrameDic();
+        public abstract List<PlotFrame> GetPlotFrameFormDwg(object document);
+        public abstract void RemoveCustomPaper();
         public virtual void ResetPlotter() => Init();
-        public virtual void ExportActiveDocument() => throw Cad();
-        public virtual List<PlotFrame> GetPlotFrameFormActiveDocument() => throw Cad();
-        public virtual object GetCurrentMdiActiveDocument() => throw Cad();
-        public virtual int MdiActiveDocumentCustomPlotPDF(List<PlotFrameInfo> frames) => throw Cad();
-        public virtual string GetCurrentDocumentFullName() => throw Cad();
-        public virtual string GetCurrentDocumentName() => throw Cad();
-        public virtual void LookAt(PlotFrame plotFrame) => throw Cad();
-        public virtual List<PlotFrame> GetPlotFrameFormSelectObjectIds(object objectIds) => throw Cad();
-        public virtual SelectObjectIdsData GetSelectObjectIds(string prompt = "", bool crossing = true) => throw Cad();
-        public virtual void ResetEditorState() => throw Cad();
-        public virtual object GetObjectIdsInRectangle(PlotFrame plotFrame, bool crossing = false) => throw Cad();
-        public virtual string GetTextFromObjectId(List<TextWorldPositionData> textData, bool sortByXFirst = false) => throw Cad();
-        public virtual List<TextWorldPositionData> GetTextObjectIdsInRectangle(PlotFrame plotFrame, bool crossing = false) => throw Cad();
-        public virtual List<string> GetPlotStyleSheetList() => throw Cad();
-        public virtual GetFrameNameAndNoHeadlessResultData GetFrameNameAndNoHeadless() => throw Cad();
-        public virtual void RefreshPaperLibsList() => throw Cad();
-        public virtual string GetCurrentPlotSpace() => throw Cad();
-        public virtual List<string> GetAllLayoutNames() => throw Cad();
-        public virtual void SwitchSpace(string layoutName) => throw Cad();
-        public virtual string GetCurrentLayoutName() => throw Cad();
+        public abstract void ExportActiveDocument();
+        public abstract List<PlotFrame> GetPlotFrameFormActiveDocument();
+        public abstract object GetCurrentMdiActiveDocument();
+        public abstract int MdiActiveDocumentCustomPlotPDF(List<PlotFrameInfo> frames);
+        public abstract string GetCurrentDocumentFullName();
+        public abstract string GetCurrentDocumentName();
+        public abstract void LookAt(PlotFrame plotFrame);
+        public abstract List<PlotFrame> GetPlotFrameFormSelectObjectIds(object objectIds);
+        public abstract SelectObjectIdsData GetSelectObjectIds(string prompt = "", bool crossing = true);
+        public abstract void ResetEditorState();
+        public abstract object GetObjectIdsInRectangle(PlotFrame plotFrame, bool crossing = false);
+        public abstract string GetTextFromObjectId(List<TextWorldPositionData> textData, bool sortByXFirst = false);
+        public abstract List<TextWorldPositionData> GetTextObjectIdsInRectangle(PlotFrame plotFrame, bool crossing = false);
+        public abstract List<string> GetPlotStyleSheetList();
+        public abstract GetFrameNameAndNoHeadlessResultData GetFrameNameAndNoHeadless();
+        public abstract void RefreshPaperLibsList();
+        public abstract string GetCurrentPlotSpace();
+        public abstract List<string> GetAllLayoutNames();
+        public abstract void SwitchSpace(string layoutName);
+        public abstract string GetCurrentLayoutName();
         public virtual string GetOutPutFileExtension() => "pdf";
-        public virtual List<string> GetAllPlotterNames(bool includePc5 = false) => throw Cad();
-        public virtual PlotterContent GetPlotterContent(string plotterName) => throw Cad();
-        public virtual List<string> GetAllLayerNames() => throw Cad();
-        public virtual Dictionary<string, string> GetBlockAttributesInPlotFrame(PlotFrame plotFrame) => throw Cad();
-        public virtual Task<List<PlotFrame>> GetPlotFrameFormActiveDocumentAsync() => throw Cad();
-        public virtual Task<List<PlotFrame>> GetPlotFrameFormSelectObjectIdsAsync(object objectIds) => throw Cad();
-        public virtual int ExecutePlotTask(List<PlotFrameInfo> frames, object document, string title = "(1-1)") => throw Cad();
-        public virtual Task ExecutePlotTaskAsync(List<PlotFrameInfo> frames, object document) => throw Cad();
-        public virtual Task ExecutePlotTaskAsyncWithDefaultProgress(List<PlotFrameInfo> frames, object document, string progressTitle = "(1-1)") => throw Cad();
-        public virtual Task ExecuteSinglePlotTaskAsync(PlotFrameInfo frameInfo, object document) => throw Cad();
-        public virtual PreviewPlotResult ExecutePlotPreviewSync(List<PlotFrameInfo> frames, object document, object previewOptions) => throw Cad();
-        public virtual object LocalPointToWorldPoint(PlotFrame plotFrame) => throw Cad();
-        public virtual nint GetCadMainWindowHandle() => throw Cad();
-        public virtual string GetPlotterMode() => throw Cad();
-        public virtual SelectObjectIdsData? GetSelectObjectIdsFromSelections(object? filter = null, string prompt = "", bool crossing = true) => throw Cad();
-        public virtual Task ExecuteSplitTaskAsync(List<PlotFrameInfo> frames, object document) => throw Cad();
-        public virtual void ZoomAllToViewport() => throw Cad();
-        public virtual Task MergeDwgsAsync(List<MergeFile> files, string outputPath) => throw Cad();
-        public virtual Task<List<PlotFrame>> GetPlotFrameFormDwgAsync(object document) => throw Cad();
-        public virtual void ClearPrivewDebugLayer() => throw Cad();
-        public virtual void DrawNumberPlotFramesOnLayer(PlotFrame plotFrame, string layerNumberStr) => throw Cad();
-        public virtual void RefreshCadView(bool isRegen = false) => throw Cad();
-        public virtual List<ShadePlotBusinessModel> GetShadePlotList() => throw Cad();
+        public abstract List<string> GetAllPlotterNames(bool includePc5 = false);
+        public abstract PlotterContent GetPlotterContent(string plotterName);
+        public abstract List<string> GetAllLayerNames();
+        public abstract Dictionary<string, string> GetBlockAttributesInPlotFrame(PlotFrame plotFrame);
+        public abstract Task<List<PlotFrame>> GetPlotFrameFormActiveDocumentAsync();
+        public abstract Task<List<PlotFrame>> GetPlotFrameFormSelectObjectIdsAsync(object objectIds);
+        public abstract int ExecutePlotTask(List<PlotFrameInfo> frames, object document, string title = "(1-1)");
+        public abstract Task ExecutePlotTaskAsync(List<PlotFrameInfo> frames, object document);
+        public abstract Task ExecutePlotTaskAsyncWithDefaultProgress(List<PlotFrameInfo> frames, object document, string progressTitle = "(1-1)");
+        public abstract Task ExecuteSinglePlotTaskAsync(PlotFrameInfo frameInfo, object document);
+        public abstract PreviewPlotResult ExecutePlotPreviewSync(List<PlotFrameInfo> frames, object document, object previewOptions);
+        public abstract object LocalPointToWorldPoint(PlotFrame plotFrame);
+        public abstract nint GetCadMainWindowHandle();
+        public abstract string GetPlotterMode();
+        public abstract SelectObjectIdsData? GetSelectObjectIdsFromSelections(object? filter = null, string prompt = "", bool crossing = true);
+        public abstract Task ExecuteSplitTaskAsync(List<PlotFrameInfo> frames, object document);
+        public abstract void ZoomAllToViewport();
+        public abstract Task MergeDwgsAsync(List<MergeFile> files, string outputPath);
+        public abstract Task<List<PlotFrame>> GetPlotFrameFormDwgAsync(object document);
+        public abstract void ClearPrivewDebugLayer();
+        public abstract void DrawNumberPlotFramesOnLayer(PlotFrame plotFrame, string layerNumberStr);
+        public abstract void RefreshCadView(bool isRegen = false);
+        public abstract List<ShadePlotBusinessModel> GetShadePlotList();
     }
 }
