@@ -8,149 +8,76 @@ namespace EplotPlugin_Cad_Core
 {
     public abstract class CommandFactory
     {
-        public virtual void EplotImportXlsxToTable()
-        {
-        }
+        public abstract void EplotImportXlsxToTable();
 
-        public virtual void EplotExportXlsxFromTable()
-        {
-        }
+        public abstract void EplotExportXlsxFromTable();
 
-        public virtual void EplotExportXlsxFromGraphics()
-        {
-        }
+        public abstract void EplotExportXlsxFromGraphics();
 
-        public virtual void EplotOpenHomePage()
-        {
-        }
+        public abstract void EplotOpenHomePage();
 
-        public virtual void EplotOpenUserCenter()
-        {
-        }
+        public abstract void EplotOpenUserCenter();
 
-        public virtual void EplotOpenBatchPrint()
-        {
-        }
+        public abstract void EplotOpenBatchPrint();
 
-        public virtual void EplotOpenWorkspace()
-        {
-        }
+        public abstract void EplotOpenWorkspace();
 
-        public virtual void EplotOpenConfigSettings()
-        {
-        }
+        public abstract void EplotOpenConfigSettings();
 
-        public virtual void EplotOpenSinglePlot()
-        {
-        }
+        public abstract void EplotOpenSinglePlot();
 
-        public virtual void EplotOpenSinglePlot(PrintEntrySource entrySource)
-        {
-        }
+        public abstract void EplotOpenSinglePlot(PrintEntrySource entrySource);
 
-        public virtual void EplotOpenSingleDWGSplit()
-        {
-        }
+        public abstract void EplotOpenSingleDWGSplit();
 
-        public virtual void EplotOpenDwgMerge()
-        {
-        }
+        public abstract void EplotOpenDwgMerge();
 
-        public virtual void EplotPlotSelectedEntity()
-        {
-        }
+        public abstract void EplotPlotSelectedEntity();
 
-        public virtual void EplotOpenSingleRealPrint()
-        {
-        }
+        public abstract void EplotOpenSingleRealPrint();
 
-        public virtual void EplotAILispAssistant()
-        {
-        }
+        public abstract void EplotAILispAssistant();
 
-        public virtual void EplotOpenToolbox()
-        {
-        }
+        public abstract void EplotOpenToolbox();
 
-        public virtual Task<ToolboxExecutionResult> EplotExecuteToolboxAsync(ToolboxExecutionImplementation execution, string imageToolUrl,
+        public abstract Task<ToolboxExecutionResult> EplotExecuteToolboxAsync(ToolboxExecutionImplementation execution, string imageToolUrl,
             string supportedModels, string model, string sessionId, int timeoutMilliseconds, Action<string> statusChanged,
-            CancellationToken cancellationToken)
-        {
-            return Task.FromResult<ToolboxExecutionResult>(null);
-        }
+            CancellationToken cancellationToken);
 
-        public virtual Task<ToolboxExecutionResult> EplotExecuteToolboxRpcAsync(ToolboxExecutionImplementation execution, string imageToolUrl,
+        public abstract Task<ToolboxExecutionResult> EplotExecuteToolboxRpcAsync(ToolboxExecutionImplementation execution, string imageToolUrl,
             string supportedModels, string model, string sessionId, int timeoutMilliseconds, Action<string> statusChanged,
-            Action<LispExecutionEvent> eventObserved, CancellationToken cancellationToken)
-        {
-            return Task.FromResult<ToolboxExecutionResult>(null);
-        }
+            Action<LispExecutionEvent> eventObserved, CancellationToken cancellationToken);
 
-        public virtual string GetActiveDocumentKey()
-        {
-            return string.Empty;
-        }
+        public abstract string GetActiveDocumentKey();
 
-        public virtual Task<string> EplotSaveToolboxExportAsync(ToolboxExportFile export, CancellationToken cancellationToken)
-        {
-            return Task.FromResult<string>(null);
-        }
+        public abstract Task<string> EplotSaveToolboxExportAsync(ToolboxExportFile export, CancellationToken cancellationToken);
 
-        public virtual void EplotHelp()
-        {
-        }
+        public abstract void EplotHelp();
 
-        public virtual void EplotAbout()
-        {
-        }
+        public abstract void EplotAbout();
 
-        public virtual void EplotFeedbacks()
-        {
-        }
+        public abstract void EplotFeedbacks();
 
-        public virtual void EplotDirectoryTemplateConfigWindow()
-        {
-        }
+        public abstract void EplotDirectoryTemplateConfigWindow();
 
-        public virtual void EplotDirectoryGenerateWindow()
-        {
-        }
+        public abstract void EplotDirectoryGenerateWindow();
 
-        public virtual bool ValidateMdiActiveDocument()
-        {
-            return false;
-        }
+        public abstract bool ValidateMdiActiveDocument();
 
-        public virtual void EplotAICommand_PrintCurrentPdf()
-        {
-        }
+        public abstract void EplotAICommand_PrintCurrentPdf();
 
-        public virtual void EplotAICommand_PrintCurrentDwf()
-        {
-        }
+        public abstract void EplotAICommand_PrintCurrentDwf();
 
-        public virtual void EplotAICommand_PrintCurrentReal()
-        {
-        }
+        public abstract void EplotAICommand_PrintCurrentReal();
 
-        public virtual void EplotAICommand_PrintSelectionPdf()
-        {
-        }
+        public abstract void EplotAICommand_PrintSelectionPdf();
 
-        public virtual void EplotAICommand_PrintSelectionDwf()
-        {
-        }
+        public abstract void EplotAICommand_PrintSelectionDwf();
 
-        public virtual void EplotAICommand_PrintSelectionReal()
-        {
-        }
+        public abstract void EplotAICommand_PrintSelectionReal();
 
-        public virtual void EplotAICommand_PrintBatchPdf()
-        {
-        }
+        public abstract void EplotAICommand_PrintBatchPdf();
 
-        public virtual void EplotAICommand_PrintBatchDwf()
-        {
-        }
+        public abstract void EplotAICommand_PrintBatchDwf();
     }
 }

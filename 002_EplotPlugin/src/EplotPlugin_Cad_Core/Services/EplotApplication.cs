@@ -19,57 +19,30 @@ namespace EplotPlugin_Cad_Core
             CheckUnReadUserMessage();
         }
 
-        public virtual void Terminate()
-        {
-        }
+        public abstract void Terminate();
 
-        public virtual void LoadConfig()
-        {
-        }
+        public abstract void LoadConfig();
 
-        public virtual void GetPlotterPackPath()
-        {
-        }
+        public abstract void GetPlotterPackPath();
 
-        public virtual void InitService()
-        {
-        }
+        public abstract void InitService();
 
-        public virtual IAuthorizationManager RegisterAuthorizationManagerEvents()
-        {
-            return null;
-        }
+        public abstract IAuthorizationManager RegisterAuthorizationManagerEvents();
 
-        public virtual void LoadTheme()
-        {
-        }
+        public abstract void LoadTheme();
 
-        public virtual void CheckSetUpPlotterSupport()
-        {
-        }
+        public abstract void CheckSetUpPlotterSupport();
 
-        public virtual void InstallFonts()
-        {
-        }
+        public abstract void InstallFonts();
 
-        public virtual void LoadRibbonPanel()
-        {
-        }
+        public abstract void LoadRibbonPanel();
 
-        public virtual void LoadMenu()
-        {
-        }
+        public abstract void LoadMenu();
 
-        public virtual void SetSystemValue()
-        {
-        }
+        public abstract void SetSystemValue();
 
-        public virtual void CheckUpdate()
-        {
-        }
+        public abstract void CheckUpdate();
 
-        public virtual void CheckUnReadUserMessage()
-        {
-        }
+        public abstract void CheckUnReadUserMessage();
     }
 }
