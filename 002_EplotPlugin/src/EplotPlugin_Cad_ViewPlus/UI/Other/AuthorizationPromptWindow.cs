@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EplotPlugin_Cad_Core;
 using EplotPlugin_Cad_Core.Common;
-using EplotPlugin_Cad_Core.DataClass;
 using EplotPlugin_Cad_Core.Design;
 using EplotPlugin_Cad_Core.Interface;
 using Newtonsoft.Json;
@@ -33,7 +32,7 @@ namespace EplotPlugin_Cad_ViewPlus.UI.Other
 
         public static IAuthorizationManager CreateManager()
         {
-            return new OnlineAuthorizationManager();
+            return new OnlineAuthorizationManager(() => new AuthorizationPromptWindow().ShowDialog(), m => MessageBox.Show(m, "易普出图"));
         }
 
         private async void SignIn()
@@ -68,34 +67,6 @@ namespace EplotPlugin_Cad_ViewPlus.UI.Other
             {
                 status.Text = "登录失败：" + ex.Message;
             }
-        }
-    }
-
-    public class OnlineAuthorizationManager : IAuthorizationManager
-    {
-        public void ExecuteOnlyUser(Action action, Enum_Type_FeatureKey featureKey)
-        {
-            if (!SignedIn())
-                return;
-            if (!AccountSession.Features.Contains(featureKey.ToString()))
-            {
-                MessageBox.Show("当前账号未开通此功能。", "易普出图");
-                return;
-            }
-            action();
-        }
-
-        public void ExecuteAuthenticatedUser(Action action)
-        {
-            if (SignedIn())
-                action();
-        }
-
-        private static bool SignedIn()
-        {
-            if (!AccountSession.IsSignedIn)
-                new AuthorizationPromptWindow().ShowDialog();
-            return AccountSession.IsSignedIn;
         }
     }
 }
