@@ -124,8 +124,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
 
         public Point3d Pextmax => SpaceExtents(BlockTableRecord.PaperSpace).MaxPoint;
 
-        internal IEnumerable<DBObject> AllObjects => objects.Values;
-
         internal DBObject Get(long handle) => objects.TryGetValue(handle, out DBObject o) ? o : null;
 
         internal ObjectId AddObject(DBObject obj)

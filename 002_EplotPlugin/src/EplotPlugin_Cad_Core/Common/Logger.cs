@@ -14,11 +14,6 @@ namespace EplotPlugin_Cad_Core.Common
             Write("DEBUG", message);
         }
 
-        public void Info(string message)
-        {
-            Write("INFO", message);
-        }
-
         public void Error(string message)
         {
             Write("ERROR", message);
