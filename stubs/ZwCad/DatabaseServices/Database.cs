@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.Colors;
 using ZwSoft.ZwCAD.Geometry;
 
@@ -187,7 +188,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
 
         public void ReadDwgFile(string fileName, FileShare shareMode, bool allowCPConversion, string password)
         {
-            string json = File.ReadAllText(fileName.Replace('\\', Path.DirectorySeparatorChar));
+            string json = File.ReadAllText(Application.Local(fileName));
             objects.Clear();
             nextHandle = 1;
             JsonConvert.PopulateObject(json, this, DwgJson.Settings(id => id.Handle, this));
@@ -201,7 +202,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         // Saving over a drawing keeps the old one as <name>.bak, as the host does.
         public void SaveAs(string fileName, DwgVersion version)
         {
-            string path = fileName.Replace('\\', Path.DirectorySeparatorChar);
+            string path = Application.Local(fileName);
             if (File.Exists(path))
             {
                 File.Copy(path, Path.ChangeExtension(path, ".bak"), true);
