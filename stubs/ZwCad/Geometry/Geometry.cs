@@ -81,14 +81,6 @@ namespace ZwSoft.ZwCAD.Geometry
 
         public static Vector3d operator *(Vector3d v, double f) => v.MultiplyBy(f);
 
-        public static Vector3d operator *(double f, Vector3d v) => v.MultiplyBy(f);
-
-        public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.x + b.x, a.y + b.y, a.z + b.z);
-
-        public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.x - b.x, a.y - b.y, a.z - b.z);
-
-        public static Vector3d operator -(Vector3d v) => v.MultiplyBy(-1);
-
         public static bool operator ==(Vector3d a, Vector3d b) => a.x == b.x && a.y == b.y && a.z == b.z;
 
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
@@ -168,21 +160,15 @@ namespace ZwSoft.ZwCAD.Geometry
 
     public struct CoordinateSystem3d
     {
-        public CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis)
+        public CoordinateSystem3d(Vector3d xAxis, Vector3d yAxis)
         {
-            Origin = origin;
             Xaxis = xAxis;
             Yaxis = yAxis;
-            Zaxis = zAxis;
         }
-
-        public Point3d Origin { get; }
 
         public Vector3d Xaxis { get; }
 
         public Vector3d Yaxis { get; }
-
-        public Vector3d Zaxis { get; }
     }
 
     // Row-major 4x4 matrix acting on column vectors; default(Matrix3d) is all zeros.
@@ -202,14 +188,10 @@ namespace ZwSoft.ZwCAD.Geometry
         public Vector3d Translation => new Vector3d(this[0, 3], this[1, 3], this[2, 3]);
 
         public CoordinateSystem3d CoordinateSystem3d => new CoordinateSystem3d(
-            new Point3d(this[0, 3], this[1, 3], this[2, 3]),
             new Vector3d(this[0, 0], this[1, 0], this[2, 0]),
-            new Vector3d(this[0, 1], this[1, 1], this[2, 1]),
-            new Vector3d(this[0, 2], this[1, 2], this[2, 2]));
+            new Vector3d(this[0, 1], this[1, 1], this[2, 1]));
 
         public static Matrix3d Displacement(Vector3d v) => new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
-
-        public static Matrix3d Scaling(double factor, Point3d center) => Scaling(new Scale3d(factor), center);
 
         internal static Matrix3d Scaling(Scale3d s, Point3d center) =>
             Displacement(center - Point3d.Origin)
