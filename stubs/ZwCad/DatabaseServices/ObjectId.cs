@@ -160,12 +160,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             max = new Point2d(maxX, maxY);
         }
 
-        public Extents2d(Point2d min, Point2d max)
-        {
-            this.min = min;
-            this.max = max;
-        }
-
         public Point2d MinPoint => min;
 
         public Point2d MaxPoint => max;

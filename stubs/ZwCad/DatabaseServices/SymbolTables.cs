@@ -172,8 +172,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             return id;
         }
 
-        internal void Remove(string key) => entries.RemoveAll(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase));
-
         private ObjectId Find(string key) => this.FirstOrDefault(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase)).Value;
 
         public IEnumerator<DBDictionaryEntry> GetEnumerator() => entries.Where(e => !e.Value.IsErased).ToList().GetEnumerator();
