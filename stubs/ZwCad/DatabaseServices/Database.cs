@@ -277,13 +277,9 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             DBObject copy = DwgJson.Copy(original, s => CloneIn(s, mapping).Handle, this);
             Attach(copy, id.Handle);
             table?.Ids.Add(id);
-            if (copy is Entity entity)
+            if (original is Entity entity)
             {
-                var sourceLayers = (LayerTable)source.Database.Get(source.Database.LayerTableId.Handle);
-                if (!((LayerTable)Get(LayerTableId.Handle)).Has(entity.Layer) && sourceLayers != null && sourceLayers.Has(entity.Layer))
-                {
-                    CloneIn(sourceLayers[entity.Layer], mapping);
-                }
+                CloneIn(entity.LayerId, mapping);
             }
             return id;
         }
