@@ -20,9 +20,6 @@ namespace ZwSoft.ZwCAD.Colors
         private ColorMethod method;
 
         [JsonProperty]
-        private short index;
-
-        [JsonProperty]
         private int rgb;
 
         private Color()
@@ -37,35 +34,11 @@ namespace ZwSoft.ZwCAD.Colors
         public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex)
         {
             ColorMethod m = colorIndex == 256 ? ColorMethod.ByLayer : colorIndex == 0 ? ColorMethod.ByBlock : colorMethod;
-            return new Color { method = m, index = colorIndex, rgb = colorIndex > 0 && colorIndex < aci.Length ? aci[colorIndex] : 0xFFFFFF };
+            return new Color { method = m, rgb = colorIndex > 0 && colorIndex < aci.Length ? aci[colorIndex] : 0xFFFFFF };
         }
 
         public ColorMethod ColorMethod => method;
 
-        public short ColorIndex
-        {
-            get
-            {
-                if (method != ColorMethod.ByColor)
-                {
-                    return index;
-                }
-                short best = 7;
-                long bestDistance = long.MaxValue;
-                for (short i = 1; i < aci.Length; i++)
-                {
-                    long d = Sq((aci[i] >> 16) - ColorValue.R) + Sq((aci[i] >> 8 & 255) - ColorValue.G) + Sq((aci[i] & 255) - ColorValue.B);
-                    if (d < bestDistance)
-                    {
-                        (best, bestDistance) = (i, d);
-                    }
-                }
-                return best;
-            }
-        }
-
         public System.Drawing.Color ColorValue => System.Drawing.Color.FromArgb(rgb >> 16 & 255, rgb >> 8 & 255, rgb & 255);
-
-        private static long Sq(int v) => (long)v * v;
     }
 }

@@ -48,10 +48,8 @@ namespace ZwSoft.ZwCAD.DatabaseServices
 
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByLayer, 256);
 
-        [JsonIgnore]
         public int ColorIndex
         {
-            get => Color.ColorIndex;
             set => Color = Color.FromColorIndex(ColorMethod.ByAci, (short)value);
         }
 
