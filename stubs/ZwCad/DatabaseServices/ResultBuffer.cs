@@ -8,23 +8,12 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     {
         Operator = -4,
         Start = 0,
-        Text = 1,
-        BlockName = 2,
         LayerName = 8
     }
 
     public enum LispDataType
     {
-        None = 5000,
-        Double = 5001,
-        Int16 = 5003,
-        Text = 5005,
-        Point3d = 5009,
-        Int32 = 5010,
-        ListBegin = 5016,
-        ListEnd = 5017,
-        Nil = 5019,
-        T_atom = 5021
+        Text = 5005
     }
 
     public struct TypedValue
@@ -50,8 +39,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         {
             this.values.AddRange(values);
         }
-
-        public void Add(TypedValue value) => values.Add(value);
 
         public TypedValue[] AsArray() => values.ToArray();
 
