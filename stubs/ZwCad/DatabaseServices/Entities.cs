@@ -25,7 +25,6 @@ namespace ZwSoft.ZwCAD.DatabaseServices
     public enum TextHorizontalMode
     {
         TextLeft = 0,
-        TextCenter = 1,
         TextRight = 2,
         TextMid = 4
     }

@@ -30,9 +30,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
 
     public enum LineWeight
     {
-        ByLayer = -1,
         LineWeight018 = 18,
-        LineWeight025 = 25,
         LineWeight050 = 50
     }
 
