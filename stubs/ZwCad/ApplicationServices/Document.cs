@@ -18,8 +18,6 @@ namespace ZwSoft.ZwCAD.ApplicationServices
 
         public event EventHandler<DocumentDestroyedEventArgs> DocumentDestroyed;
 
-        public int Count => documents.Count;
-
         public Document MdiActiveDocument
         {
             get => active;

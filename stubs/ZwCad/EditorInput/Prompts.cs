@@ -156,8 +156,6 @@ namespace ZwSoft.ZwCAD.EditorInput
             ids = new List<ObjectId>(objectIds).ToArray();
         }
 
-        public int Count => ids.Length;
-
         public ObjectId[] GetObjectIds()
         {
             return (ObjectId[])ids.Clone();

@@ -23,12 +23,9 @@ namespace ZwSoft.ZwCAD.Runtime
 
         public CommandMethodAttribute(string globalName, CommandFlags flags) : this(globalName)
         {
-            Flags = flags;
         }
 
         public string GlobalName { get; }
-
-        public CommandFlags Flags { get; }
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
