@@ -104,11 +104,11 @@ namespace EplotPlugin_Cad_Core.AbstractClass
         public abstract int MdiActiveDocumentCustomPlotPDFWithEditorTitle(List<PlotFrameInfo> frames, string title);
         public abstract void CloseDwg(object document);
         public abstract string GetDeviceName();
-        public virtual string GetDevicePaperMediaNames(PlotFrame plotFrame) => FindBestMatchPaper(plotFrame).Id;
+        public abstract string GetDevicePaperMediaNames(PlotFrame plotFrame);
         public abstract Dictionary<string, PaperFrame> GetDeviceRecordPaperFrameDic();
         public abstract List<PlotFrame> GetPlotFrameFormDwg(object document);
         public abstract void RemoveCustomPaper();
-        public virtual void ResetPlotter() => Init();
+        public abstract void ResetPlotter();
         public abstract void ExportActiveDocument();
         public abstract List<PlotFrame> GetPlotFrameFormActiveDocument();
         public abstract object GetCurrentMdiActiveDocument();
@@ -129,7 +129,7 @@ namespace EplotPlugin_Cad_Core.AbstractClass
         public abstract List<string> GetAllLayoutNames();
         public abstract void SwitchSpace(string layoutName);
         public abstract string GetCurrentLayoutName();
-        public virtual string GetOutPutFileExtension() => "pdf";
+        public abstract string GetOutPutFileExtension();
         public abstract List<string> GetAllPlotterNames(bool includePc5 = false);
         public abstract PlotterContent GetPlotterContent(string plotterName);
         public abstract List<string> GetAllLayerNames();
