@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using EplotPlugin_Cad_Core;
 using EplotPlugin_Cad_Core.DataClass;
+using EplotPlugin_Cad_Core.Utils;
 using Newtonsoft.Json;
 
 namespace EplotPlugin_Cad_Core.Common
@@ -23,8 +24,7 @@ namespace EplotPlugin_Cad_Core.Common
 
         public static void Save(string name, TemplateDefinition template)
         {
-            Directory.CreateDirectory(Config.DirectoryTemplatesPath);
-            File.WriteAllText(PathOf(name), JsonConvert.SerializeObject(template, Formatting.Indented));
+            JsonFileHelper.Write(PathOf(name), template);
         }
 
         public static void Delete(string name)
