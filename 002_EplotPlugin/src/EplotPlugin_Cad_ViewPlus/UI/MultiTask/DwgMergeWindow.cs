@@ -7,7 +7,6 @@ using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core.DataClass;
 using EplotPlugin_Cad_Core.Design;
 using EplotPlugin_Cad_Core.Enum;
-using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
 using Microsoft.Win32;
 using static EplotPlugin_Cad_ViewPlus.ViewControls;
 

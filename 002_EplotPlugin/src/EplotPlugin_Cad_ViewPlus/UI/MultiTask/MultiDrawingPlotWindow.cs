@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core.Design;
 using EplotPlugin_Cad_Core.Enum;
-using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
 using static EplotPlugin_Cad_ViewPlus.ViewControls;
 
 namespace EplotPlugin_Cad_ViewPlus.UI.MultiTask

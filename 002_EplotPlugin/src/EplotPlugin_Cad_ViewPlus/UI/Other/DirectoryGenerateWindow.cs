@@ -6,7 +6,6 @@ using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core;
 using EplotPlugin_Cad_Core.AbstractClass;
 using EplotPlugin_Cad_Core.Enum;
-using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
 using static EplotPlugin_Cad_ViewPlus.ViewControls;
 
 namespace EplotPlugin_Cad_ViewPlus.UI.Other

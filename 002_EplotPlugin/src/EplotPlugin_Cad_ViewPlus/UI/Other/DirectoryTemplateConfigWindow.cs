@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core.DataClass;
-using EplotPlugin_Cad_ViewPlus.Net.ViewModels;
 using static EplotPlugin_Cad_ViewPlus.ViewControls;
 
 namespace EplotPlugin_Cad_ViewPlus.UI.Other

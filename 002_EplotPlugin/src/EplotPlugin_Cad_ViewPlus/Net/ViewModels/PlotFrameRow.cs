@@ -1,13 +1,4 @@
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using EplotPlugin_Cad_Core;
-using EplotPlugin_Cad_Core.AbstractClass;
-using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core.DataClass;
-using EplotPlugin_Cad_Core.Design;
-using EplotPlugin_Cad_Core.Enum;
 
 namespace EplotPlugin_Cad_ViewPlus.Net.ViewModels
 {
