@@ -3,15 +3,12 @@ using EplotPlugin_Cad_Core.AbstractClass;
 namespace EplotPlugin_Cad_Core.Common.Pc3Helper
 {
     /// <summary>
-    /// 中望 pc5 打印机配置帮助类，绑定当前出图所用的打印机
+    /// 中望 pc5 打印机配置帮助类
     /// </summary>
     public class ZcadPc5Helper : EplotPlugin_Cad_Core.AbstractClass.Pc3Helper
     {
-        public AbstractPlotter Plotter { get; }
-
         public ZcadPc5Helper(AbstractPlotter plotter)
         {
-            Plotter = plotter;
         }
     }
 }
