@@ -798,9 +798,10 @@ namespace EplotPlugin.Commands
                 TextStyleTable styles = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForRead);
                 foreach (ObjectId id in styles)
                 {
-                    TextStyleTableRecord style = (TextStyleTableRecord)tr.GetObject(id, OpenMode.ForWrite);
+                    TextStyleTableRecord style = (TextStyleTableRecord)tr.GetObject(id, OpenMode.ForRead);
                     if (!string.IsNullOrEmpty(style.FileName) && !CheckExistsFont(style.FileName))
                     {
+                        style.UpgradeOpen();
                         style.FileName = Singleton<Config>.Instance.ReplaceFontName;
                     }
                 }
