@@ -22,7 +22,7 @@ namespace EplotPlugin.Tests
 {
     public class PlotTests : IDisposable
     {
-        private sealed class SyncUi : IInvokeUiThreadAction
+        internal sealed class SyncUi : IInvokeUiThreadAction
         {
             public void InvokeOnUIThread(Action action) => action();
         }

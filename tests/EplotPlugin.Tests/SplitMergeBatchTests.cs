@@ -10,7 +10,6 @@ using EplotPlugin_Cad_Core.Common;
 using EplotPlugin_Cad_Core.DataClass;
 using EplotPlugin_Cad_Core.Design;
 using EplotPlugin_Cad_Core.Enum;
-using EplotPlugin_Cad_Core.Interface;
 using Xunit;
 using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.DatabaseServices;
@@ -23,11 +22,6 @@ namespace EplotPlugin.Tests
     /// </summary>
     public class SplitMergeBatchTests : IDisposable
     {
-        private sealed class SyncInvoker : IInvokeUiThreadAction
-        {
-            public void InvokeOnUIThread(Action action) => action();
-        }
-
         private readonly string folder = Path.Combine(Path.GetTempPath(), "eplot-split-" + Guid.NewGuid().ToString("N"));
 
         public SplitMergeBatchTests()
@@ -36,7 +30,7 @@ namespace EplotPlugin.Tests
             Directory.CreateDirectory(folder);
             Singleton<Config>.Instance.DefaultPdfOutputPath = Path.Combine(folder, "out");
             CoreServiceLocator.RegisterFactory(PlotterFactory.Instance);
-            InvokeUiThreadService.RegisterFactory(new SyncInvoker());
+            InvokeUiThreadService.RegisterFactory(new PlotTests.SyncUi());
         }
 
         public void Dispose()
