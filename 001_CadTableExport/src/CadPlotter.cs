@@ -213,6 +213,17 @@ namespace CadTableExport
         }
 
 
+        public override bool IsDwgOpen(string filePath)
+        {
+            foreach (Document document in Application.DocumentManager)
+            {
+                if (document.Name == filePath)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
 
         /// <summary>
         /// Runs the plot with the given title used in the progress dialog caption. The running flag

@@ -167,7 +167,7 @@ namespace CadTableExport
                     {
                         Extents3d box = entity.GeometricExtents;
                         texts.Add((new Point3d((box.MinPoint.X + box.MaxPoint.X) / 2, (box.MinPoint.Y + box.MaxPoint.Y) / 2, 0),
-                            entity is DBText text ? text.TextString : ((MText)entity).Contents));
+                            entity is DBText text ? text.TextString : ((MText)entity).Text));
                     }
                     foreach (var (a, b) in segments)
                     {

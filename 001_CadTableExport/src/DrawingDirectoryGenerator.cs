@@ -102,7 +102,7 @@ namespace CadTableExport
                     ComputeTextPosition(col.HeaderAlign, left, right, headerBottomY, headerTopY, 1.0,
                         out ap, out tx, out ty);
                     string text = col.ColumnText ?? string.Empty;
-                    DrawText(tr, btr, text, new Point3d(tx, ty, basePoint.Z), Math.Max(0.1, col.HeaderTextHeight), ap, col.CellWidthRatio, col.HeaderTextColor, col.HeaderStyle);
+                    DrawText(tr, btr, text, new Point3d(tx, ty, basePoint.Z), Math.Max(0.1, col.HeaderTextHeight), ap, col.HeaderWidthRatio, col.HeaderTextColor, col.HeaderStyle);
                 }
 
                 // 有效行数（数据无可用行时直接留空）

@@ -11,6 +11,7 @@ using EplotPlugin_Cad_Core.Enum;
 using EplotPlugin_Cad_Core.Interface;
 using Xunit;
 using ZwSoft.ZwCAD.ApplicationServices;
+using ZwSoft.ZwCAD.Colors;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.EditorInput;
 using ZwSoft.ZwCAD.Geometry;
@@ -105,6 +106,50 @@ namespace EplotPlugin.Tests
                 texts.Take(template.Columns.Count));
             Assert.Equal(template.Columns.Count + 25 * template.Columns.Count, texts.Count);
             Assert.Contains(texts, t => t.Item1 == "图25" && t.Item3 == 20 + template.CellHeight / 2);
+        }
+
+        [Fact]
+        public void PickedTemplateFieldsAreSavedAndDrawTheTexts()
+        {
+            Drawing.New();
+            Database db = Application.DocumentManager.MdiActiveDocument.Database;
+            ObjectId style;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var styles = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForWrite);
+                style = styles.Add(new TextStyleTableRecord { Name = "HZ" });
+                tr.Commit();
+            }
+            Drawing.Add(new DBText { TextString = "样", Height = 5, WidthFactor = 0.7, TextStyleId = style, Color = Color.FromRgb(255, 0, 0), Position = new Point3d(100, 100, 0) });
+            CoreServiceLocator.RegisterEntityPropertyPick(new EntityPicker());
+            TemplateDefinition template = DirectoryTemplateStore.Load("图纸目录");
+            ColumnTemplate column = template.Columns[0];
+            Editor.InputLines = new Queue<string>(new[] { "" });
+            Assert.False(DirectoryTemplateStore.Pick(column, "CellTextHeight"));
+            Assert.Equal(3, column.CellTextHeight);
+
+            Editor.InputLines = new Queue<string>(new[] { "0,0", "0,50" }.Concat(Enumerable.Repeat("101,101", 8))
+                .Concat(new[] { "0,0", "0,12", "0,0", "0,15", "101,101", "0,0", "5,-5", "0,0", "180,10", "0,0", "190,10" }));
+            Assert.All(DirectoryTemplateStore.ColumnPickFields, f => Assert.True(DirectoryTemplateStore.Pick(column, f)));
+            Assert.All(DirectoryTemplateStore.TemplatePickFields, f => Assert.True(DirectoryTemplateStore.Pick(template, f)));
+            DirectoryTemplateStore.Save("picked", template);
+            template = DirectoryTemplateStore.Load("picked");
+            DirectoryTemplateStore.Delete("picked");
+            column = template.Columns[0];
+
+            Assert.Equal((50.0, 5.0, 5.0, "#FF0000", "#FF0000", "HZ", "HZ", 0.7, 0.7),
+                (column.Width, column.HeaderTextHeight, column.CellTextHeight, column.HeaderTextColor, column.CellTextColor, column.HeaderStyle, column.CellStyle, column.HeaderWidthRatio, column.CellWidthRatio));
+            Assert.Equal((12.0, 15.0, "HZ", 5.0, -5.0, 180.0, 10.0, 190.0, 10.0),
+                (template.CellHeight, template.HeaderHeight, template.PageNumberFontStyle, template.OffsetX, template.OffsetY, template.PageNumberPosX, template.PageNumberPosY, template.TotalPagesPosX, template.TotalPagesPosY));
+
+            // Headers and cells each take their own width factor.
+            column.CellWidthRatio = 0.9;
+            Editor.InputLines = new Queue<string>(new[] { "0,0", "" });
+            Assert.True(Generator().GenerateDrawingDirectoryPaged(template, Rows(2)));
+            var drawn = ModelSpace().OfType<DBText>().Where(t => t.TextString == column.ColumnText || t.TextString == "1").ToList();
+            Assert.Equal(2, drawn.Count);
+            Assert.All(drawn, t => Assert.Equal((5.0, "HZ", t.TextString == "1" ? 0.9 : 0.7, System.Drawing.Color.Red.ToArgb()),
+                (t.Height, t.TextStyleName, t.WidthFactor, t.Color.ColorValue.ToArgb())));
         }
 
         [Fact]

@@ -93,19 +93,37 @@ namespace EplotPlugin.Tests
         }
 
         [Fact]
-        public async Task SinglePdfFileMergesThePagesAndRemovesThePageFolder()
+        public async Task SinglePdfFileMergesThePagesAndRemovesOnlyThePagesOwnFolder()
         {
             AbstractPlotter plotter = Setup(OutputFormat.Default);
             Singleton<Config>.Instance.PdfOutputMode = Enum_Type_PdfOutputMode.SinglePdfFile;
             List<PlotFrameInfo> frames = await Frames(plotter);
+            string drawing = Path.GetFileNameWithoutExtension(plotter.GetCurrentDocumentFullName());
+            string earlier = Path.Combine(Directory.CreateDirectory(Path.Combine(output, drawing, "split")).FullName, drawing + "_1.dwg");
+            File.WriteAllText(earlier, "");
 
             await Plot(plotter, frames);
 
+            Assert.True(File.Exists(earlier));
             string merged = Directory.GetFiles(output, "*.pdf").Single();
-            Assert.Equal(Path.Combine(output, Path.GetFileNameWithoutExtension(plotter.GetCurrentDocumentFullName()) + "_合并.pdf"), merged);
+            Assert.Equal(Path.Combine(output, drawing + "_合并.pdf"), merged);
             Assert.Equal(3, Pdf(merged).PageCount);
             AssertA3(Pdf(merged).Pages[2], frames[2].PlotFrame);
             Assert.False(Directory.Exists(Path.GetDirectoryName(frames[0].FileSavePath)));
+        }
+
+        [Fact]
+        public async Task FramesNearAPaperSizeOrDrawnAtAScaleTakeThatPaper()
+        {
+            AbstractPlotter plotter = Setup(OutputFormat.PDF);
+            Drawing.New();
+            Drawing.Add(Drawing.Rectangle(0, 0, 420, 300));
+            Drawing.Add(Drawing.Rectangle(500, 0, 425, 300));
+            Drawing.Add(Drawing.Rectangle(1000, 0, 42000, 29700));
+
+            List<PlotFrameInfo> frames = await Frames(plotter);
+
+            Assert.Equal(new[] { "Eplot_A3", "Eplot_A3", "Eplot_A3" }, frames.Select(f => f.Plotsize));
         }
 
         [Fact]

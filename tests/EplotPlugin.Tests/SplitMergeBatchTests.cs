@@ -52,10 +52,13 @@ namespace EplotPlugin.Tests
             return path;
         }
 
-        private static List<Entity> ModelSpace(string path)
+        private static List<Entity> ModelSpace(string path, Database db = null)
         {
-            var db = new Database(false, true);
-            db.ReadDwgFile(path, FileShare.Read, true, "");
+            if (db == null)
+            {
+                db = new Database(false, true);
+                db.ReadDwgFile(path, FileShare.Read, true, "");
+            }
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
@@ -110,23 +113,27 @@ namespace EplotPlugin.Tests
         }
 
         [Fact]
-        public async Task BatchPlotsTheFramesOfEachDrawingAndClosesIt()
+        public async Task BatchPlotsEachReadableDrawingClosesWhatItOpenedAndListsTheRest()
         {
-            var files = new List<string> { SaveDrawing("one", 0, 500), SaveDrawing("two", 0), Path.Combine(folder, "missing.dwg") };
-            Document current = Drawing.New();
+            string bad = Path.Combine(folder, "bad.dwg");
+            File.WriteAllText(bad, "not a drawing");
+            string active = SaveDrawing("active", 0);
+            var files = new List<string> { SaveDrawing("one", 0, 500), bad, SaveDrawing("two", 0), Path.Combine(folder, "missing.dwg"), active };
+            Document current = Application.DocumentManager.Open(active, false);
+            Drawing.Add(new Line(new Point3d(0, 0, 0), new Point3d(5, 5, 0)));
             var steps = new List<string>();
 
             List<string> failures = await PlotJobBuilder.PlotDrawingsAsync(PlotJobBuilder.SelectPlotter(OutputFormat.Default), files, (p, text) => steps.Add(text));
 
             string output = Singleton<Config>.Instance.DefaultPdfOutputPath;
             // One page per file: several frames go straight into the output folder, a single one below <drawing>.
-            foreach (string pdf in new[] { "one_1.pdf", "one_2.pdf", "two/two_1.pdf" })
+            foreach (string pdf in new[] { "one_1.pdf", "one_2.pdf", "two/two_1.pdf", "active/active_1.pdf" })
             {
                 Assert.True(File.Exists(Path.Combine(output, pdf)), pdf);
             }
-            Assert.DoesNotContain(Application.DocumentManager.Cast<Document>(), d => files.Contains(d.Name));
-            Assert.Contains(current, Application.DocumentManager.Cast<Document>());
-            Assert.Equal(new[] { "missing.dwg: 文件不存在" }, failures);
+            Assert.Equal(new[] { current }, Application.DocumentManager.Cast<Document>().Where(d => files.Contains(d.Name)));
+            Assert.Equal(3, ModelSpace(null, current.Database).Count);
+            Assert.Equal(new[] { "bad.dwg", "missing.dwg: 文件不存在" }, failures.Select(f => f.StartsWith("bad.dwg") ? "bad.dwg" : f));
             Assert.Equal("完成", steps.Last());
         }
     }

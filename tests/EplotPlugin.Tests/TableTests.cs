@@ -112,11 +112,12 @@ namespace EplotPlugin.Tests
             }
             Drawing.Add(Drawing.Rectangle(0, 0, 30, 30));
             Drawing.Add(new Line(new Point3d(60, 0, 0), new Point3d(60, 30, 0)));
-            string[] texts = { "r0c0", "r0c1", "r1c0", "r1c1", "r2c0", "r2c1" };
-            for (int i = 0; i < texts.Length; i++)
+            string[] texts = { "r0c0", "r0c1", "r1c0", "r1c1", "r2c0", "规格\n型号" };
+            for (int i = 0; i < texts.Length - 1; i++)
             {
                 Drawing.Add(new DBText { TextString = texts[i], Height = 2, Position = new Point3d(5 + 30 * (i % 2), 25 - 10 * (i / 2), 0) });
             }
+            Drawing.Add(new MText { Contents = "规格\\P型号", TextHeight = 2, Location = new Point3d(35, 8, 0) });
             Drawing.Add(new DBText { TextString = "free", Height = 2, Position = new Point3d(200, 200, 0) });
             CoreServiceLocator.RegisterCadTableOperation(new CadTableXlsxLoader(0.1f));
 

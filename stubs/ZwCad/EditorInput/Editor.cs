@@ -197,11 +197,12 @@ namespace ZwSoft.ZwCAD.EditorInput
                 {
                     return new PromptResult(PromptStatus.Cancel);
                 }
+                // An answered point places the jig, also where it already stands (NoChange).
                 if (status == SamplerStatus.OK)
                 {
                     jig.Refresh();
-                    moved = true;
                 }
+                moved = true;
             }
         }
 

@@ -63,6 +63,14 @@ namespace EplotPlugin_Cad_Core.AbstractClass
             double bestSizeDiff = double.MaxValue;
             foreach (PaperFrame paper in GetDeviceRecordPaperFrameDic().Values)
             {
+                // A frame within 2 % of a paper's size (either way round) takes that paper; others match by ratio.
+                bool fits = Near(plotFrame.Width, paper.Width) && Near(plotFrame.Height, paper.Height);
+                if (fits || (Near(plotFrame.Width, paper.Height) && Near(plotFrame.Height, paper.Width)))
+                {
+                    best = paper;
+                    turned = !fits;
+                    break;
+                }
                 double straight = Math.Abs(paper.AspectRatio() - ratio);
                 double rotated = Math.Abs(1 / paper.AspectRatio() - ratio);
                 double diff = Math.Min(straight, rotated);
@@ -83,6 +91,11 @@ namespace EplotPlugin_Cad_Core.AbstractClass
             return plotFrame.PaperFrame;
         }
 
+        private static bool Near(double size, double paperSize)
+        {
+            return Math.Abs(size - paperSize) <= 0.02 * paperSize;
+        }
+
         public string SplitedDwgsOutputFolderString()
         {
             return Guid.NewGuid().ToString("N");
@@ -101,6 +114,7 @@ namespace EplotPlugin_Cad_Core.AbstractClass
         public abstract object OpenDwg(string filePath);
         public abstract bool OpenDwgFileToMdiActiveDocument(string FilePath);
         public abstract void CloseDwgDocument(string filePath);
+        public abstract bool IsDwgOpen(string filePath);
         public abstract int MdiActiveDocumentCustomPlotPDFWithEditorTitle(List<PlotFrameInfo> frames, string title);
         public abstract void CloseDwg(object document);
         public abstract string GetDeviceName();

@@ -34,6 +34,10 @@ namespace EplotPlugin_Cad_Core.Common
         {
             string extension = plotter.GetOutPutFileExtension();
             string folder = Path.Combine(Singleton<Config>.Instance.DefaultPdfOutputPath, drawingName);
+            // A merged plot deletes its pages' folder afterwards, so the pages get a folder of their own.
+            rows = rows.ToList();
+            if (Singleton<Config>.Instance.PdfOutputMode == Enum_Type_PdfOutputMode.SinglePdfFile && rows.Count() > 1)
+                folder = Path.Combine(folder, plotter.SplitedDwgsOutputFolderString());
             return rows.Select(row => new PlotFrameInfo
             {
                 PlotFrame = row.PlotFrame,
@@ -64,9 +68,12 @@ namespace EplotPlugin_Cad_Core.Common
                     failures.Add(Path.GetFileName(files[i]) + ": 文件不存在");
                     continue;
                 }
-                object document = plotter.OpenDwg(files[i]);
+                // A drawing open before the batch (the active one included) is plotted and stays open.
+                bool wasOpen = plotter.IsDwgOpen(files[i]);
+                object document = null;
                 try
                 {
+                    document = plotter.OpenDwg(files[i]);
                     List<PlotFrame> frames = await plotter.GetPlotFrameFormDwgAsync(document);
                     List<PlotFrameInfo> infos = ToFrameInfos(plotter, ToRows(plotter, frames), Path.GetFileNameWithoutExtension(files[i]));
                     if (infos.Count > 0)
@@ -78,7 +85,8 @@ namespace EplotPlugin_Cad_Core.Common
                 }
                 finally
                 {
-                    plotter.CloseDwg(document);
+                    if (document != null && !wasOpen)
+                        plotter.CloseDwg(document);
                 }
             }
             progress(100, Singleton<ExportTaskShut>.Instance.TaskShut ? "已取消" : "完成");

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -51,7 +52,35 @@ namespace EplotPlugin_Cad_ViewPlus.UI.Other
             name.Text = templateName;
             string[] scalars = typeof(TemplateDefinition).GetProperties().Where(p => p.CanWrite && p.Name != nameof(TemplateDefinition.Columns)).Select(p => p.Name).ToArray();
             columns = new DataGrid { ItemsSource = current.Columns, CanUserAddRows = true };
-            editor.Content = Frame(new ScrollViewer { Content = PropertyForm(current, scalars), MaxHeight = 260 }, columns, null);
+            StackPanel picks = new StackPanel();
+            picks.Children.Add(Row(DirectoryTemplateStore.TemplatePickFields.Select(f => MakeButton("拾取 " + f, () => Pick(current, f))).ToArray()));
+            picks.Children.Add(Row(DirectoryTemplateStore.ColumnPickFields.Select(f => MakeButton("拾取列 " + f, () => Pick(columns.SelectedItem as ColumnTemplate, f))).ToArray()));
+            editor.Content = Frame(new ScrollViewer { Content = PropertyForm(current, scalars), MaxHeight = 260 }, columns, picks);
+        }
+
+        // The window steps aside while the user picks in the drawing, then shows the picked value.
+        private void Pick(object target, string field)
+        {
+            if (target == null)
+            {
+                ShowMessage("请先选择一列。");
+                return;
+            }
+            columns.CommitEdit(DataGridEditingUnit.Row, true);
+            Hide();
+            try
+            {
+                DirectoryTemplateStore.Pick(target, field);
+            }
+            catch (Exception ex)
+            {
+                ShowMessage(ex.Message);
+            }
+            finally
+            {
+                Show();
+            }
+            Edit(name.Text, current);
         }
 
         private void Save()
