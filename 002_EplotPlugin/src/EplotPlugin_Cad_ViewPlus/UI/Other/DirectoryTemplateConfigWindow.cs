@@ -81,6 +81,7 @@ namespace EplotPlugin_Cad_ViewPlus.UI.Other
                 Show();
             }
             Edit(name.Text, current);
+            columns.SelectedItem = target as ColumnTemplate;
         }
 
         private void Save()
