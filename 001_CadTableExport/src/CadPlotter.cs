@@ -257,11 +257,12 @@ namespace CadTableExport
         public override void CloseDwg(object document)
         {
             Document closingDocument = document as Document;
+            // Name is read before the close, while the document still exists.
+            string closingName = closingDocument.Name;
 
             closingDocument.CloseAndDiscard();
 
-            // Name is read after the close, so the event gets the closed document's name.
-            OnDwgClosed?.Invoke(closingDocument.Name);
+            OnDwgClosed?.Invoke(closingName);
         }
 
 
@@ -283,7 +284,8 @@ namespace CadTableExport
 
         /// <summary>
         /// Builds the paper list from the Eplot pc5. A page setup named "Zcad_Eplot_PageSetupTest"
-        /// is added to the drawing's dictionary and committed on each call. Only media whose local
+        /// is added to the drawing's dictionary on the first call, reused on later ones, and
+        /// committed. Only media whose local
         /// name contains "Eplot_" and has a "W x H 毫米" size are kept. They are keyed by canonical
         /// name and parsed with the invariant culture.
         /// </summary>
@@ -306,13 +308,18 @@ namespace CadTableExport
                     LayoutManager layoutManager = LayoutManager.Current;
                     Layout lo = acTrans.GetObject(layoutManager.GetLayoutId(layoutManager.CurrentLayout), OpenMode.ForWrite) as Layout;
 
-                    PlotSettings plSet = new PlotSettings(lo.ModelType);
+                    DBDictionary plotSettingsDic = acTrans.GetObject(database.PlotSettingsDictionaryId, OpenMode.ForRead) as DBDictionary;
+                    bool pageSetupExists = plotSettingsDic.Contains("Zcad_Eplot_PageSetupTest");
+                    PlotSettings plSet = pageSetupExists ? acTrans.GetObject(plotSettingsDic.GetAt("Zcad_Eplot_PageSetupTest"), OpenMode.ForWrite) as PlotSettings : new PlotSettings(lo.ModelType);
                     plSet.CopyFrom(lo);
                     plSet.PlotSettingsName = "Zcad_Eplot_PageSetupTest";
 
-                    plSet.AddToPlotSettingsDictionary(database);
+                    if (!pageSetupExists)
+                    {
+                        plSet.AddToPlotSettingsDictionary(database);
 
-                    acTrans.AddNewlyCreatedDBObject(plSet, true);
+                        acTrans.AddNewlyCreatedDBObject(plSet, true);
+                    }
 
                     ps = plSet;
 
@@ -424,7 +431,7 @@ namespace CadTableExport
             OnAnalysedPlotFrameBegin?.Invoke();
 
             Document document = Application.DocumentManager.MdiActiveDocument;
-            Database database = new Database();
+            Database database;
             database = document.Database;
 
             // 锁定文档以提高性能
@@ -1513,7 +1520,7 @@ namespace CadTableExport
             OnAnalysedPlotFrameBegin?.Invoke();
 
             Document doc = Application.DocumentManager.MdiActiveDocument;
-            Database db = new Database();
+            Database db;
             db = doc.Database;
 
             using (doc.LockDocument())
@@ -1553,8 +1560,8 @@ namespace CadTableExport
 
         /// <summary>
         /// Plots each frame as its own PDF through the "Zcad_Eplot.pc5" device and returns how many
-        /// frames reached the end of the plot step. The count also rises when the file generation
-        /// itself threw, because that exception is swallowed inside. When the mode is SinglePdfFile
+        /// frames were written. A frame whose file generation threw ends its plot and is logged, not
+        /// counted. When the mode is SinglePdfFile
         /// and more than one frame is given, the pages are merged afterwards and the folder of the
         /// first page is deleted.
         /// </summary>
@@ -1564,7 +1571,7 @@ namespace CadTableExport
 
             Document docCx = document as Document;
 
-            Database docDb = new();
+            Database docDb;
             docDb = docCx.Database;
 
             Enum_Type_PdfOutputMode tempOutputmode = Singleton<Config>.Instance.PdfOutputMode;
@@ -1669,9 +1676,9 @@ namespace CadTableExport
 
 
 
-                            // BeginPlot and EndPlot pair up once per frame. If anything before
-                            // EndPlot throws, the outer catch logs it and that frame's EndPlot is
-                            // skipped.
+                            // BeginPlot and EndPlot pair up once per frame. A failed file
+                            // generation ends the plot and goes on to the outer catch, which logs
+                            // it; that frame is not counted.
                             PublishEngine.BeginPlot(plotProgressDialog, null);
                             try
                             {
@@ -1688,6 +1695,8 @@ namespace CadTableExport
                             }
                             catch
                             {
+                                PublishEngine.EndPlot(null);
+                                throw;
                             }
 
 
@@ -1795,7 +1804,7 @@ namespace CadTableExport
             Document docCx = document as Document;
 
 
-            Database docDb = new();
+            Database docDb;
             docDb = docCx.Database;
 
             Enum_Type_PdfOutputMode tempOutputmode = Singleton<Config>.Instance.PdfOutputMode;
@@ -1919,9 +1928,11 @@ namespace CadTableExport
                             }
                             catch
                             {
+                                // The plot is ended first, so the next frame can begin its own.
                                 // The rethrow hands the failure to the outer catch. That catch
                                 // logs it and continues, so the progress callback for that frame
                                 // never fires and completedCount does not rise.
+                                PublishEngine.EndPlot(null);
                                 throw;
                             }
 
@@ -1963,6 +1974,8 @@ namespace CadTableExport
 
                     }
 
+                    // No end strategy runs on this path, so the engine is released here.
+                    PublishEngine.Dispose();
 
                     // The completion callback fires before the merge, so a listener sees "done"
                     // while the merged PDF is still being written.
@@ -2044,7 +2057,7 @@ namespace CadTableExport
             Document docCx = document as Document;
 
 
-            Database docDb = new();
+            Database docDb;
             docDb = docCx.Database;
 
             Enum_Type_PdfOutputMode tempOutputmode = Singleton<Config>.Instance.PdfOutputMode;
@@ -2270,13 +2283,13 @@ namespace CadTableExport
 
         }
         /// <summary>
-        /// Plots a single frame with no merge and no cancel check. Every exception is logged or
-        /// swallowed, so the caller never sees a failure.
+        /// Plots a single frame with no merge and no cancel check. An exception is logged and
+        /// rethrown, so the caller sees the failure.
         /// </summary>
         public override async Task ExecuteSinglePlotTaskAsync(PlotFrameInfo frameInfo, object document)
         {
             Document docCx = document as Document;
-            Database docDb = new();
+            Database docDb;
             docDb = docCx.Database;
 
             using (docCx.LockDocument())
@@ -2344,6 +2357,8 @@ namespace CadTableExport
                         }
                         catch
                         {
+                            PublishEngine.EndPlot(null);
+                            throw;
                         }
 
                         PublishEngine.EndPlot(null);
@@ -2353,11 +2368,16 @@ namespace CadTableExport
                     catch (System.Exception ex)
                     {
                         Singleton<Logger>.Instance.Error(ex.Message);
+                        throw;
+                    }
+                    finally
+                    {
+                        PublishEngine.Dispose();
                     }
 
                     #endregion
-                    // This is a short yield before the commit. The transaction commits whether or
-                    // not the plot succeeded.
+                    // This is a short yield before the commit. A failed plot rethrows above and
+                    // does not commit.
                     await Task.Delay(10);
                     acTrans.Commit();
                 }
@@ -2704,7 +2724,7 @@ namespace CadTableExport
                                         if (objIds.Count > 0 && AbstractPlotter.InvokeUiThreadAction != null)
                                         {
                                             AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() =>
-                                                db.WblockCloneObjects(objIds, db.CurrentSpaceId, new IdMapping(), DuplicateRecordCloning.Ignore, false));
+                                                tempDb.WblockCloneObjects(objIds, db.CurrentSpaceId, new IdMapping(), DuplicateRecordCloning.Ignore, false));
                                         }
 
                                         // 提交事务
@@ -3119,6 +3139,10 @@ namespace CadTableExport
 
 
                         #region "第三步确认列数和行数"
+
+                        // A file that could not be read added no block, so only the blocks read
+                        // are placed.
+                        totalFileCount = insertedBlockIds.Count;
 
                         //列数--
                         int colCount = (int)Math.Ceiling(Math.Sqrt(totalFileCount));

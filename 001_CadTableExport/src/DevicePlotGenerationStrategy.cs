@@ -6,7 +6,7 @@ using ZwSoft.ZwCAD.PlottingServices;
 
 namespace CadTableExport
 {
-    // 打印到设备 使用task的asnyc和await，可以多线程打印和出图
+    // 打印到设备 使用task的asnyc和await；引擎调用留在调用线程（CAD 打印接口只能在主线程使用）
     internal class DevicePlotGenerationStrategy : IFileGenerationStrategy
     {
         /// <summary>
@@ -34,6 +34,7 @@ namespace CadTableExport
             catch (System.Exception ex)
             {
                 Singleton<Logger>.Instance.Error(ex.Message);
+                throw;
             }
         }
         // 20240914 异步方法，IFileGenerationStrategy 可异步可同步，没有返回值
@@ -45,7 +46,6 @@ namespace CadTableExport
             PlotPageInfo plotPageInfoInv = (PlotPageInfo)plotPageInfo;
             try
             {
-                await Task.Run(() =>
                 {
                     plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, false, "");
                     plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
@@ -56,11 +56,12 @@ namespace CadTableExport
                     plotEngineInv.EndDocument(null);
                     //20240908,20240920 可以使用这种 等待打印任务结束，这样lisp 也可以写
                     plotEngineInv.EndPlot(null);
-                });
+                }
             }
             catch (System.Exception ex)
             {
                 Singleton<Logger>.Instance.Error(ex.Message);
+                throw;
             }
         }
     }

@@ -8,13 +8,13 @@ using ZwSoft.ZwCAD.PlottingServices;
 namespace CadTableExport
 {
     /// <summary>
-    /// 文件生成策略（1.第一种方式，可以等待任务完成 2.使用task asnyc await 使用多线程打印和出图）
+    /// 文件生成策略（1.第一种方式，可以等待任务完成 2.使用task asnyc await，引擎调用留在调用线程）
     /// </summary>
     public class FileOutputGenerationStrategy : IFileGenerationStrategy
     {
         /// <summary>
-        /// Plots one page to a file and blocks until the engine calls finish; errors are logged,
-        /// not rethrown.
+        /// Plots one page to a file and blocks until the engine calls finish; errors are logged
+        /// and rethrown.
         /// </summary>
         public void FileGeneration(object plotEngine, object plotInfo, object plotPageInfo, string deviceName, string filePath)
         {
@@ -42,13 +42,15 @@ namespace CadTableExport
             }
             catch (System.Exception ex)
             {
-                // Only the message is logged, so the caller cannot tell that the file was not
-                // written.
+                // The message is logged and the error rethrown, so the caller knows the file was
+                // not written.
                 Singleton<Logger>.Instance.Error(ex.Message);
+                throw;
             }
         }
         /// <summary>
-        /// Same sequence run on a pool thread; exceptions are caught after the await and logged.
+        /// Same sequence on the calling thread, since the CAD plot engine is main-thread only;
+        /// exceptions are logged and rethrown.
         /// </summary>
         public async Task FileGenerationAsync(object plotEngine, object plotInfo, object plotPageInfo, string deviceName, string filePath)
         {
@@ -62,9 +64,6 @@ namespace CadTableExport
             }
             try
             {
-                // The engine calls run off the calling thread, while the directory check runs
-                // before it.
-                await Task.Run(() =>
                 {
                     plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
                     plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
@@ -73,11 +72,12 @@ namespace CadTableExport
                     // 完成打印
                     plotEngineInv.EndPage(null);
                     plotEngineInv.EndDocument(null);
-                });
+                }
             }
             catch (System.Exception ex)
             {
                 Singleton<Logger>.Instance.Error(ex.Message);
+                throw;
             }
         }
     }

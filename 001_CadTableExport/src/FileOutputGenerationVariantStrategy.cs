@@ -13,7 +13,8 @@ namespace CadTableExport
     public class FileOutputGenerationVariantStrategy : IFileGenerationStrategy
     {
         /// <summary>
-        /// Same file output as the other file strategy: one page, one copy, errors only logged.
+        /// Same file output as the other file strategy: one page, one copy, errors logged and
+        /// rethrown.
         /// </summary>
         public void FileGeneration(object plotEngine, object plotInfo, object plotPageInfo, string deviceName, string filePath)
         {
@@ -41,11 +42,12 @@ namespace CadTableExport
             catch (System.Exception ex)
             {
                 Singleton<Logger>.Instance.Error(ex.Message);
+                throw;
             }
         }
         /// <summary>
-        /// Runs the engine calls on a pool thread; the directory is prepared beforehand on the
-        /// calling thread.
+        /// Runs the engine calls on the calling thread, since the CAD plot engine is main-thread
+        /// only; the directory is prepared beforehand.
         /// </summary>
         public async Task FileGenerationAsync(object plotEngine, object plotInfo, object plotPageInfo, string deviceName, string filePath)
         {
@@ -59,8 +61,7 @@ namespace CadTableExport
             }
             try
             {
-                // Awaiting inside try makes task exceptions reach the catch and the logger.
-                await Task.Run(() =>
+                // Engine exceptions reach the catch, the logger and the caller.
                 {
                     plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
                     plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
@@ -69,11 +70,12 @@ namespace CadTableExport
                     // 完成打印
                     plotEngineInv.EndPage(null);
                     plotEngineInv.EndDocument(null);
-                });
+                }
             }
             catch (System.Exception ex)
             {
                 Singleton<Logger>.Instance.Error(ex.Message);
+                throw;
             }
         }
     }

@@ -142,6 +142,7 @@ namespace CadTableExport
             PlotEngine currentEngine = (PlotEngine)oPlotEngine;
             // The sheet is ended before the plot, and the plot before the dialog is hidden and
             // disposed; this keeps the same nesting as the begin calls in the dialog strategy.
+            // The engine of the run is released with the dialog.
             plotProgress.OnEndSheet();
             // The total file count is written to the position although the range was set to 0 to
             // 100, so any count above 100 lies outside that range.
@@ -149,6 +150,7 @@ namespace CadTableExport
             plotProgress.OnEndPlot();
             plotProgress.IsVisible = false;
             plotProgress.Dispose();
+            currentEngine.Dispose();
         }
     }
     public class LayoutStrategy : IGetLayoutStrategy

@@ -138,6 +138,29 @@ namespace EplotPlugin.Tests
             Assert.All(files, f => Assert.Contains("Zcad_DWF_Eplot.pc5 | Eplot_A3", File.ReadAllText(f)));
         }
 
+        [Theory]
+        [InlineData(OutputFormat.PDF)]
+        [InlineData(OutputFormat.DWF)]
+        public async Task AFrameWhoseFileCannotBeWrittenIsReportedFailedAndTheNextFramesStillPlot(OutputFormat format)
+        {
+            AbstractPlotter plotter = Setup(format);
+            List<PlotFrameInfo> frames = await Frames(plotter);
+            // Several pages one per file go straight into the output folder; the second one is taken by a folder.
+            frames.ForEach(f => f.FileSavePath = Path.Combine(output, Path.GetFileName(f.FileSavePath)));
+            Directory.CreateDirectory(frames[1].FileSavePath);
+            var reports = new List<(int, bool)>();
+            plotter.OnExecuteTaskUpdateAsync = (percent, index, milliseconds, succeeded) =>
+            {
+                reports.Add((index, succeeded));
+                return Task.CompletedTask;
+            };
+
+            await Plot(plotter, frames);
+
+            Assert.Equal(new[] { 1, 3 }, reports.Where(r => r.Item2).Select(r => r.Item1));
+            Assert.True(File.Exists(frames[2].FileSavePath));
+        }
+
         [Fact]
         public async Task SelectionOfOneFramePlotsOnlyThatFrame()
         {

@@ -93,12 +93,15 @@ namespace EplotPlugin.Tests
         }
 
         [Fact]
-        public async Task MergePlacesEachDrawingAsABlockReference1000UnitsApart()
+        public async Task MergePlacesEachReadableDrawingAsABlockReference1000UnitsApart()
         {
+            string bad = Path.Combine(folder, "bad.dwg");
+            File.WriteAllText(bad, "not a drawing");
             var files = new List<MergeFile>
             {
                 new MergeFile { Index = 1, FilePath = SaveDrawing("a", 100) },
-                new MergeFile { Index = 2, FilePath = SaveDrawing("b", -300) }
+                new MergeFile { Index = 2, FilePath = bad },
+                new MergeFile { Index = 3, FilePath = SaveDrawing("b", -300) }
             };
             string output = Path.Combine(folder, "merged.dwg");
             Singleton<ExportTaskShut>.Instance.TaskShut = false;

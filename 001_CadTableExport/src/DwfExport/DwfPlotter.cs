@@ -29,7 +29,7 @@ namespace DwfExport
         {
             int value = 0;
             Document curdoc = doc as Document;
-            Database database = new Database();
+            Database database;
             database = curdoc.Database;
             // The document lock and the transaction span every plotted frame. The layout is read
             // inside this transaction.
@@ -100,10 +100,11 @@ namespace DwfExport
                             }
                             catch
                             {
+                                PublishEngine.EndPlot(null);
+                                throw;
                             }
-                            // An exception inside file generation is caught just above, so that
-                            // frame still counts and still raises OnExportPdfEnd. Only a failure
-                            // before BeginPlot returns, or in EndPlot, skips the count.
+                            // A failure in file generation ends the plot and goes to the outer
+                            // catch, so that frame neither counts nor raises OnExportPdfEnd.
                             value++;
                             OnExportPdfEnd?.Invoke(new PlotPdfProgressData(plotFrame.FileSavePath, plotFrames.Count, i));
                             // Each frame gets its own BeginPlot and EndPlot pair on the same
@@ -134,7 +135,7 @@ namespace DwfExport
         public override async Task ExecutePlotTaskAsync(List<PlotFrameInfo> plotFrames, object doc)
         {
             Document curdoc = doc as Document;
-            Database database = new Database();
+            Database database;
             database = curdoc.Database;
             using (curdoc.LockDocument())
             {
@@ -200,9 +201,11 @@ namespace DwfExport
                             }
                             catch
                             {
+                                PublishEngine.EndPlot(null);
+                                throw;
                             }
-                            // The flag is set even when file generation threw, because that
-                            // exception is caught inside.
+                            // Reached only when file generation succeeded; a failure goes to the
+                            // outer catch with the plot ended.
                             bSucceeded = true;
 
                             OnExportPdfEnd?.Invoke(new PlotPdfProgressData(plotFrame.FileSavePath, plotFrames.Count, i));
@@ -211,8 +214,8 @@ namespace DwfExport
                         catch (System.Exception ex)
                         {
                             Singleton<Logger>.Instance.Error(ex.Message);
-                            // A frame that fails before or after generation skips completedCount
-                            // and the update callback, so nothing is reported for it.
+                            // A frame that fails before, in or after generation skips
+                            // completedCount and the update callback, so nothing is reported for it.
                             continue;
                         }
                         completedCount++;
@@ -226,6 +229,8 @@ namespace DwfExport
                             await OnExecuteTaskUpdateAsync(lowplotProgressRangePos, plotFrame.Index, mseconTime, bSucceeded);
                     }
 
+                    // No end strategy runs on this path, so the engine is released here.
+                    PublishEngine.Dispose();
                     if (OnExecuteTaskCompleteAsync != null)
                         await OnExecuteTaskCompleteAsync();
                     transaction.Commit();
@@ -241,7 +246,7 @@ namespace DwfExport
         {
             int value = 0;
             Document curdoc = doc as Document;
-            Database database = new Database();
+            Database database;
             database = curdoc.Database;
             using (curdoc.LockDocument())
             {
@@ -308,7 +313,8 @@ namespace DwfExport
                             }
                             catch
                             {
-
+                                PublishEngine.EndPlot(null);
+                                throw;
                             }
                             value++;
                             bSucceeded = true;
@@ -344,14 +350,14 @@ namespace DwfExport
         public override async Task ExecuteSinglePlotTaskAsync(PlotFrameInfo plotFrame, object doc)
         {
             Document curdoc = doc as Document;
-            Database database = new Database();
+            Database database;
             database = curdoc.Database;
             using (curdoc.LockDocument())
             {
                 using (Transaction transaction = database.TransactionManager.StartTransaction())
                 {
-                    // A new engine is created for each single export and is used for one BeginPlot
-                    // and EndPlot pair.
+                    // A new engine is created for each single export, used for one BeginPlot and
+                    // EndPlot pair and disposed afterwards.
                     PublishEngine = PlotFactory.CreatePublishEngine();
                     InvokeUiThreadAction?.InvokeOnUIThread(() =>
                     {
@@ -388,19 +394,25 @@ namespace DwfExport
                         }
                         catch
                         {
-
+                            PublishEngine.EndPlot(null);
+                            throw;
                         }
                         PublishEngine.EndPlot(null);
                     }
                     catch (System.Exception ex)
                     {
                         Singleton<Logger>.Instance.Error(ex.Message);
+                        throw;
+                    }
+                    finally
+                    {
+                        PublishEngine.Dispose();
                     }
                     await Task.Delay(10);
 
 
-                    // The commit runs whether or not plotting failed, because the exception is
-                    // logged above and not rethrown.
+                    // The commit runs only after a successful plot; a failure is logged and
+                    // rethrown above.
                     transaction.Commit();
                 }
             }

@@ -26,14 +26,14 @@ namespace DwfExport
         {
         }
         /// <summary>
-        /// Returns how many frames reached the counting step; the loop stops early once the shared
-        /// shut flag is set, so the count can be lower than the list size.
+        /// Returns how many frames were plotted; a frame whose generation failed is not counted,
+        /// and the loop stops early once the shared shut flag is set.
         /// </summary>
         public override int ExecutePlotTask(List<PlotFrameInfo> ListPlotFrame, object CurrentDocument, string Caption = "(1-1)")
         {
             int iPlotDwgCount = 0;
             Document docCurrent = CurrentDocument as ZwSoft.ZwCAD.ApplicationServices.Document;
-            ZwSoft.ZwCAD.DatabaseServices.Database db = new ZwSoft.ZwCAD.DatabaseServices.Database();
+            ZwSoft.ZwCAD.DatabaseServices.Database db;
             db = docCurrent.Database;
             using (DocumentLock documentLock = docCurrent.LockDocument())
             using (ZwSoft.ZwCAD.DatabaseServices.Transaction trans = db.TransactionManager.StartTransaction())
@@ -101,8 +101,8 @@ namespace DwfExport
                         // Each frame gets its own BeginPlot and EndPlot pair on the shared engine.
                         PublishEngine.BeginPlot(plotProgress, null);
 
-                        // Failures while making the PDF are swallowed here, so the frame is still
-                        // counted and still reported as ended.
+                        // A failure while making the PDF ends the plot and goes to the outer catch,
+                        // so the frame is neither counted nor reported as ended.
                         try
                         {
                             using (PlotPageInfo plotPageInfo = new PlotPageInfo())
@@ -122,7 +122,8 @@ namespace DwfExport
                         }
                         catch
                         {
-
+                            PublishEngine.EndPlot(null);
+                            throw;
                         }
 
                         iPlotDwgCount++;
@@ -173,7 +174,7 @@ namespace DwfExport
         public override async Task ExecutePlotTaskAsync(List<PlotFrameInfo> ListPlotFrame, object CurrentDocument)
         {
             Document docCurrent = CurrentDocument as Document;
-            Database db = new Database();
+            Database db;
             db = docCurrent.Database;
             using (DocumentLock documentLock = docCurrent.LockDocument())
             using (ZwSoft.ZwCAD.DatabaseServices.Transaction trans = db.TransactionManager.StartTransaction())
@@ -265,11 +266,11 @@ namespace DwfExport
                         }
                         catch
                         {
-
+                            PublishEngine.EndPlot(null);
+                            throw;
                         }
 
-                        // Set after the inner catch, so it is true even when PDF generation threw;
-                        // it stays false only if setup or validation failed.
+                        // Reached only when setup, validation and PDF generation succeeded.
                         result = true;
 
 
@@ -303,6 +304,8 @@ namespace DwfExport
                     #endregion
 
                 }
+                // No end strategy runs on this path, so the engine is released here.
+                PublishEngine.Dispose();
                 if (OnExecuteTaskCompleteAsync != null)
                 {
                     await OnExecuteTaskCompleteAsync?.Invoke();

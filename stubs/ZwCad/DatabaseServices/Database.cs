@@ -99,7 +99,7 @@ namespace ZwSoft.ZwCAD.DatabaseServices
         public ObjectId VisualStyleDictionaryId { get; private set; }
 
         [JsonProperty]
-        internal ObjectId PlotSettingsDictionaryId { get; private set; }
+        public ObjectId PlotSettingsDictionaryId { get; private set; }
 
         [JsonProperty]
         internal ObjectId LayoutDictionaryId { get; private set; }
@@ -237,6 +237,11 @@ namespace ZwSoft.ZwCAD.DatabaseServices
             var owner = target.Get(id.Handle) as BlockTableRecord;
             foreach (ObjectId source in identifiers)
             {
+                // The objects are cloned out of the database this is called on.
+                if (source.Database != this)
+                {
+                    throw new InvalidOperationException("eWrongDatabase");
+                }
                 ObjectId copy = target.CloneIn(source, mapping);
                 if (owner != null && target.Get(copy.Handle) is Entity && !owner.Ids.Contains(copy))
                 {

@@ -178,6 +178,7 @@ namespace ZwSoft.ZwCAD.PlottingServices
         private string documentName;
         private bool toFile;
         private string fileName;
+        private bool plotting;
 
         internal PlotEngine(bool preview, PreviewEngineFlags flags)
         {
@@ -191,8 +192,14 @@ namespace ZwSoft.ZwCAD.PlottingServices
             public double Width, Height;
         }
 
+        // A plot must be ended before the next one begins.
         public void BeginPlot(PlotProgress progress, object parameters)
         {
+            if (plotting)
+            {
+                throw new InvalidOperationException("eInvalidPlotState");
+            }
+            plotting = true;
         }
 
         public void BeginDocument(PlotInfo plotInfo, string documentName, object parameters, int copies, bool plotToFile, string fileName)
@@ -279,6 +286,7 @@ namespace ZwSoft.ZwCAD.PlottingServices
 
         public void EndPlot(object parameters)
         {
+            plotting = false;
         }
 
         public void Dispose()

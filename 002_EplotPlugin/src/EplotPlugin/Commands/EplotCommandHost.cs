@@ -836,7 +836,7 @@ namespace EplotPlugin.Commands
                     new CommandParameters
                     {
                         BusinessOutPutType = OutputFormat.Default,
-                        PostOpenBehavior = PostOpenBehavior.OpenPdfToConfig
+                        PostOpenBehavior = PostOpenBehavior.AgainPrintInConfig
                     }, BusinessMode.RealPrint, modelessModelfreeSelectData.SelectObjects)
                 );
         }

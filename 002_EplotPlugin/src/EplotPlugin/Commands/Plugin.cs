@@ -748,6 +748,11 @@ namespace EplotPlugin.Commands
         public override void InstallFonts()
         {
             string dir = GetFontPath();
+            // Without a fonts folder among the support paths there is nowhere to install to.
+            if (string.IsNullOrEmpty(dir))
+            {
+                return;
+            }
 
             string mvStyleCarRuleRight = Config.ApplicationPath + "\\Fonts";
 
