@@ -502,10 +502,18 @@ namespace CadTableExport
 
                 PromptResult pr = ed.Drag(jig);
                 // None is accepted as well as OK, so a drag ended without a picked point still
-                // inserts at the positions the jig reports.
+                // inserts at the positions the jig reports. A cancelled drag erases the imported
+                // block definition again.
                 if (pr.Status != PromptStatus.OK &&
                     pr.Status != PromptStatus.None)
+                {
+                    using (Transaction tr = db.TransactionManager.StartTransaction())
+                    {
+                        tr.GetObject(protoBtrId, OpenMode.ForWrite).Erase(true);
+                        tr.Commit();
+                    }
                     return false;
+                }
 
                 var basePoints = jig.EnumeratePositions().ToList();
 

@@ -31,9 +31,10 @@ namespace CadTableExport
                 return 0;
             }
 
-            //if lower, or same height and further left, then return -1
+            //if lower, or same height and further left, or same left point and further right (the longer line first), then return -1
             if (IntervalClassifier.ClassifyWithUnitLength(leftPointA.Y, leftPointB.Y) < 0 ||
-                (IntervalClassifier.ClassifyWithUnitLength(leftPointA.Y, leftPointB.Y) == 0 && IntervalClassifier.ClassifyWithUnitLength(leftPointA.X, leftPointB.X) < 0))
+                (IntervalClassifier.ClassifyWithUnitLength(leftPointA.Y, leftPointB.Y) == 0 && IntervalClassifier.ClassifyWithUnitLength(leftPointA.X, leftPointB.X) < 0) ||
+                (IntervalClassifier.ClassifyWithUnitLength(leftPointA.Y, leftPointB.Y) == 0 && IntervalClassifier.ClassifyWithUnitLength(leftPointA.X, leftPointB.X) == 0 && IntervalClassifier.ClassifyWithUnitLength(rightPointA.X, rightPointB.X) > 0))
             {
                 return -1;
             }

@@ -75,9 +75,9 @@ namespace CadTableExport
 			// still gives a positive table size.
 			double num5 = Math.Max(num3, Math.Abs(num));
 			double num6 = Math.Max(num4, Math.Abs(num2));
-			// The table position is its top-left corner: from the cursor, back by the width along
-			// X and up by the height along Y.
-			Point3d position = currentPoint - xAxis * num5 + yAxis * num6;
+			// The table position is its top-left corner: from the start point, back by the width
+			// along X when dragged left and up by the height along Y when dragged up.
+			Point3d position = basePoint + xAxis * (num < 0.0 ? -num5 : 0.0) + yAxis * (num2 > 0.0 ? num6 : 0.0);
 			table.Position = position;
 			for (int i = 0; i < table.NumColumns; i++)
 			{

@@ -166,12 +166,19 @@ namespace EplotPlugin.Tests
                 frame.AttributeCollection.AppendAttribute(new AttributeReference { Tag = "图名", TextString = name, Position = new Point3d(x + 300, 20, 0) });
                 frame.AttributeCollection.AppendAttribute(new AttributeReference { Tag = "图号", TextString = no, Position = new Point3d(x + 300, 10, 0) });
             }
+            // A frame drawn with lines, after a strip along its left edge, with a title block inside.
+            Drawing.Lines(1000, 0, 150, 297);
+            Drawing.Lines(1000, 0, 420, 297);
+            var title = new BlockReference(new Point3d(1300, 10, 0), Drawing.Block("TB", new DBText { TextString = "图签", Height = 5 }));
+            Drawing.Add(title);
+            title.AttributeCollection.AppendAttribute(new AttributeReference { Tag = "图名", TextString = "立面图", Position = new Point3d(1300, 20, 0) });
+            title.AttributeCollection.AppendAttribute(new AttributeReference { Tag = "图号", TextString = "A-03", Position = new Point3d(1300, 10, 0) });
 
             AbstractPlotter plotter = PlotJobBuilder.SelectPlotter(OutputFormat.Default);
             plotter.ReloadWithPrintCachingPapers();
             var rows = DirectoryTemplateStore.BuildRows(PlotJobBuilder.ToRows(plotter, await plotter.GetPlotFrameFormActiveDocumentAsync()));
 
-            Assert.Equal(new[] { ("1", "A-01", "总平面图"), ("2", "A-02", "详图") },
+            Assert.Equal(new[] { ("1", "A-01", "总平面图"), ("2", "A-02", "详图"), ("3", "A-03", "立面图") },
                 rows.Select(r => (r["Index"], r["FrameNo"], r["FrameName"])).ToArray());
         }
     }

@@ -10,6 +10,7 @@ using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
 using Xunit;
+using ZwSoft.ZwCAD.ApplicationServices;
 using ZwSoft.ZwCAD.DatabaseServices;
 using ZwSoft.ZwCAD.EditorInput;
 using ZwSoft.ZwCAD.Geometry;
@@ -100,6 +101,20 @@ namespace EplotPlugin.Tests
                 Assert.Equal("A1:C1", sheet.GetMergedRegion(0).FormatAsString());
                 Assert.Equal(20 * 256, sheet.GetColumnWidth(2), 0);
             }
+        }
+
+        [Fact]
+        public void TableDraggedUpAndRightFromItsStartPointFillsTheDraggedRectangle()
+        {
+            Drawing.New();
+            var table = new Table();
+            table.SetSize(2, 3);
+            Editor.InputLines = new Queue<string>(new[] { "160,230", "" });
+
+            Application.DocumentManager.MdiActiveDocument.Editor.Drag(new TableResizeJig(table, new Point3d(100, 200, 0), new double[] { 1, 1, 1 }, new double[] { 1, 2 }));
+
+            Assert.Equal(new Point3d(100, 230, 0), table.Position);
+            Assert.Equal((20.0, 10.0, 20.0), (table.Columns[2].Width, table.Rows[0].Height, table.Rows[1].Height));
         }
 
         [Fact]
