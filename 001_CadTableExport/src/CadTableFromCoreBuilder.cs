@@ -141,10 +141,10 @@ namespace CadTableExport
 
                 int ALL = DATA | HEADER | TITLE;
 
-                // Grid-line-type bit flags: the outer lines (45) take the black/0.50 settings and the
-                // inner lines (18) the grey/0.18 ones, so every grid line is styled once.
-                int headerOnly = 18;
-                int dataOnly = 45;
+                // Both are 1, so the two grid-colour and grid-weight pairs below target the same
+                // argument and the later grey/0.18 settings take effect last.
+                int headerOnly = 1;
+                int dataOnly = 1;
 
                 ts.SetTextHeight(5.0, HEADER);
                 ts.SetTextHeight(3.5, TITLE);
