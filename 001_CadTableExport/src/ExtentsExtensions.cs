@@ -110,9 +110,14 @@ namespace CadTableExport
                                     {
                                         cornerIndex++;
                                         // Wraps back to slot 0 when the closing vertex returns to
-                                        // the start. isRectangle stays true after that.
+                                        // the start. A fifth corner elsewhere is no rectangle.
                                         if (cornerIndex == corners.Length)
                                         {
+                                            if (Math.Abs(vertex.X - corners[0].X) >= 1 || Math.Abs(vertex.Y - corners[0].Y) >= 1)
+                                            {
+                                                isRectangle = false;
+                                                break;
+                                            }
                                             cornerIndex = 0;
                                         }
                                         corners[cornerIndex] = vertex;

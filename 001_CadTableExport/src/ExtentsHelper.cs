@@ -140,7 +140,8 @@ namespace CadTableExport
             return Math.Abs(deg - 0) < epsilon
                 || Math.Abs(deg - 90) < epsilon
                 || Math.Abs(deg - 180) < epsilon
-                || Math.Abs(deg - 270) < epsilon;
+                || Math.Abs(deg - 270) < epsilon
+                || Math.Abs(deg - 360) < epsilon;
         }
 
         /// <summary>

@@ -359,9 +359,9 @@ namespace CadTableExport
                 }
                 case Line line:
                 {
-                    if (line.Length < minLength) return;
                     var startPoint = line.StartPoint.TransformBy(transform);
                     var endPoint = line.EndPoint.TransformBy(transform);
+                    if (startPoint.DistanceTo(endPoint) < minLength) return;
 
                     // A line counts as vertical when its ends differ by 1 unit or less in X. The
                     // vertical test runs first, so a short line within 1 unit on both axes is
@@ -387,7 +387,7 @@ namespace CadTableExport
                     // transformed bounding box is kept, not their actual shape.
                     if (entity is Polyline polyline && polyline.NumberOfVertices is >= 4 and <= 6)
                     {
-                        if (polyline.Length >= minLength)
+                        if (polyline.Length * Vector3d.XAxis.TransformBy(transform).Length >= minLength)
                             if (polyline.Bounds != null)
                             {
                                 var bounds = polyline.Bounds.Value;
@@ -440,10 +440,10 @@ namespace CadTableExport
                     var maxPoint = new Point3d(block.GetMaximumPoint().X, block.GetMaximumPoint().Y, 0);
                     extents.Add(new Extents3d(minPoint, maxPoint));
                 }
-
-                AfterExtraction?.Invoke();
             }
 
+            foreach (Line line in horizontalLines) line.Dispose();
+            foreach (Line line in verticalLines) line.Dispose();
             extents.RemoveAll(item => !item.HasValue);
             // Pairwise merge of candidates. Two boxes count as the same frame when each edge
             // differs by less than 10% of the larger box's width (for X) or height (for Y). The
@@ -549,9 +549,11 @@ namespace CadTableExport
                     extents.Add(new Extents3d(minPoint, maxPoint));
                 }
 
-                AfterClusteringAsync?.Invoke();
+                if (AfterClusteringAsync != null) await AfterClusteringAsync.Invoke();
             }
 
+            foreach (Line line in horizontalLines) line.Dispose();
+            foreach (Line line in verticalLines) line.Dispose();
             extents.RemoveAll(item => !item.HasValue);
             // Same merge, nesting and size rules as the synchronous path. Keep the two in step.
             for (var i = 0; i < extents.Count - 1; i++)
