@@ -168,15 +168,15 @@ namespace EplotPlugin.Commands
         /// <summary>
         /// 工作台本地 RPC 回传入口。由 CAD 内部 AutoLisp 调用，将本次指令的最终状态回传给工作台。
         /// </summary>
-        /// <param name="o">传入的结果包</param>
+        /// <param name="arguments">传入的结果包</param>
         /// <returns>被接受时返回 OK，否则返回 IGNORED</returns>
         [LispFunction("EPLOT_TOOLBOX_RESULT")]
-        public static ResultBuffer ToolboxResult(ResultBuffer o)
+        public static ResultBuffer ToolboxResult(ResultBuffer arguments)
         {
             var accepted = false;
             try
             {
-                var args = o?.AsArray();
+                var args = arguments?.AsArray();
                 if (args != null && args.Length >= 2)
                 {
                     // Only the first two arguments are passed on; any extra arguments are ignored.
@@ -196,15 +196,15 @@ namespace EplotPlugin.Commands
         /// <summary>
         /// 工作台操作过程回传入口。由 CAD 内部 AutoLisp 调用，将执行进度回传给工作台。
         /// </summary>
-        /// <param name="o">传入的进度结果包</param>
+        /// <param name="arguments">传入的进度结果包</param>
         /// <returns>被接受时返回 OK，否则返回 IGNORED</returns>
         [LispFunction("EPLOT_TOOLBOX_PROGRESS")]
-        public static ResultBuffer ToolboxProgress(ResultBuffer o)
+        public static ResultBuffer ToolboxProgress(ResultBuffer arguments)
         {
             var accepted = false;
             try
             {
-                var args = o?.AsArray();
+                var args = arguments?.AsArray();
                 if (args != null && args.Length >= 2)
                 {
                     accepted = ToolboxLispResultBridge.TryProgress(args[0].Value?.ToString(), args[1].Value?.ToString());
@@ -223,12 +223,12 @@ namespace EplotPlugin.Commands
         /// 目的：在 LISP 环境里不传布尔值/字典，只用 4 个字符串做参数
         /// </summary>
         [LispFunction("EPLOT_RUNTIME_REPORT")]
-        public static ResultBuffer RuntimeReport(ResultBuffer o)
+        public static ResultBuffer RuntimeReport(ResultBuffer arguments)
         {
             var ok = false;
             try
             {
-                var args = o?.AsArray();
+                var args = arguments?.AsArray();
                 // 入参4个且均为字符串，这里进行匹配要求
                 if (args != null && args.Length == 4 && Array.TrueForAll(args, t => t.TypeCode == (int)LispDataType.Text))
                 {
@@ -252,12 +252,12 @@ namespace EplotPlugin.Commands
         /// (command "EPLOT_TOOLBOX_TRACE" jobId "explode_clean_rects")
         /// </summary>
         [LispFunction("EPLOT_TOOLBOX_TRACE")]
-        public static ResultBuffer ToolboxTrace(ResultBuffer o)
+        public static ResultBuffer ToolboxTrace(ResultBuffer arguments)
         {
             var accepted = false;
             try
             {
-                var args = o?.AsArray();
+                var args = arguments?.AsArray();
                 if (args != null && args.Length >= 2)
                 {
                     var jobId = args[0].Value?.ToString();
@@ -348,10 +348,10 @@ namespace EplotPlugin.Commands
 
             base.Initialize();
             
-            var ta = new ToolboxLispBridge();
+            var lispBridge = new ToolboxLispBridge();
             // Uses the AutoLispSavePath value from the shared Config instance as the folder to
             // verify.
-            ta.VerifyTrustedFolder(Singleton<Config>.Instance.AutoLispSavePath);
+            lispBridge.VerifyTrustedFolder(Singleton<Config>.Instance.AutoLispSavePath);
             
             Singleton<Logger>.Instance.Debug("成功加载插件");
             // Paired with the unsubscribe in Terminate, so the handler is not left attached to the
@@ -484,8 +484,7 @@ namespace EplotPlugin.Commands
                     var dialogResult = updateWindow.ShowDialog();
                     // A closed or cancelled dialog returns null or false, and neither starts the
                     // update.
-                    bool dialogBool = dialogResult ?? false;
-                    if (dialogBool)
+                    if (dialogResult ?? false)
                     {
                         eplotApplicationUpdater.DoUpdate();
                     }
@@ -526,7 +525,6 @@ namespace EplotPlugin.Commands
             // for them is replaced on every load.
             Singleton<Config>.Instance.CadType = "Zwcad";
             Singleton<Config>.Instance.CadVersion = GetCadVersion();
-            string cadProductVersion = System.Windows.Forms.Application.ProductVersion;
             
             string[] patterns = Singleton<Config>.Instance.RoamingCadPatterns.ToArray();
             //如果配置为空，则使用默认的
@@ -541,40 +539,40 @@ namespace EplotPlugin.Commands
                 };
             }
             
-            string targePath1 = Application.GetSystemVariable("ZWCADPREFIX") as string;
-            string vaPath = FindPathForSupport(targePath1,patterns);
+            string supportPaths = Application.GetSystemVariable("ZWCADPREFIX") as string;
+            string plottersPath = FindPathForSupport(supportPaths,patterns);
             // When no support path matches, neither target path is assigned, so Pc3TargetPath and
             // PmpTargetPath keep whatever the JSON file held.
-            if (!string.IsNullOrEmpty(vaPath) )
+            if (!string.IsNullOrEmpty(plottersPath) )
             {
                 // 追加 "Plotters/" 以确保是一个目录，而不是文件名的一部分
-                vaPath += "Plotters\\";
+                plottersPath += "Plotters\\";
             }
 
 
             // 我们将只使用找到的路径
-            if (!string.IsNullOrEmpty(vaPath))
+            if (!string.IsNullOrEmpty(plottersPath))
             {
-                Singleton<Config>.Instance.Pc3TargetPath = PathConvertor.EnsureTrailingBackslash(vaPath);
+                Singleton<Config>.Instance.Pc3TargetPath = PathConvertor.EnsureTrailingBackslash(plottersPath);
             }
             // Same lookup as above, so it yields the same base folder. The PMP folder sits under
             // Plotters, as "<base>Plotters\PMP Files\".
-            string vaPxxx = FindPathForSupport(targePath1,patterns);
+            string pmpFilesPath = FindPathForSupport(supportPaths,patterns);
               
-            if (!string.IsNullOrEmpty(vaPxxx) )
+            if (!string.IsNullOrEmpty(pmpFilesPath) )
             {
                 // 追加 "Plotters/" 以确保是一个目录，而不是文件名的一部分
-                vaPxxx += "Plotters\\PMP Files\\";
+                pmpFilesPath += "Plotters\\PMP Files\\";
             }
 
             // 我们将只使用找到的路径
-            if (!string.IsNullOrEmpty(vaPxxx))
+            if (!string.IsNullOrEmpty(pmpFilesPath))
             {
-                Singleton<Config>.Instance.PmpTargetPath = PathConvertor.EnsureTrailingBackslash(vaPxxx);
+                Singleton<Config>.Instance.PmpTargetPath = PathConvertor.EnsureTrailingBackslash(pmpFilesPath);
                 // 检查路径是否存在，并在需要时创建它
-                if (!Directory.Exists(vaPxxx))
+                if (!Directory.Exists(pmpFilesPath))
                 {
-                    Directory.CreateDirectory(vaPxxx);
+                    Directory.CreateDirectory(pmpFilesPath);
                 }
             }
 
@@ -754,38 +752,38 @@ namespace EplotPlugin.Commands
                 return;
             }
 
-            string mvStyleCarRuleRight = Config.ApplicationPath + "\\Fonts";
+            string fontsSourcePath = Config.ApplicationPath + "\\Fonts";
 
-            if (Directory.Exists(mvStyleCarRuleRight))
+            if (Directory.Exists(fontsSourcePath))
             {
-                DirectoryInfo d = new DirectoryInfo(mvStyleCarRuleRight);
-                foreach (var mF in d.GetFiles())
+                DirectoryInfo fontsSource = new DirectoryInfo(fontsSourcePath);
+                foreach (var fontFile in fontsSource.GetFiles())
                 {
                     // Fonts that are already present are left alone, even though the copy below
                     // allows overwrite. Only missing files are copied and reported.
-                    if (File.Exists(dir + "\\" + mF.Name))
+                    if (File.Exists(dir + "\\" + fontFile.Name))
                     {
                         continue;
                     }
 
-                    File.Copy(mF.FullName, dir + "\\" + mF.Name, true);
+                    File.Copy(fontFile.FullName, dir + "\\" + fontFile.Name, true);
                     Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage(
-                        "正在安装字体文件" + mF.Name + "\n");
+                        "正在安装字体文件" + fontFile.Name + "\n");
                 }
             }
         }
         
         private string GetFontPath()
         {
-            string just =Application.GetSystemVariable("ACADPREFIX").ToString();
-            string[] paths = just.Split(';');
-            foreach (var t in paths)
+            string supportPaths =Application.GetSystemVariable("ACADPREFIX").ToString();
+            string[] paths = supportPaths.Split(';');
+            foreach (var path in paths)
             {
                 // The match is case-insensitive, and the first support entry ending in "fonts" is
                 // used.
-                if (t.ToLower().EndsWith("fonts"))
+                if (path.ToLower().EndsWith("fonts"))
                 {
-                    return t;
+                    return path;
                 }
             }
             return string.Empty;
