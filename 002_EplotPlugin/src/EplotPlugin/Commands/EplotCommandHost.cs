@@ -31,11 +31,9 @@ using ZwSoft.ZwCAD.EditorInput;
 
 using EplotPlugin_Cad_Core.Interface;
 using MessageBox = DevExpress.Xpf.Core.DXMessageBox;
-using DataClassEnumTypePlotterName = EplotPlugin_Cad_Core.DataClass.Enum_Type_PlotterName;
 using DataClassEnumTypeFeatureKey = EplotPlugin_Cad_Core.DataClass.Enum_Type_FeatureKey;
 using PrintEntrySource = EplotPlugin_Cad_Core.DataClass.PrintEntrySource;
 using ZwTypedValue = ZwSoft.ZwCAD.DatabaseServices.TypedValue;
-using ZwRuntime = ZwSoft.ZwCAD.Runtime;
 using ZwApplication = ZwSoft.ZwCAD.ApplicationServices.Application;
 using ZwPaletteSet = ZwSoft.ZwCAD.Windows.PaletteSet;
 using ZwPaletteSetStyles = ZwSoft.ZwCAD.Windows.PaletteSetStyles;
@@ -194,7 +192,7 @@ namespace EplotPlugin.Commands
                 string outPath = sfd.FileName;
                 try
                 {
-                    var result = ExcelTableExporter.Export(
+                    ExcelTableExporter.Export(
                         tableModel,
                         outPath
                     );
@@ -407,10 +405,10 @@ namespace EplotPlugin.Commands
             };
 
             //框选数据集合
-            SelectObjectIdsData modelessModelfreeSelectData = abstractPlotter.GetSelectObjectIdsFromSelections(tvs, "", false);
+            SelectObjectIdsData selection = abstractPlotter.GetSelectObjectIdsFromSelections(tvs, "", false);
 
             // A null result or a cancelled pick ends the command without opening any window.
-            if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
+            if (selection == null || selection.IsCancel)
                 return;
 
             Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
@@ -422,7 +420,7 @@ namespace EplotPlugin.Commands
                     {
                         BusinessOutPutType = OutputFormat.Default,
                         PostOpenBehavior = PostOpenBehavior.OpenPdfToConfig
-                    }, BusinessMode.JustPrint, modelessModelfreeSelectData.SelectObjects)
+                    }, BusinessMode.JustPrint, selection.SelectObjects)
                 );
         }
 
@@ -633,12 +631,12 @@ namespace EplotPlugin.Commands
             int screenWidth = workingArea.Width;
             int screenHeight = workingArea.Height;
             System.Drawing.Size defaultFloating = new System.Drawing.Size(400, 805);
-            System.Drawing.Size sixHundredByTen = new System.Drawing.Size(600, 1000);
+            System.Drawing.Size largeFloating = new System.Drawing.Size(600, 1000);
             // The small size is used only when both the width and the height are within 1920x1080.
             // Any larger dimension switches to the large size.
             System.Drawing.Size target = (screenWidth <= 1920 && screenHeight <= 1080)
                 ? defaultFloating
-                : sixHundredByTen;
+                : largeFloating;
             int maxWidth = Math.Max(300, screenWidth - 40);
             int maxHeight = Math.Max(300, screenHeight - 40);
             int finalWidth = Math.Min(target.Width, maxWidth);
@@ -747,9 +745,9 @@ namespace EplotPlugin.Commands
         /// </summary>
         public override void EplotAICommand_PrintSelectionPdf()
         {
-            SelectObjectIdsData modelessModelfreeSelectData = ZwSelectEntityCadPrintingWindow();
+            SelectObjectIdsData selection = ZwSelectEntityCadPrintingWindow();
 
-            if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
+            if (selection == null || selection.IsCancel)
                 return;
 
             Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
@@ -761,7 +759,7 @@ namespace EplotPlugin.Commands
                     {
                         BusinessOutPutType = OutputFormat.PDF,
                         PostOpenBehavior = PostOpenBehavior.AgainPrintInConfig
-                    }, BusinessMode.JustPrint, modelessModelfreeSelectData.SelectObjects)
+                    }, BusinessMode.JustPrint, selection.SelectObjects)
                 );
         }
         /// <summary>
@@ -769,9 +767,9 @@ namespace EplotPlugin.Commands
         /// </summary>
         public override void EplotAICommand_PrintSelectionDwf()
         {
-            SelectObjectIdsData modelessModelfreeSelectData = ZwSelectEntityCadPrintingWindow();
+            SelectObjectIdsData selection = ZwSelectEntityCadPrintingWindow();
 
-            if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
+            if (selection == null || selection.IsCancel)
                 return;
 
             Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
@@ -783,7 +781,7 @@ namespace EplotPlugin.Commands
                     {
                         BusinessOutPutType = OutputFormat.DWF,
                         PostOpenBehavior = PostOpenBehavior.AgainPrintInConfig
-                    }, BusinessMode.JustPrint, modelessModelfreeSelectData.SelectObjects)
+                    }, BusinessMode.JustPrint, selection.SelectObjects)
                 );
         }
 
@@ -823,9 +821,9 @@ namespace EplotPlugin.Commands
         /// </summary>
         public override void EplotAICommand_PrintSelectionReal()
         {
-            SelectObjectIdsData modelessModelfreeSelectData = ZwSelectEntityCadPrintingWindow();
+            SelectObjectIdsData selection = ZwSelectEntityCadPrintingWindow();
 
-            if (modelessModelfreeSelectData == null || modelessModelfreeSelectData.IsCancel)
+            if (selection == null || selection.IsCancel)
                 return;
 
             Singleton<EplotPlugin_Cad_Core.Common.Logger>.Instance.Debug("触发框选打印");
@@ -837,7 +835,7 @@ namespace EplotPlugin.Commands
                     {
                         BusinessOutPutType = OutputFormat.Default,
                         PostOpenBehavior = PostOpenBehavior.AgainPrintInConfig
-                    }, BusinessMode.RealPrint, modelessModelfreeSelectData.SelectObjects)
+                    }, BusinessMode.RealPrint, selection.SelectObjects)
                 );
         }
         /// <summary>
