@@ -12,17 +12,17 @@ namespace EplotPlugin.Commands
         {
         }
 
-        public IDisposable UseContext(object c, object d)
+        public IDisposable UseContext(object editorObject, object windowObject)
         {
-            var editor = c as Editor;
-            var window = d as Window;
+            var editor = editorObject as Editor;
+            var window = windowObject as Window;
             _context.Value = new Tuple<Editor, Window>(editor, window);
-            return new UiInteractionService.ContextScope();
+            return new ContextScope();
         }
 
         public IUiInteractionToken BeginInteraction()
         {
-            var context = UiInteractionService._context.Value;
+            var context = _context.Value;
             // Fails when no scope is active on this thread, or when either argument to UseContext
             // was not an Editor and a Window, since the casts there yield null.
             if (context == null || context.Item1 == null || context.Item2 == null)
