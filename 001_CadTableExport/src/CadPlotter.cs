@@ -277,9 +277,7 @@ namespace CadTableExport
         /// </summary>
         public override string GetDevicePaperMediaNames(PlotFrame plotFrame)
         {
-            PaperFrame bestPaper = FindBestMatchPaper(plotFrame);
-
-            return bestPaper.Id;
+            return FindBestMatchPaper(plotFrame).Id;
         }
 
         /// <summary>
@@ -336,28 +334,28 @@ namespace CadTableExport
 
 
 
-                Dictionary<string, PaperFrame> tempDic = new Dictionary<string, PaperFrame>();
-                foreach (string tempidStr in canonicalMediaNames)
+                Dictionary<string, PaperFrame> paperFrames = new Dictionary<string, PaperFrame>();
+                foreach (string canonicalName in canonicalMediaNames)
                 {
 
-                    if (!tempDic.ContainsKey(tempidStr))
+                    if (!paperFrames.ContainsKey(canonicalName))
                     {
-                        string localdesStr = psv.GetLocaleMediaName(ps, tempidStr);
-                        if (localdesStr.Contains("Eplot_"))
+                        string localeName = psv.GetLocaleMediaName(ps, canonicalName);
+                        if (localeName.Contains("Eplot_"))
                         {
                             // The pattern expects decimals on both sides, such as "420.00 x 297.00
                             // 毫米". Names with whole numbers are skipped.
-                            Match tempmatch = Regex.Match(localdesStr, @"(\d+\.\d+) x (\d+\.\d+) (毫米)");
-                            if (tempmatch.Success)
+                            Match sizeMatch = Regex.Match(localeName, @"(\d+\.\d+) x (\d+\.\d+) (毫米)");
+                            if (sizeMatch.Success)
                             {
 
-                                double tempWidth = double.Parse(tempmatch.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+                                double tempWidth = double.Parse(sizeMatch.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 
-                                double tempHeight = double.Parse(tempmatch.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+                                double tempHeight = double.Parse(sizeMatch.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
                                 Padding tempPadding = new Padding();//ZwCAD的图纸并无padding概念
-                                PaperFrame tempFrame = new PaperFrame(tempWidth, tempHeight, tempPadding, tempidStr, localdesStr);
+                                PaperFrame tempFrame = new PaperFrame(tempWidth, tempHeight, tempPadding, canonicalName, localeName);
 
-                                tempDic.Add(tempidStr, tempFrame);
+                                paperFrames.Add(canonicalName, tempFrame);
                             }
                         }
                     }
@@ -365,7 +363,7 @@ namespace CadTableExport
 
                 #endregion
 
-                return tempDic;
+                return paperFrames;
 
             }
         }
@@ -388,13 +386,13 @@ namespace CadTableExport
             var result = frameExtractor.ExtractPlotFrames(null);
 
             // The frame events are cleared after every extraction, so each call must resubscribe.
-            CleanUpAnaylyse();
+            CleanUpAnalyse();
 
             // Distinct depends on PlotFrame's equality to drop repeated frames.
             return result.Distinct().ToList();
         }
 
-        private void CleanUpAnaylyse()
+        private void CleanUpAnalyse()
         {
             // 清理事件订阅
             OnGetPlotFrameStart = null;
@@ -440,11 +438,10 @@ namespace CadTableExport
                 using (Transaction transaction = database.TransactionManager.StartTransaction())
                 {
                     LayoutManager layoutManager = LayoutManager.Current;
-                    Layout lo = transaction.GetObject(layoutManager.GetLayoutId(layoutManager.CurrentLayout), OpenMode.ForRead) as Layout;
+                    transaction.GetObject(layoutManager.GetLayoutId(layoutManager.CurrentLayout), OpenMode.ForRead);
 
 
                     //开启图纸配置管理
-                    PlotSettingsValidator psv = PlotSettingsValidator.Current;
 
                     return GetPlotFrameFormDwg(document);
                 }
@@ -643,7 +640,7 @@ namespace CadTableExport
 
             var result = frameExtractor.ExtractPlotFrames((List<ObjectId>)objectIds);
 
-            CleanUpAnaylyse();
+            CleanUpAnalyse();
             return result.Distinct().ToList();
         }
 
@@ -745,7 +742,7 @@ namespace CadTableExport
 
             Editor acEd = acDoc.Editor;
 
-            List<KeyValuePair<Core_Point2d, string>> tempDicSorted = new List<KeyValuePair<Core_Point2d, string>>();
+            List<KeyValuePair<Core_Point2d, string>> positionedTexts = new List<KeyValuePair<Core_Point2d, string>>();
 
             using (Transaction acTrans = acDoc.Database.TransactionManager.StartTransaction())
             {
@@ -764,12 +761,12 @@ namespace CadTableExport
                         if (tempEntity is DBText)
                         {
                             DBText dBText = (DBText)tempEntity;
-                            tempDicSorted.Add(new KeyValuePair<Core_Point2d, string>(tempData.WorldPosition, dBText.TextString));
+                            positionedTexts.Add(new KeyValuePair<Core_Point2d, string>(tempData.WorldPosition, dBText.TextString));
                         }
                         else if (tempEntity is MText)
                         {
                             MText mText = (MText)tempEntity;
-                            tempDicSorted.Add(new KeyValuePair<Core_Point2d, string>(tempData.WorldPosition, mText.Text));
+                            positionedTexts.Add(new KeyValuePair<Core_Point2d, string>(tempData.WorldPosition, mText.Text));
                         }
                     }
 
@@ -784,42 +781,42 @@ namespace CadTableExport
 
             if (sortByXFirst)
             {
-                tempDicSorted = tempDicSorted
+                positionedTexts = positionedTexts
                 .OrderByDescending(kvp => kvp.Key.X)
                 .ThenByDescending(kvp => kvp.Key.Y)
                 .ToList();
             }
             else
             {
-                tempDicSorted = tempDicSorted
+                positionedTexts = positionedTexts
                 .OrderByDescending(kvp => kvp.Key.Y)
                 .ThenBy(kvp => kvp.Key.X)
                 .ToList();
             }
 
 
-            string inputString = string.Empty;
+            string joinedText = string.Empty;
 
-            List<string> Contents = new List<string>();
+            List<string> texts = new List<string>();
             // 输出排序后的结果
-            foreach (KeyValuePair<Core_Point2d, string> kvp in tempDicSorted)
+            foreach (KeyValuePair<Core_Point2d, string> kvp in positionedTexts)
             {
                 if (!kvp.Value.Trim().Contains("图纸名称"))
                 {
-                    Contents.Add(kvp.Value.Trim());
+                    texts.Add(kvp.Value.Trim());
                 }
 
 
             }
 
-            Contents = Contents.Distinct().ToList();
-            foreach (string item in Contents)
+            texts = texts.Distinct().ToList();
+            foreach (string item in texts)
             {
-                inputString += item;
+                joinedText += item;
             }
 
 
-            return inputString;
+            return joinedText;
         }
 
         /// <summary>
@@ -848,7 +845,7 @@ namespace CadTableExport
             Editor acEd = acDoc.Editor;
 
 
-            List<TextWorldPositionData> tempList = new List<TextWorldPositionData>();
+            List<TextWorldPositionData> textDataList = new List<TextWorldPositionData>();
 
             #region["选择框内的文本和图块"]
 
@@ -887,16 +884,13 @@ namespace CadTableExport
                         if (entity is DBText)
                         {
                             DBText dbtext = entity as DBText;
-                            TextWorldPositionData tempData = new TextWorldPositionData(entity, new Core_Point2d(dbtext.Position.X, dbtext.Position.Y));
-                            tempList.Add(tempData);
+                            textDataList.Add(new TextWorldPositionData(entity, new Core_Point2d(dbtext.Position.X, dbtext.Position.Y)));
                         }
                         else if (entity is MText)
                         {
                             MText mText = entity as MText;
 
-                            TextWorldPositionData tempData = new TextWorldPositionData(entity, new Core_Point2d(mText.Location.X, mText.Location.Y));
-
-                            tempList.Add(tempData);
+                            textDataList.Add(new TextWorldPositionData(entity, new Core_Point2d(mText.Location.X, mText.Location.Y)));
                         }
 
 
@@ -948,9 +942,7 @@ namespace CadTableExport
                                     // outside the frame.
                                     if (bottomLeft.X <= attRef.Position.X && attRef.Position.X <= topRight.X && bottomLeft.Y <= attRef.Position.Y && attRef.Position.Y <= topRight.Y)
                                     {
-                                        TextWorldPositionData tempData = new TextWorldPositionData(attRef, new Core_Point2d(attRef.Position.X, attRef.Position.Y));
-
-                                        tempList.Add(tempData);
+                                        textDataList.Add(new TextWorldPositionData(attRef, new Core_Point2d(attRef.Position.X, attRef.Position.Y)));
 
                                     }
 
@@ -1008,9 +1000,7 @@ namespace CadTableExport
 
                                     if (bottomLeft.X <= position.X && position.X <= topRight.X && bottomLeft.Y <= position.Y && position.Y <= topRight.Y)
                                     {
-                                        TextWorldPositionData tempData = new TextWorldPositionData(dbtext, new Core_Point2d(position.X, position.Y));
-
-                                        tempList.Add(tempData);
+                                        textDataList.Add(new TextWorldPositionData(dbtext, new Core_Point2d(position.X, position.Y)));
 
                                     }
                                 }
@@ -1024,9 +1014,7 @@ namespace CadTableExport
 
                                     if (bottomLeft.X <= position.X && position.X <= topRight.X && bottomLeft.Y <= position.Y && position.Y <= topRight.Y)
                                     {
-                                        TextWorldPositionData tempData = new TextWorldPositionData(mText, new Core_Point2d(position.X, position.Y));
-
-                                        tempList.Add(tempData);
+                                        textDataList.Add(new TextWorldPositionData(mText, new Core_Point2d(position.X, position.Y)));
 
                                     }
 
@@ -1053,17 +1041,17 @@ namespace CadTableExport
 
                 SelectionSet selectionSet = selectionResult.Value;
 
-                ObjectId[] arrobj = selectionSet.GetObjectIds();
+                ObjectId[] objectIds = selectionSet.GetObjectIds();
 
 
                 // 批量处理对象
                 using (Transaction acTrans = acDoc.Database.TransactionManager.StartTransaction())
                 {
-                    for (int i = 0; i < arrobj.Length; i++)
+                    for (int i = 0; i < objectIds.Length; i++)
                     {
-                        ObjectId objId = arrobj[i];
+                        ObjectId objId = objectIds[i];
                         // Entities already taken in as text are not exploded again.
-                        if (tempList.Any(existing => ((Entity)existing.TextObj).ObjectId == objId))
+                        if (textDataList.Any(existing => ((Entity)existing.TextObj).ObjectId == objId))
                         {
                             continue;
                         }
@@ -1080,14 +1068,12 @@ namespace CadTableExport
                                 if (obj is DBText)
                                 {
                                     DBText dbtext = obj as DBText;
-                                    TextWorldPositionData tempData = new TextWorldPositionData(dbtext, new Core_Point2d(dbtext.Position.X, dbtext.Position.Y));
-                                    tempList.Add(tempData);
+                                    textDataList.Add(new TextWorldPositionData(dbtext, new Core_Point2d(dbtext.Position.X, dbtext.Position.Y)));
                                 }
                                 else if (obj is MText)
                                 {
                                     MText mText = obj as MText;
-                                    TextWorldPositionData tempData = new TextWorldPositionData(mText, new Core_Point2d(mText.Location.X, mText.Location.Y));
-                                    tempList.Add(tempData);
+                                    textDataList.Add(new TextWorldPositionData(mText, new Core_Point2d(mText.Location.X, mText.Location.Y)));
                                 }
                             }
                         }
@@ -1099,18 +1085,18 @@ namespace CadTableExport
             }
             #endregion
 
-            return tempList;
+            return textDataList;
         }
 
         public override List<string> GetPlotStyleSheetList()
         {
-            StringCollection plotter = PlotSettingsValidator.Current.GetPlotStyleSheetList();
-            List<string> plotterList = new();
-            foreach (string item in plotter)
+            StringCollection styleSheets = PlotSettingsValidator.Current.GetPlotStyleSheetList();
+            List<string> styleSheetNames = new();
+            foreach (string item in styleSheets)
             {
-                plotterList.Add(item);
+                styleSheetNames.Add(item);
             }
-            return plotterList;
+            return styleSheetNames;
         }
         /// <summary>
         /// Lets the user window-select exactly one standard frame and reads its name and number. A
@@ -1159,9 +1145,9 @@ namespace CadTableExport
 
             using (Transaction tr = document.Database.TransactionManager.StartTransaction())
             {
-                string str = LayoutManager.Current.CurrentLayout;
+                string currentLayoutName = LayoutManager.Current.CurrentLayout;
 
-                ObjectId objId = new();
+                ObjectId currentLayoutId = new();
                 ObjectId blkrecId = database.BlockTableId;
 
                 BlockTable blkTab = blkrecId.GetObject(OpenMode.ForRead) as BlockTable;
@@ -1178,10 +1164,10 @@ namespace CadTableExport
 
                         Layout lo = (Layout)blkrecId.GetObject(OpenMode.ForRead);
 
-                        if (lo.LayoutName.CompareTo(str) == 0)
+                        if (lo.LayoutName.CompareTo(currentLayoutName) == 0)
                         {
 
-                            objId = blk.LayoutId;
+                            currentLayoutId = blk.LayoutId;
 
                             break;
 
@@ -1191,7 +1177,7 @@ namespace CadTableExport
 
                 }
 
-                blkrecId = (objId.GetObject(OpenMode.ForRead) as Layout).BlockTableRecordId;
+                blkrecId = (currentLayoutId.GetObject(OpenMode.ForRead) as Layout).BlockTableRecordId;
 
 
                 result = (blkrecId.GetObject(OpenMode.ForRead) as BlockTableRecord).Name;//返回的就是当前块及当前块定义对象
@@ -1201,7 +1187,7 @@ namespace CadTableExport
         }
         public override List<string> GetAllLayoutNames()
         {
-            List<string> stringCollection = new List<string>();
+            List<string> layoutNames = new List<string>();
 
             Database acCurDb;
             acCurDb = Application.DocumentManager.MdiActiveDocument.Database;
@@ -1239,8 +1225,7 @@ namespace CadTableExport
                                     if (layoutRecord != null)
                                     {
 
-                                        string strLayout = acLay.LayoutName;
-                                        stringCollection.Add(strLayout);
+                                        layoutNames.Add(acLay.LayoutName);
                                     }
 
 
@@ -1254,7 +1239,7 @@ namespace CadTableExport
                 acTrans.Commit();
             }
 
-            return stringCollection;
+            return layoutNames;
         }
 
 
@@ -1292,9 +1277,7 @@ namespace CadTableExport
 
         public override string GetCurrentLayoutName()
         {
-            LayoutManager lm = LayoutManager.Current;
-
-            return lm.CurrentLayout;
+            return LayoutManager.Current.CurrentLayout;
         }
 
         public override string GetOutPutFileExtension()
@@ -1311,14 +1294,12 @@ namespace CadTableExport
         {
             Database acCurDb = Application.DocumentManager.MdiActiveDocument.Database;
 
-            List<string> tempList = new();
+            List<string> plotterNames = new();
 
             using (Transaction tr = acCurDb.TransactionManager.StartTransaction())
             {
                 LayoutManager layoutManager = LayoutManager.Current;
-                Layout? lo =
-                    tr.GetObject(layoutManager.GetLayoutId(layoutManager.CurrentLayout),
-                    OpenMode.ForRead) as Layout;
+                tr.GetObject(layoutManager.GetLayoutId(layoutManager.CurrentLayout), OpenMode.ForRead);
 
                 foreach (string value in PlotSettingsValidator.Current.GetPlotDeviceList())
                 {
@@ -1328,12 +1309,12 @@ namespace CadTableExport
                         {
                             if (includePc5 == true)
                             {
-                                tempList.Add(value);
+                                plotterNames.Add(value);
                             }
                         }
                         else
                         {
-                            tempList.Add(value);
+                            plotterNames.Add(value);
                         }
 
 
@@ -1343,7 +1324,7 @@ namespace CadTableExport
                 tr.Commit();
             }
 
-            return tempList;
+            return plotterNames;
         }
 
         // 获取指定名称绘图仪的图纸列表
@@ -1355,16 +1336,16 @@ namespace CadTableExport
             {
                 return null;
             }
-            Document docCx = Application.DocumentManager.MdiActiveDocument;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
 
-            Database acCurDb = docCx.Database;
+            Database acCurDb = doc.Database;
 
             PlotSettingsValidator pv = PlotSettingsValidator.Current;
 
             PlotSettings ps = null;
 
 
-            using (docCx.LockDocument())
+            using (doc.LockDocument())
             {
 
                 using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
@@ -1420,11 +1401,10 @@ namespace CadTableExport
         {
             Document document = Application.DocumentManager.MdiActiveDocument;
             Database database = document.Database;
-            Editor editor = document.Editor;
 
 
 
-            List<string> tempList = new();
+            List<string> layerNames = new();
 
             using (Transaction transaction = database.TransactionManager.StartTransaction())
             {
@@ -1436,15 +1416,13 @@ namespace CadTableExport
                 {
                     LayerTableRecord acLyrTblRec = transaction.GetObject(acObjId, OpenMode.ForRead) as LayerTableRecord;
 
-                    string LayerName = acLyrTblRec.Name;
-
-                    tempList.Add(LayerName);
+                    layerNames.Add(acLyrTblRec.Name);
                 }
 
                 transaction.Commit();
             }
 
-            return tempList;
+            return layerNames;
         }
 
         /// <summary>
@@ -1455,9 +1433,9 @@ namespace CadTableExport
         {
 
 
-            Document ssdoc = Application.DocumentManager.MdiActiveDocument;
-            Database ssdb = ssdoc.Database;
-            Editor ssed = ssdoc.Editor;
+            Document document = Application.DocumentManager.MdiActiveDocument;
+            Database database = document.Database;
+            Editor editor = document.Editor;
 
 
             Dictionary<string, string> attributes = new Dictionary<string, string>();
@@ -1474,7 +1452,7 @@ namespace CadTableExport
                 0);
 
             // 按实体类型选择（图块参照）
-            PromptSelectionResult selRes = ssed.SelectCrossingWindow(
+            PromptSelectionResult selRes = editor.SelectCrossingWindow(
                  bottomLeft, topRight,
                 new SelectionFilter(new[]
                 {
@@ -1485,7 +1463,7 @@ namespace CadTableExport
             if (selRes.Status != PromptStatus.OK)
                 return attributes;
 
-            using (Transaction transaction = ssdb.TransactionManager.StartTransaction())
+            using (Transaction transaction = database.TransactionManager.StartTransaction())
             {
                 foreach (SelectedObject selObj in selRes.Value)
                 {
@@ -1532,8 +1510,7 @@ namespace CadTableExport
 
                     _ = PlotSettingsValidator.Current;
 
-                    List<PlotFrame> result = await GetPlotFrameFormDwgAsync(doc);
-                    return result;
+                    return await GetPlotFrameFormDwgAsync(doc);
                 }
 
             }
@@ -1554,7 +1531,7 @@ namespace CadTableExport
 
             var result = await frameExtractor.ExtractPlotFramesAsync((List<ObjectId>)objectIds);
 
-            CleanUpAnaylyse();
+            CleanUpAnalyse();
             return result.Distinct().ToList();
         }
 
@@ -1569,14 +1546,14 @@ namespace CadTableExport
         {
             int plottedCount = 0;
 
-            Document docCx = document as Document;
+            Document doc = document as Document;
 
             Database docDb;
-            docDb = docCx.Database;
+            docDb = doc.Database;
 
-            Enum_Type_PdfOutputMode tempOutputmode = Singleton<Config>.Instance.PdfOutputMode;
+            Enum_Type_PdfOutputMode outputMode = Singleton<Config>.Instance.PdfOutputMode;
 
-            string tempOutputString = Singleton<Config>.Instance.DefaultPdfOutputPath;
+            string outputFolder = Singleton<Config>.Instance.DefaultPdfOutputPath;
 
             int filesCount = frames.Count;
 
@@ -1584,18 +1561,18 @@ namespace CadTableExport
             // In PagePerPdfFile mode with more than one frame, each output is moved into the
             // configured output folder and keeps only its file name. For example, "D:\tmp\a\1.pdf"
             // becomes "<output>\1.pdf". A single frame keeps the path it came with.
-            if (tempOutputmode == Enum_Type_PdfOutputMode.PagePerPdfFile && filesCount > 1)
+            if (outputMode == Enum_Type_PdfOutputMode.PagePerPdfFile && filesCount > 1)
             {
-                foreach (PlotFrameInfo temp_data in frames)
+                foreach (PlotFrameInfo frameInfo in frames)
                 {
-                    string fileNameOriginal = Path.GetFileName(temp_data.FileSavePath);
-                    temp_data.FileSavePath = System.IO.Path.Combine(tempOutputString, fileNameOriginal);
+                    string fileNameOriginal = Path.GetFileName(frameInfo.FileSavePath);
+                    frameInfo.FileSavePath = Path.Combine(outputFolder, fileNameOriginal);
                 }
             }
 
 
 
-            using (docCx.LockDocument())
+            using (doc.LockDocument())
             {
                 using (Transaction acTrans = docDb.TransactionManager.StartTransaction())
                 {
@@ -1607,8 +1584,7 @@ namespace CadTableExport
 
                     #endregion
 
-                    var progressDialog = this.plotStrategy.PlotProgressDialogStrategy.GetPlotProgressDialog(GetCurrentDocumentName() + ".dwg " + title, frames.Count);
-                    PlotProgressDialog plotProgressDialog = (PlotProgressDialog)progressDialog;
+                    PlotProgressDialog plotProgressDialog = (PlotProgressDialog)this.plotStrategy.PlotProgressDialogStrategy.GetPlotProgressDialog(GetCurrentDocumentName() + ".dwg " + title, frames.Count);
 
                     // A new publish engine replaces the shared static one on every run, so the
                     // engine made in Init is not the one used here.
@@ -1618,7 +1594,7 @@ namespace CadTableExport
 
                     for (int i = 0; i < frames.Count; i++)
                     {
-                        PlotFrameInfo temp_data = frames[i];
+                        PlotFrameInfo frameInfo = frames[i];
 
                         #region[检查任务是否已被手动终止]
 
@@ -1643,7 +1619,7 @@ namespace CadTableExport
                         // The view is moved onto the frame before the layout and the plot window
                         // are read, because LocalPointToWorldPoint converts with the current
                         // view's matrix.
-                        LookAt(temp_data.PlotFrame);
+                        LookAt(frameInfo.PlotFrame);
 
 
 
@@ -1655,24 +1631,24 @@ namespace CadTableExport
 
 
 
-                        object winRange = LocalPointToWorldPoint(temp_data.PlotFrame);
+                        object winRange = LocalPointToWorldPoint(frameInfo.PlotFrame);
 
 
-                        PlotSettingsValidator psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, winRange, temp_data) as PlotSettingsValidator;
+                        PlotSettingsValidator psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, winRange, frameInfo) as PlotSettingsValidator;
 
                         #region["生成PDF逻辑"]
                         try
                         {
-                            psv.SetPlotConfigurationName(ps, (GetDeviceName() + ".pc5"), temp_data.Plotsize);
+                            psv.SetPlotConfigurationName(ps, (GetDeviceName() + ".pc5"), frameInfo.Plotsize);
                             psv.SetPlotPaperUnits(ps, PlotPaperUnit.Millimeters);
 
 
 
                             pi.OverrideSettings = ps;
-                            PlotInfoValidator piv = this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi) as PlotInfoValidator;
-                            OnExecuteStart?.Invoke(new PlotPdfProgressData(temp_data.FileSavePath, frames.Count, i));
+                            this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi);
+                            OnExecuteStart?.Invoke(new PlotPdfProgressData(frameInfo.FileSavePath, frames.Count, i));
 
-                            string documentName = docCx.Name;
+                            string documentName = doc.Name;
 
 
 
@@ -1686,12 +1662,11 @@ namespace CadTableExport
 
                                 this.plotStrategy.UpdatePlotProgressStrategy.UpdatePlotProgress(plotProgressDialog, frames.Count, i);
 
-                                this.plotStrategy.PdfGenerationStrategy.FileGeneration(PublishEngine, pi, ppi, documentName, temp_data.FileSavePath);
+                                this.plotStrategy.PdfGenerationStrategy.FileGeneration(PublishEngine, pi, ppi, documentName, frameInfo.FileSavePath);
 
                                 // Sheet progress counts frames done out of the total. For example,
                                 // after frame index 2 of 5 it is (3/5)*100 = 60.
-                                int sheetProgressPos = (int)(((i + 1) / (double)frames.Count) * 100);
-                                plotProgressDialog.SheetProgressPos = sheetProgressPos;
+                                plotProgressDialog.SheetProgressPos = (int)(((i + 1) / (double)frames.Count) * 100);
                             }
                             catch
                             {
@@ -1702,7 +1677,7 @@ namespace CadTableExport
 
                             plottedCount += 1;
 
-                            OnExportPdfEnd?.Invoke(new PlotPdfProgressData(temp_data.FileSavePath, frames.Count, i));
+                            OnExportPdfEnd?.Invoke(new PlotPdfProgressData(frameInfo.FileSavePath, frames.Count, i));
 
                             PublishEngine.EndPlot(null);
 
@@ -1717,13 +1692,13 @@ namespace CadTableExport
                     #region "如果选择了合并为一个PDF文件则开始执行合并逻辑"
                     // Merging only runs when more than one file was planned and the run was not
                     // cancelled. A cancelled batch leaves its separate pages in place.
-                    if (tempOutputmode == Enum_Type_PdfOutputMode.SinglePdfFile)
+                    if (outputMode == Enum_Type_PdfOutputMode.SinglePdfFile)
                     {
                         if (filesCount > 1 && Singleton<ExportTaskShut>.Instance.TaskShut == false)
                         {
                             try
                             {
-                                List<string> tempOutputFilesStringList = frames.Select(x => x.FileSavePath).ToList();
+                                List<string> pageFiles = frames.Select(x => x.FileSavePath).ToList();
 
 
                                 PdfMerger pdfMerger = new PdfMerger();
@@ -1742,10 +1717,10 @@ namespace CadTableExport
 
 
 
-                                string sourceOutputPath = Path.Combine(tempOutputString, dwgName + "_合并.pdf");
+                                string mergedPdfPath = Path.Combine(outputFolder, dwgName + "_合并.pdf");
 
 
-                                pdfMerger.FileStreamItexsharp(tempOutputFilesStringList, sourceOutputPath);
+                                pdfMerger.FileStreamItexsharp(pageFiles, mergedPdfPath);
 
                                 //修改要求变为前置文件夹所有PDF都被删除
 
@@ -1762,7 +1737,7 @@ namespace CadTableExport
                                         // 检查是否存在
                                         if (Directory.Exists(firstFileDirStr))
                                         {
-                                            if (firstFileDirStr.TrimEnd('\\', '/') != tempOutputString.TrimEnd('\\', '/'))
+                                            if (firstFileDirStr.TrimEnd('\\', '/') != outputFolder.TrimEnd('\\', '/'))
                                             {
                                                 Directory.Delete(firstFileDirStr, recursive: true);
 
@@ -1801,30 +1776,30 @@ namespace CadTableExport
         /// </summary>
         public override async Task ExecutePlotTaskAsync(List<PlotFrameInfo> frames, object document)
         {
-            Document docCx = document as Document;
+            Document doc = document as Document;
 
 
             Database docDb;
-            docDb = docCx.Database;
+            docDb = doc.Database;
 
-            Enum_Type_PdfOutputMode tempOutputmode = Singleton<Config>.Instance.PdfOutputMode;
+            Enum_Type_PdfOutputMode outputMode = Singleton<Config>.Instance.PdfOutputMode;
 
-            string tempOutputString = Singleton<Config>.Instance.DefaultPdfOutputPath;
+            string outputFolder = Singleton<Config>.Instance.DefaultPdfOutputPath;
 
             int filesCount = frames.Count;
 
 
 
-            if (tempOutputmode == Enum_Type_PdfOutputMode.PagePerPdfFile && filesCount > 1)
+            if (outputMode == Enum_Type_PdfOutputMode.PagePerPdfFile && filesCount > 1)
             {
-                foreach (PlotFrameInfo temp_data in frames)
+                foreach (PlotFrameInfo frameInfo in frames)
                 {
-                    string fileNameOriginal = Path.GetFileName(temp_data.FileSavePath);
-                    temp_data.FileSavePath = System.IO.Path.Combine(tempOutputString, fileNameOriginal);
+                    string fileNameOriginal = Path.GetFileName(frameInfo.FileSavePath);
+                    frameInfo.FileSavePath = Path.Combine(outputFolder, fileNameOriginal);
                 }
             }
 
-            using (docCx.LockDocument())
+            using (doc.LockDocument())
             {
                 using (Transaction acTrans = docDb.TransactionManager.StartTransaction())
                 {
@@ -1848,7 +1823,7 @@ namespace CadTableExport
                     // 遍历每一行数据
                     for (int i = 0; i < frames.Count; i++)
                     {
-                        PlotFrameInfo temp_data = frames[i];
+                        PlotFrameInfo frameInfo = frames[i];
 
                         #region[检查任务是否已被手动终止]
 
@@ -1870,7 +1845,7 @@ namespace CadTableExport
                         // lo stays null and winRange stays empty for the strategies below.
                         if (AbstractPlotter.InvokeUiThreadAction != null)
                         {
-                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => LookAt(temp_data.PlotFrame));
+                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => LookAt(frameInfo.PlotFrame));
                         }
 
                         Layout lo = null;
@@ -1890,31 +1865,31 @@ namespace CadTableExport
 
                         if (AbstractPlotter.InvokeUiThreadAction != null)
                         {
-                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => winRange = (Extents2d)LocalPointToWorldPoint(temp_data.PlotFrame));
+                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => winRange = (Extents2d)LocalPointToWorldPoint(frameInfo.PlotFrame));
                         }
 
 
-                        PlotSettingsValidator psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, winRange, temp_data) as PlotSettingsValidator;
+                        PlotSettingsValidator psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, winRange, frameInfo) as PlotSettingsValidator;
 
                         Stopwatch stopwatch = Stopwatch.StartNew();
-                        bool info = false;
+                        bool succeeded = false;
 
                         #region["生成PDF逻辑"]
                         try
                         {
-                            psv.SetPlotConfigurationName(ps, (GetDeviceName() + ".pc5"), temp_data.Plotsize);
+                            psv.SetPlotConfigurationName(ps, (GetDeviceName() + ".pc5"), frameInfo.Plotsize);
                             psv.SetPlotPaperUnits(ps, PlotPaperUnit.Millimeters);
 
 
 
                             pi.OverrideSettings = ps;
-                            PlotInfoValidator piv = this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi) as PlotInfoValidator;
-                            OnExecuteStart?.Invoke(new PlotPdfProgressData(temp_data.FileSavePath, frames.Count, i));
-                            string documentName = docCx.Name;
+                            this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi);
+                            OnExecuteStart?.Invoke(new PlotPdfProgressData(frameInfo.FileSavePath, frames.Count, i));
+                            string documentName = doc.Name;
 
                             if (this.OnExecuteTaskPreUpdateAsync != null)
                             {
-                                await OnExecuteTaskPreUpdateAsync(temp_data.Index);
+                                await OnExecuteTaskPreUpdateAsync(frameInfo.Index);
                             }
 
                             PublishEngine.BeginPlot(null, null);
@@ -1923,7 +1898,7 @@ namespace CadTableExport
                             {
                                 using (PlotPageInfo ppi = new PlotPageInfo())
                                 {
-                                    this.plotStrategy.PdfGenerationStrategy.FileGeneration(PublishEngine, pi, ppi, documentName, temp_data.FileSavePath);
+                                    this.plotStrategy.PdfGenerationStrategy.FileGeneration(PublishEngine, pi, ppi, documentName, frameInfo.FileSavePath);
                                 }
                             }
                             catch
@@ -1936,9 +1911,9 @@ namespace CadTableExport
                                 throw;
                             }
 
-                            info = true;
+                            succeeded = true;
 
-                            OnExportPdfEnd?.Invoke(new PlotPdfProgressData(temp_data.FileSavePath, frames.Count, i));
+                            OnExportPdfEnd?.Invoke(new PlotPdfProgressData(frameInfo.FileSavePath, frames.Count, i));
 
                             PublishEngine.EndPlot(null);
 
@@ -1961,15 +1936,13 @@ namespace CadTableExport
                         int progress = (int)((completedCount / (double)frames.Count) * 100);
 
                         stopwatch.Stop();
-                        // Despite the variable's name, the value is milliseconds, taken from
-                        // TotalMilliseconds.
-                        int publishFrameResultOfSeconds = (int)stopwatch.Elapsed.TotalMilliseconds;
+                        int elapsedMilliseconds = (int)stopwatch.Elapsed.TotalMilliseconds;
 
                         #endregion
                         //执行后续任务
                         if (OnExecuteTaskUpdateAsync != null)
                         {
-                            await OnExecuteTaskUpdateAsync(progress, temp_data.Index, publishFrameResultOfSeconds, info);
+                            await OnExecuteTaskUpdateAsync(progress, frameInfo.Index, elapsedMilliseconds, succeeded);
                         }
 
                     }
@@ -1985,13 +1958,13 @@ namespace CadTableExport
                     }
 
                     #region "如果选择了合并为一个PDF文件则开始执行合并逻辑"
-                    if (tempOutputmode == Enum_Type_PdfOutputMode.SinglePdfFile)
+                    if (outputMode == Enum_Type_PdfOutputMode.SinglePdfFile)
                     {
                         if (filesCount > 1 && Singleton<ExportTaskShut>.Instance.TaskShut == false)
                         {
                             try
                             {
-                                List<string> tempOutputFilesStringList = frames.Select(x => x.FileSavePath).ToList();
+                                List<string> pageFiles = frames.Select(x => x.FileSavePath).ToList();
 
 
                                 PdfMerger pdfMerger = new PdfMerger();
@@ -2008,9 +1981,9 @@ namespace CadTableExport
 
 
 
-                                string sourceOutputPath = Path.Combine(tempOutputString, dwgName + "_合并.pdf");
+                                string mergedPdfPath = Path.Combine(outputFolder, dwgName + "_合并.pdf");
 
-                                await pdfMerger.FileStreamItexsharpAsync(tempOutputFilesStringList, sourceOutputPath);
+                                await pdfMerger.FileStreamItexsharpAsync(pageFiles, mergedPdfPath);
 
                                 //修改要求变为前置文件夹所有PDF都被删除
 
@@ -2022,7 +1995,7 @@ namespace CadTableExport
                                         // 检查是否存在
                                         if (Directory.Exists(firstFileDirStr))
                                         {
-                                            if (firstFileDirStr.TrimEnd('\\', '/') != tempOutputString.TrimEnd('\\', '/'))
+                                            if (firstFileDirStr.TrimEnd('\\', '/') != outputFolder.TrimEnd('\\', '/'))
                                             {
                                                 Directory.Delete(firstFileDirStr, recursive: true);
 
@@ -2049,35 +2022,35 @@ namespace CadTableExport
         }
         /// <summary>
         /// This variant combines the CAD progress dialog with the async per-frame callbacks. Unlike
-        /// ExecutePlotTask, a failed file generation sets info=false and no plotted count is
+        /// ExecutePlotTask, a failed file generation leaves succeeded false and no plotted count is
         /// returned.
         /// </summary>
         public override async Task ExecutePlotTaskAsyncWithDefaultProgress(List<PlotFrameInfo> frames, object document, string progressTitle)
         {
-            Document docCx = document as Document;
+            Document doc = document as Document;
 
 
             Database docDb;
-            docDb = docCx.Database;
+            docDb = doc.Database;
 
-            Enum_Type_PdfOutputMode tempOutputmode = Singleton<Config>.Instance.PdfOutputMode;
+            Enum_Type_PdfOutputMode outputMode = Singleton<Config>.Instance.PdfOutputMode;
 
-            string tempOutputString = Singleton<Config>.Instance.DefaultPdfOutputPath;
+            string outputFolder = Singleton<Config>.Instance.DefaultPdfOutputPath;
 
             int filesCount = frames.Count;
 
 
 
-            if (tempOutputmode == Enum_Type_PdfOutputMode.PagePerPdfFile && filesCount > 1)
+            if (outputMode == Enum_Type_PdfOutputMode.PagePerPdfFile && filesCount > 1)
             {
-                foreach (PlotFrameInfo temp_data in frames)
+                foreach (PlotFrameInfo frameInfo in frames)
                 {
-                    string fileNameOriginal = Path.GetFileName(temp_data.FileSavePath);
-                    temp_data.FileSavePath = System.IO.Path.Combine(tempOutputString, fileNameOriginal);
+                    string fileNameOriginal = Path.GetFileName(frameInfo.FileSavePath);
+                    frameInfo.FileSavePath = Path.Combine(outputFolder, fileNameOriginal);
                 }
             }
 
-            using (docCx.LockDocument())
+            using (doc.LockDocument())
             {
                 using (Transaction acTrans = docDb.TransactionManager.StartTransaction())
                 {
@@ -2086,8 +2059,7 @@ namespace CadTableExport
                     //UI传入了字符串要素模块
 
 
-                    var progressDialog = this.plotStrategy.PlotProgressDialogStrategy.GetPlotProgressDialog(progressTitle, frames.Count);
-                    PlotProgressDialog plotProgressDialog = (PlotProgressDialog)progressDialog;
+                    PlotProgressDialog plotProgressDialog = (PlotProgressDialog)this.plotStrategy.PlotProgressDialogStrategy.GetPlotProgressDialog(progressTitle, frames.Count);
 
 
                     PublishEngine = PlotFactory.CreatePublishEngine();
@@ -2099,7 +2071,7 @@ namespace CadTableExport
                     // 遍历每一行数据
                     for (int i = 0; i < frames.Count; i++)
                     {
-                        PlotFrameInfo temp_data = frames[i];
+                        PlotFrameInfo frameInfo = frames[i];
 
                         #region[检查任务是否已被手动终止]
 
@@ -2119,7 +2091,7 @@ namespace CadTableExport
 
                         if (AbstractPlotter.InvokeUiThreadAction != null)
                         {
-                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => LookAt(temp_data.PlotFrame));
+                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => LookAt(frameInfo.PlotFrame));
                         }
 
                         Layout lo = null;
@@ -2139,30 +2111,30 @@ namespace CadTableExport
 
                         if (AbstractPlotter.InvokeUiThreadAction != null)
                         {
-                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => winRange = (Extents2d)LocalPointToWorldPoint(temp_data.PlotFrame));
+                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => winRange = (Extents2d)LocalPointToWorldPoint(frameInfo.PlotFrame));
                         }
 
 
-                        PlotSettingsValidator psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, winRange, temp_data) as PlotSettingsValidator;
+                        PlotSettingsValidator psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, winRange, frameInfo) as PlotSettingsValidator;
 
                         Stopwatch stopwatch = Stopwatch.StartNew();
-                        bool info = false;
+                        bool succeeded = false;
 
                         #region["生成PDF逻辑"]
                         try
                         {
-                            psv.SetPlotConfigurationName(ps, (GetDeviceName() + ".pc5"), temp_data.Plotsize);
+                            psv.SetPlotConfigurationName(ps, (GetDeviceName() + ".pc5"), frameInfo.Plotsize);
                             psv.SetPlotPaperUnits(ps, PlotPaperUnit.Millimeters);
 
 
 
                             pi.OverrideSettings = ps;
-                            PlotInfoValidator piv = this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi) as PlotInfoValidator;
-                            string documentName = docCx.Name;
+                            this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi);
+                            string documentName = doc.Name;
 
                             if (this.OnExecuteTaskPreUpdateAsync != null)
                             {
-                                await OnExecuteTaskPreUpdateAsync(temp_data.Index);
+                                await OnExecuteTaskPreUpdateAsync(frameInfo.Index);
                             }
 
                             PublishEngine.BeginPlot(plotProgressDialog, null);
@@ -2173,14 +2145,13 @@ namespace CadTableExport
                                 {
                                     this.plotStrategy.UpdatePlotProgressStrategy.UpdatePlotProgress(plotProgressDialog, frames.Count, i);
 
-                                    this.plotStrategy.PdfGenerationStrategy.FileGeneration(PublishEngine, pi, ppi, documentName, temp_data.FileSavePath);
+                                    this.plotStrategy.PdfGenerationStrategy.FileGeneration(PublishEngine, pi, ppi, documentName, frameInfo.FileSavePath);
 
-                                    int sheetProgressPos = (int)(((i + 1) / (double)frames.Count) * 100);
-                                    plotProgressDialog.SheetProgressPos = sheetProgressPos;
+                                    plotProgressDialog.SheetProgressPos = (int)(((i + 1) / (double)frames.Count) * 100);
 
                                 }
 
-                                info = true;
+                                succeeded = true;
                             }
                             catch
                             {
@@ -2207,25 +2178,25 @@ namespace CadTableExport
                         int progress = (int)((plotCounter / (double)frames.Count) * 100);
 
                         stopwatch.Stop();
-                        int publishFrameResultOfSeconds = (int)stopwatch.Elapsed.TotalMilliseconds;
+                        int elapsedMilliseconds = (int)stopwatch.Elapsed.TotalMilliseconds;
 
                         #endregion
                         //执行后续任务
                         if (OnExecuteTaskUpdateAsync != null)
                         {
-                            await OnExecuteTaskUpdateAsync(progress, temp_data.Index, publishFrameResultOfSeconds, info);
+                            await OnExecuteTaskUpdateAsync(progress, frameInfo.Index, elapsedMilliseconds, succeeded);
                         }
 
                     }
 
                     #region "如果选择了合并为一个PDF文件则开始执行合并逻辑"
-                    if (tempOutputmode == Enum_Type_PdfOutputMode.SinglePdfFile)
+                    if (outputMode == Enum_Type_PdfOutputMode.SinglePdfFile)
                     {
                         if (filesCount > 1 && Singleton<ExportTaskShut>.Instance.TaskShut == false)
                         {
                             try
                             {
-                                List<string> tempOutputFilesStringList = frames.Select(x => x.FileSavePath).ToList();
+                                List<string> pageFiles = frames.Select(x => x.FileSavePath).ToList();
 
 
                                 PdfMerger pdfMerger = new PdfMerger();
@@ -2242,8 +2213,8 @@ namespace CadTableExport
 
                                 }
 
-                                string sourceOutputPath = Path.Combine(tempOutputString, dwgName + "_合并.pdf");
-                                await pdfMerger.FileStreamItexsharpAsync(tempOutputFilesStringList, sourceOutputPath);
+                                string mergedPdfPath = Path.Combine(outputFolder, dwgName + "_合并.pdf");
+                                await pdfMerger.FileStreamItexsharpAsync(pageFiles, mergedPdfPath);
 
                                 //修改要求变为前置文件夹所有PDF都被删除
 
@@ -2255,7 +2226,7 @@ namespace CadTableExport
                                         // 检查是否存在
                                         if (Directory.Exists(firstFileDirStr))
                                         {
-                                            if (firstFileDirStr.TrimEnd('\\', '/') != tempOutputString.TrimEnd('\\', '/'))
+                                            if (firstFileDirStr.TrimEnd('\\', '/') != outputFolder.TrimEnd('\\', '/'))
                                             {
                                                 Directory.Delete(firstFileDirStr, recursive: true);
 
@@ -2288,11 +2259,11 @@ namespace CadTableExport
         /// </summary>
         public override async Task ExecuteSinglePlotTaskAsync(PlotFrameInfo frameInfo, object document)
         {
-            Document docCx = document as Document;
+            Document doc = document as Document;
             Database docDb;
-            docDb = docCx.Database;
+            docDb = doc.Database;
 
-            using (docCx.LockDocument())
+            using (doc.LockDocument())
             {
                 using (Transaction acTrans = docDb.TransactionManager.StartTransaction())
                 {
@@ -2342,10 +2313,10 @@ namespace CadTableExport
                         psv.SetPlotPaperUnits(ps, PlotPaperUnit.Millimeters);
 
                         pi.OverrideSettings = ps;
-                        PlotInfoValidator piv = this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi) as PlotInfoValidator;
+                        this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi);
 
 
-                        string documentName = docCx.Name;
+                        string documentName = doc.Name;
                         PublishEngine.BeginPlot(null, null);
 
                         try
@@ -2410,29 +2381,29 @@ namespace CadTableExport
             {
                 using (srcDoc.LockDocument())
                 {
-                    using (Transaction ltr = db.TransactionManager.StartTransaction())
+                    using (Transaction transaction = db.TransactionManager.StartTransaction())
                     {
                         int i = 0;
                         bool continueLoop = true;
 
                         while (continueLoop && i >= 0 && i < frames.Count)
                         {
-                            PlotFrameInfo temp = frames[i];
+                            PlotFrameInfo frameInfo = frames[i];
 
                             // === 应用视图范围 ===
                             if (AbstractPlotter.InvokeUiThreadAction != null)
                             {
-                                AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(new Action(() =>
+                                AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() =>
                                 {
-                                    LookAt(temp.PlotFrame);
+                                    LookAt(frameInfo.PlotFrame);
                                     ed.UpdateScreen();
-                                }));
+                                });
                             }
 
                             Layout? lo = null;
                             if (AbstractPlotter.InvokeUiThreadAction != null)
                             {
-                                AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(new Action(() => lo = this.plotStrategy.LayoutStrategy.GetLayout(ltr) as Layout));
+                                AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => lo = this.plotStrategy.LayoutStrategy.GetLayout(transaction) as Layout);
                             }
 
                             PlotInfo? pi = this.plotStrategy.PlotInfoStragtegy.GetPlotInfo(lo) as PlotInfo;
@@ -2441,10 +2412,10 @@ namespace CadTableExport
                             Extents2d win = new Extents2d();
                             if (AbstractPlotter.InvokeUiThreadAction != null)
                             {
-                                AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(new Action(() => win = (Extents2d)LocalPointToWorldPoint(temp.PlotFrame)));
+                                AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => win = (Extents2d)LocalPointToWorldPoint(frameInfo.PlotFrame));
                             }
 
-                            PlotSettingsValidator? psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, win, temp) as PlotSettingsValidator;
+                            PlotSettingsValidator? psv = this.plotStrategy.PlotSettingValidatorStragtegy.GetPlotSettingValidator(ps, win, frameInfo) as PlotSettingsValidator;
 
                             // The preview's Previous and Next buttons are enabled only where a
                             // neighbouring frame exists. For example, the first of 3 frames gets
@@ -2459,10 +2430,10 @@ namespace CadTableExport
                             // differ by position. The static PreviewEngine is not used here.
                             using (PlotEngine pe = PlotFactory.CreatePreviewEngine((int)flags))
                             {
-                                psv.SetPlotConfigurationName(ps, GetDeviceName() + ".pc5", temp.Plotsize);
+                                psv.SetPlotConfigurationName(ps, GetDeviceName() + ".pc5", frameInfo.Plotsize);
                                 psv.SetPlotPaperUnits(ps, PlotPaperUnit.Millimeters);
                                 pi.OverrideSettings = ps;
-                                PlotInfoValidator? piv = this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi) as PlotInfoValidator;
+                                this.plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(pi);
 
                                 string documentName = srcDoc.Name;
 
@@ -2512,16 +2483,16 @@ namespace CadTableExport
                         // 重置视图
                         if (AbstractPlotter.InvokeUiThreadAction != null)
                         {
-                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(new Action(() =>
+                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() =>
                             {
                                 // After the preview loop the view goes back to the first frame.
                                 // frames is known not to be empty here because of the guard above.
                                 LookAt(frames.First().PlotFrame);
                                 ed.UpdateScreen();
-                            }));
+                            });
                         }
 
-                        ltr.Commit();
+                        transaction.Commit();
                         return PreviewPlotResult.Success();
                     }
                 }
@@ -2573,15 +2544,15 @@ namespace CadTableExport
         {
             Editor acEd = Application.DocumentManager.MdiActiveDocument.Editor;
 
-            List<ObjectId> tempObject = new List<ObjectId>();
+            List<ObjectId> objectIds = new List<ObjectId>();
 
             PromptSelectionResult selResult;
 
-            TypedValue[] filList = filter as TypedValue[];
+            TypedValue[] filterValues = filter as TypedValue[];
 
-            if (filList != null)
+            if (filterValues != null)
             {
-                selResult = acEd.GetSelection(new SelectionFilter(filList));
+                selResult = acEd.GetSelection(new SelectionFilter(filterValues));
             }
             else
             {
@@ -2594,9 +2565,9 @@ namespace CadTableExport
             {
                 foreach (var item in selResult.Value.GetObjectIds())
                 {
-                    if (!tempObject.Contains(item))
+                    if (!objectIds.Contains(item))
                     {
-                        tempObject.Add(item);
+                        objectIds.Add(item);
                     }
 
                 }
@@ -2608,7 +2579,7 @@ namespace CadTableExport
 
 
 
-            return new SelectObjectIdsData(false, tempObject, null);
+            return new SelectObjectIdsData(false, objectIds, null);
         }
 
 
@@ -2622,26 +2593,25 @@ namespace CadTableExport
         /// </summary>
         public override async Task ExecuteSplitTaskAsync(List<PlotFrameInfo> frames, object document)
         {
-            Document docCx = document as Document;
-            Database tempDb = docCx.Database;
+            Document doc = document as Document;
+            Database sourceDb = doc.Database;
 
 
             #region "step1：获取输出的文件路径"
 
-            string tempHostFileOutputPath = Singleton<Config>.Instance.DefaultPdfOutputPath;
-            string dwgFilepath = docCx.Name;
+            string outputFolder = Singleton<Config>.Instance.DefaultPdfOutputPath;
+            string dwgFilepath = doc.Name;
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(dwgFilepath);
-            string innerGuidOutputPath = Path.Combine(tempHostFileOutputPath, fileNameWithoutExtension, this.SplitedDwgsOutputFolderString());
+            string innerGuidOutputPath = Path.Combine(outputFolder, fileNameWithoutExtension, this.SplitedDwgsOutputFolderString());
             Directory.CreateDirectory(innerGuidOutputPath);
-            List<string> tempFileList = new List<string>();
 
             #endregion
 
 
 
-            using (docCx.LockDocument())
+            using (doc.LockDocument())
             {
-                using (Transaction ltr = tempDb.TransactionManager.StartTransaction())
+                using (Transaction transaction = sourceDb.TransactionManager.StartTransaction())
                 {
 
                     if (OnExecuteTaskStartAsync != null)
@@ -2652,14 +2622,14 @@ namespace CadTableExport
 
                     # region "step2：将经过筛选的工程元素拆分成碎片化的图纸文件"
                     int completedCount = 0;
-                    foreach (PlotFrameInfo temp in frames)
+                    foreach (PlotFrameInfo frameInfo in frames)
                     {
                         // Reactivating the source file matters because the previous frame left its
                         // split DWG as the active document. Selection and LookAt must run against
                         // the source.
                         this.OpenDwgFileToMdiActiveDocument(dwgFilepath);
-                        docCx = Application.DocumentManager.MdiActiveDocument;
-                        tempDb = docCx.Database;
+                        doc = Application.DocumentManager.MdiActiveDocument;
+                        sourceDb = doc.Database;
 
                         if (Singleton<ExportTaskShut>.Instance.TaskShut == true)
                         {
@@ -2669,31 +2639,31 @@ namespace CadTableExport
 
                         if (AbstractPlotter.InvokeUiThreadAction != null)
                         {
-                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => this.LookAt(temp.PlotFrame));
+                            AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => this.LookAt(frameInfo.PlotFrame));
                         }
 
-                        Core_Point2d newFrameLeftBottomPoint = temp.PlotFrame.LeftBottomPoint;
-                        Core_Point2d newFrameRightTopPoint = temp.PlotFrame.RightTopPoint;
+                        Core_Point2d newFrameLeftBottomPoint = frameInfo.PlotFrame.LeftBottomPoint;
+                        Core_Point2d newFrameRightTopPoint = frameInfo.PlotFrame.RightTopPoint;
 
                         Point3d winRangeMin = new Point3d(newFrameLeftBottomPoint.X, newFrameLeftBottomPoint.Y, 0);
                         Point3d winRangeMax = new Point3d(newFrameRightTopPoint.X, newFrameRightTopPoint.Y, 0);
 
                         // 生成文件名
-                        string perFileName = Path.GetFileNameWithoutExtension(temp.FileSavePath);
+                        string perFileName = Path.GetFileNameWithoutExtension(frameInfo.FileSavePath);
                         string splitFilePath = Path.Combine(innerGuidOutputPath, perFileName + ".dwg");
 
                         if (this.OnExecuteTaskPreUpdateAsync != null)
                         {
-                            await this.OnExecuteTaskPreUpdateAsync(temp.Index);
+                            await this.OnExecuteTaskPreUpdateAsync(frameInfo.Index);
                         }
 
-                        bool info = false;
+                        bool succeeded = false;
 
                         Stopwatch stopwatch = Stopwatch.StartNew();
 
-                        int publishFrameResultOfSeconds = 0;
+                        int elapsedMilliseconds = 0;
 
-                        object? tempErrorObject = null;
+                        object? outerException = null;
 
                         try
                         {
@@ -2724,7 +2694,7 @@ namespace CadTableExport
                                         if (objIds.Count > 0 && AbstractPlotter.InvokeUiThreadAction != null)
                                         {
                                             AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() =>
-                                                tempDb.WblockCloneObjects(objIds, db.CurrentSpaceId, new IdMapping(), DuplicateRecordCloning.Ignore, false));
+                                                sourceDb.WblockCloneObjects(objIds, db.CurrentSpaceId, new IdMapping(), DuplicateRecordCloning.Ignore, false));
                                         }
 
                                         // 提交事务
@@ -2734,11 +2704,10 @@ namespace CadTableExport
 
                                     // Every split file is saved in the AC1024 DWG format.
                                     db.SaveAs(splitFilePath, DwgVersion.AC1024);
-                                    tempFileList.Add(splitFilePath);
 
                                     this.OpenDwgFileToMdiActiveDocument(splitFilePath);
-                                    Document tempDoc = Application.DocumentManager.MdiActiveDocument;
-                                    Database tempDb2 = tempDoc.Database;
+                                    Document splitDoc = Application.DocumentManager.MdiActiveDocument;
+                                    Database splitDb = splitDoc.Database;
 
                                     //继续在该小图纸的基础上进行任务执行
                                     if (AbstractPlotter.InvokeUiThreadAction != null)
@@ -2749,9 +2718,9 @@ namespace CadTableExport
                                             // The split file is reopened, zoomed to its contents,
                                             // and saved again so that it opens framed on its
                                             // geometry.
-                                            tempDoc.CloseAndSave(splitFilePath);
+                                            splitDoc.CloseAndSave(splitFilePath);
 
-                                            tempDb2.Dispose();
+                                            splitDb.Dispose();
 
                                         });
                                     }
@@ -2761,8 +2730,8 @@ namespace CadTableExport
                                 }
 
                                 stopwatch.Stop();
-                                publishFrameResultOfSeconds = (int)stopwatch.Elapsed.TotalMilliseconds;
-                                info = true;
+                                elapsedMilliseconds = (int)stopwatch.Elapsed.TotalMilliseconds;
+                                succeeded = true;
                             }
                             catch (System.Exception ex)
                             {
@@ -2774,7 +2743,7 @@ namespace CadTableExport
                             // Only errors outside the inner try land here. They are rethrown with
                             // their stack after the progress callback, which stops the remaining
                             // frames.
-                            tempErrorObject = ex;
+                            outerException = ex;
                         }
 
                         #region"进度计算和UI显示"
@@ -2789,13 +2758,13 @@ namespace CadTableExport
                         //执行后续任务
                         if (this.OnExecuteTaskUpdateAsync != null)
                         {
-                            await this.OnExecuteTaskUpdateAsync(progress, temp.Index, publishFrameResultOfSeconds, info);
+                            await this.OnExecuteTaskUpdateAsync(progress, frameInfo.Index, elapsedMilliseconds, succeeded);
                         }
 
                         //输出异常
-                        if (tempErrorObject != null)
+                        if (outerException != null)
                         {
-                            if (tempErrorObject is System.Exception exTemp)
+                            if (outerException is System.Exception exTemp)
                             {
                                 // Capture(...).Throw() keeps the original stack trace when the
                                 // exception is rethrown.
@@ -2804,7 +2773,7 @@ namespace CadTableExport
                             }
                             else
                             {
-                                throw (System.Exception)tempErrorObject;
+                                throw (System.Exception)outerException;
                             }
                         }
 
@@ -2828,7 +2797,7 @@ namespace CadTableExport
                     #endregion
 
 
-                    ltr.Commit();
+                    transaction.Commit();
                 }
 
             }
@@ -2931,11 +2900,11 @@ namespace CadTableExport
                 #region"步骤1：创建新图纸文件并创建块参照"
 
                 // The template path is built from LOCALROOTPREFIX plus Template\acad.dwt.
-                string savePath = (Application.GetSystemVariable("LOCALROOTPREFIX") as string) + @"Template\acad.dwt";
+                string templatePath = (Application.GetSystemVariable("LOCALROOTPREFIX") as string) + @"Template\acad.dwt";
                 //新建基础文件
                 DocumentCollection documentManager = Application.DocumentManager;
 
-                Document document = documentManager.Add(savePath);
+                Document document = documentManager.Add(templatePath);
 
 
                 Database database = document.Database;
@@ -2983,10 +2952,10 @@ namespace CadTableExport
 
 
                             //--通知系统开始新的任务--
-                            bool info = false;
+                            bool succeeded = false;
                             // 记录开始时间
                             var stopwatch = Stopwatch.StartNew();
-                            var temp = files[curFileIndex];
+                            var mergeFile = files[curFileIndex];
 
                             #region"将单个DWG图纸合并执行NEST操作"
 
@@ -2994,11 +2963,11 @@ namespace CadTableExport
                             {
                                 if (this.OnExecuteTaskPreUpdateAsync != null)
                                 {
-                                    await this.OnExecuteTaskPreUpdateAsync(temp.Index);
+                                    await this.OnExecuteTaskPreUpdateAsync(mergeFile.Index);
                                 }
 
 
-                                string filePath = temp.FilePath;
+                                string filePath = mergeFile.FilePath;
 
 
                                 using (Database innerDatabase = new Database(false, true))
@@ -3073,7 +3042,7 @@ namespace CadTableExport
 
                                 }
 
-                                info = true;
+                                succeeded = true;
                             }
                             catch
                             {
@@ -3092,8 +3061,7 @@ namespace CadTableExport
 
                             // 记录结束时间
                             stopwatch.Stop();
-                            var elapsed = stopwatch.Elapsed;
-                            int publishFrameResultOfSeconds = (int)elapsed.TotalMilliseconds;
+                            int elapsedMilliseconds = (int)stopwatch.Elapsed.TotalMilliseconds;
 
                             #region"进度计算和UI显示"
 
@@ -3108,7 +3076,7 @@ namespace CadTableExport
 
                             if (this.OnExecuteTaskUpdateAsync != null)
                             {
-                                await OnExecuteTaskUpdateAsync(progress, temp.Index, publishFrameResultOfSeconds, info);
+                                await OnExecuteTaskUpdateAsync(progress, mergeFile.Index, elapsedMilliseconds, succeeded);
                             }
 
                             curFileIndex++;
@@ -3276,7 +3244,7 @@ namespace CadTableExport
 
             var result = await frameExtractor.ExtractPlotFramesAsync(null);
 
-            CleanUpAnaylyse();
+            CleanUpAnalyse();
             return result.Distinct().ToList();
         }
 
@@ -3464,16 +3432,16 @@ namespace CadTableExport
         /// </summary>
         public override List<ShadePlotBusinessModel> GetShadePlotList()
         {
-            List<ShadePlotBusinessModel> ls = new List<ShadePlotBusinessModel>();
+            List<ShadePlotBusinessModel> shadePlots = new List<ShadePlotBusinessModel>();
 
             Database db = HostApplicationServices.WorkingDatabase;
 
 
 
 
-            ls.Add(new ShadePlotBusinessModel() { DisplayName = "按显示", Type = Enum_Type_ShadePlotType.AsDisplayed });
-            ls.Add(new ShadePlotBusinessModel() { DisplayName = "传统线框", Type = Enum_Type_ShadePlotType.WireFrame });
-            ls.Add(new ShadePlotBusinessModel() { DisplayName = "传统隐藏", Type = Enum_Type_ShadePlotType.Hide });
+            shadePlots.Add(new ShadePlotBusinessModel() { DisplayName = "按显示", Type = Enum_Type_ShadePlotType.AsDisplayed });
+            shadePlots.Add(new ShadePlotBusinessModel() { DisplayName = "传统线框", Type = Enum_Type_ShadePlotType.WireFrame });
+            shadePlots.Add(new ShadePlotBusinessModel() { DisplayName = "传统隐藏", Type = Enum_Type_ShadePlotType.Hide });
 
 
 
@@ -3483,16 +3451,16 @@ namespace CadTableExport
 
                 foreach (DBDictionaryEntry entry in visualStyleDict)
                 {
-                    ls.Add(new ShadePlotBusinessModel() { DisplayName = entry.Key, Type = Enum_Type_ShadePlotType.Parametric, VisualStyleKey = entry.Key });
+                    shadePlots.Add(new ShadePlotBusinessModel() { DisplayName = entry.Key, Type = Enum_Type_ShadePlotType.Parametric, VisualStyleKey = entry.Key });
                 }
 
                 tr.Commit();
             }
 
-            ls.Add(new ShadePlotBusinessModel() { DisplayName = "渲染", Type = Enum_Type_ShadePlotType.Rendered });
+            shadePlots.Add(new ShadePlotBusinessModel() { DisplayName = "渲染", Type = Enum_Type_ShadePlotType.Rendered });
 
 
-            return ls;
+            return shadePlots;
         }
 
 
