@@ -8,29 +8,29 @@ namespace CadTableExport
 {
     class BoundsMerger
     {
-        private ArrayList partLines;
-        private ArrayList sortBoardLines;
-        private ArrayList borderLineList;
-        private ArrayList newpartLines;
+        private ArrayList horizontalLines;
+        private ArrayList sortedHorizontalLines;
+        private ArrayList verticalLines;
+        private ArrayList mergedBounds;
         public Action<int> Progress;
-        private Hashtable minLine = new Hashtable();
-        private Hashtable maxLine = new Hashtable();
+        private Hashtable verticalLinesByStart = new Hashtable();
+        private Hashtable horizontalLinesBySegment = new Hashtable();
 
         
         /// <summary>
-        /// The fields are cross-assigned: partLines holds the first argument and borderLineList the
-        /// second, while the sorted work list is built from the first argument. The indexes below
-        /// depend on this pairing.
+        /// The first argument holds the horizontal lines and the second the vertical lines; the
+        /// sorted work list is built from the horizontal lines. The indexes below depend on this
+        /// pairing.
         /// </summary>
-        public BoundsMerger(ArrayList borderLineList, ArrayList partLines)
+        public BoundsMerger(ArrayList horizontalLines, ArrayList verticalLines)
         {
-            this.partLines = borderLineList;
-            this.borderLineList = partLines;
+            this.horizontalLines = horizontalLines;
+            this.verticalLines = verticalLines;
             // Both indexes must be filled before BuildMergedBounds runs, since it only looks lines
             // up by key.
             IndexStartPoints();
             IndexSegments();
-            this.sortBoardLines = LineEndpoints.SortLines(borderLineList);
+            this.sortedHorizontalLines = LineEndpoints.SortLines(horizontalLines);
         }
 
         
@@ -45,8 +45,7 @@ namespace CadTableExport
         
         public string GetStartKey(Line line)
         {
-            Point3d point = line.GeometricExtents.MinPoint;
-            return this.FormatKey(point);
+            return this.FormatKey(line.GeometricExtents.MinPoint);
         }
         
         public string GetSegmentKey(Line line)
@@ -61,13 +60,13 @@ namespace CadTableExport
         {
             // Indexes lines by their extents minimum point; when several share that point only the
             // first is kept.
-            foreach (var item in borderLineList)
+            foreach (var item in verticalLines)
             {
                 Line l = item as Line;
                 string key = this.GetStartKey(l);
-                if (!this.minLine.ContainsKey(key))
+                if (!this.verticalLinesByStart.ContainsKey(key))
                 {
-                    this.minLine.Add(key, l);
+                    this.verticalLinesByStart.Add(key, l);
 
                 }
             }
@@ -77,13 +76,13 @@ namespace CadTableExport
         public void IndexSegments()
         {
             // Indexes lines by the whole min/max extents; duplicates keep the first line.
-            foreach (var item in partLines)
+            foreach (var item in horizontalLines)
             {
                 Line l = item as Line;
                 string key = this.GetSegmentKey(l);
-                if (!this.maxLine.ContainsKey(key))
+                if (!this.horizontalLinesBySegment.ContainsKey(key))
                 {
-                    this.maxLine.Add(key, l);
+                    this.horizontalLinesBySegment.Add(key, l);
 
                 }
             }
@@ -96,62 +95,62 @@ namespace CadTableExport
         /// </summary>
         public ArrayList BuildMergedBounds()
         {
-            if (newpartLines != null)
+            if (mergedBounds != null)
             {
-                return newpartLines;
+                return mergedBounds;
             }
-            newpartLines = new ArrayList();
+            mergedBounds = new ArrayList();
             // Progress starts at 40 and rises by one per rectangle found, capped at 90.
             int process = 40;
-            while (this.sortBoardLines.Count > 0)
+            while (this.sortedHorizontalLines.Count > 0)
             {
-                Line line = (Line)this.sortBoardLines[0];
+                Line line = (Line)this.sortedHorizontalLines[0];
 
                 Point3d minpoint = line.GeometricExtents.MinPoint;
                 Point3d maxpoint = line.GeometricExtents.MaxPoint;
 
                 // Every line is consumed whether or not it closes a rectangle, so the loop always
                 // ends.
-                this.sortBoardLines.RemoveAt(0);
+                this.sortedHorizontalLines.RemoveAt(0);
 
                 string minKey = this.FormatKey(minpoint);
                 // A rectangle needs an indexed line starting at each end of this line, and a line
                 // joining their far ends.
-                Line line2 = (Line)this.minLine[minKey];
+                Line leftLine = (Line)this.verticalLinesByStart[minKey];
 
-                if (line2 == null)
+                if (leftLine == null)
                 {
                     continue;
                 }
 
                 string maxKey = this.FormatKey(maxpoint);
-                Line line4 = (Line)this.minLine[maxKey];
-                if (line4 == null)
+                Line rightLine = (Line)this.verticalLinesByStart[maxKey];
+                if (rightLine == null)
                 {
                     continue;
                 }
 
-                Line line5 = new Line(line2.GeometricExtents.MaxPoint, line4.GeometricExtents.MaxPoint);
-                string key = this.GetSegmentKey(line5);
+                Line topLine = new Line(leftLine.GeometricExtents.MaxPoint, rightLine.GeometricExtents.MaxPoint);
+                string key = this.GetSegmentKey(topLine);
 
-                if (this.maxLine.ContainsKey(key))
+                if (this.horizontalLinesBySegment.ContainsKey(key))
                 {
                     // Matched entries are removed so no line joins more than one rectangle.
-                    this.minLine.Remove(minKey);
-                    minLine.Remove(maxKey);
-                    this.maxLine.Remove(key);
+                    this.verticalLinesByStart.Remove(minKey);
+                    verticalLinesByStart.Remove(maxKey);
+                    this.horizontalLinesBySegment.Remove(key);
                     // The rectangle runs from this line's minimum point to the far joining line's
                     // maximum point.
-                    var templine = new BoundBlock2d(
+                    var bounds = new BoundBlock2d(
                        new Point2d(line.GeometricExtents.MinPoint.X, line.GeometricExtents.MinPoint.Y),
-                       new Point2d(line5.GeometricExtents.MaxPoint.X, line5.GeometricExtents.MaxPoint.Y));
-                    newpartLines.Add(templine);
+                       new Point2d(topLine.GeometricExtents.MaxPoint.X, topLine.GeometricExtents.MaxPoint.Y));
+                    mergedBounds.Add(bounds);
                     process = process + 1;
                     this.Progress?.Invoke(process < 90 ? process : 90);
                 }
 
             }
-            return this.newpartLines;
+            return this.mergedBounds;
         }
 
 

@@ -245,7 +245,7 @@ namespace CadTableExport
                         var child = entity as global::ZwSoft.ZwCAD.DatabaseServices.BlockReference;
                         if (child.Visible && !child.IsErased)
                         {
-                            var childExtents = GetBlockExtents(entity as global::ZwSoft.ZwCAD.DatabaseServices.BlockReference, transaction, depth + 1);
+                            var childExtents = GetBlockExtents(child, transaction, depth + 1);
                             if (childExtents != null)
                             {
                                 // The child's extents are already in the child reference's own

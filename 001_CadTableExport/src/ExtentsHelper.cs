@@ -71,9 +71,9 @@ namespace CadTableExport
                 if (vec.Length >= 0.1)
                 {
                     Vector2d vecNormalized = vec.GetNormal();
-                    bool isParallelXY = Math.Abs(vecNormalized.DotProduct(Vector2d.XAxis)) > threshold;
-                    bool isParallelYX = Math.Abs(vecNormalized.DotProduct(Vector2d.YAxis)) > threshold;
-                    if ((!isParallelXY) && (!isParallelYX))
+                    bool isParallelToXAxis = Math.Abs(vecNormalized.DotProduct(Vector2d.XAxis)) > threshold;
+                    bool isParallelToYAxis = Math.Abs(vecNormalized.DotProduct(Vector2d.YAxis)) > threshold;
+                    if ((!isParallelToXAxis) && (!isParallelToYAxis))
                     {
                         return false;
                     }
@@ -235,9 +235,9 @@ namespace CadTableExport
         /// <param name="br"></param>
         /// <param name="tr"></param>
         /// <returns></returns>
-        internal static Extents3d? FindLargestRectangle(BlockReference br, Transaction tr, int actionValueFirstNum)
+        internal static Extents3d? FindLargestRectangle(BlockReference br, Transaction tr, int depth)
         {
-            Double maxV = 0;
+            Double maxArea = 0;
             Extents3d? ret = null;
 
             Double preMaxLengthX = 0;
@@ -260,7 +260,7 @@ namespace CadTableExport
                             // Entities are skipped if they are hidden, erased, on an ignored
                             // layer, or on a layer that is off or frozen, including one frozen in
                             // the active viewport.
-                            if (entity == null || entity.Visible == false || entity.IsErased || entity.Visible == false || IsIgnoredLayer(hEntity, tr) || !IsVisibleOnScreen(hEntity, tr))
+                            if (entity == null || entity.Visible == false || entity.IsErased || IsIgnoredLayer(hEntity, tr) || !IsVisibleOnScreen(hEntity, tr))
                             {
                                 continue;
                             }
@@ -316,23 +316,23 @@ namespace CadTableExport
                             Point3d minPoint = new Point3d(Math.Min(Math.Min(Math.Min(boundingPoints[0].X, boundingPoints[1].X), boundingPoints[2].X), boundingPoints[3].X), Math.Min(Math.Min(Math.Min(boundingPoints[0].Y, boundingPoints[1].Y), boundingPoints[2].Y), boundingPoints[3].Y), Math.Min(Math.Min(Math.Min(boundingPoints[0].Z, boundingPoints[1].Z), boundingPoints[2].Z), boundingPoints[3].Z));
                             Point3d maxPoint = new Point3d(Math.Max(Math.Max(Math.Max(boundingPoints[0].X, boundingPoints[1].X), boundingPoints[2].X), boundingPoints[3].X), Math.Max(Math.Max(Math.Max(boundingPoints[0].Y, boundingPoints[1].Y), boundingPoints[2].Y), boundingPoints[3].Y), Math.Max(Math.Max(Math.Max(boundingPoints[0].Z, boundingPoints[1].Z), boundingPoints[2].Z), boundingPoints[3].Z));
 
-                            Vector3 minPointGlobal = Point3dExtensions.ToVector3(minPoint);
-                            Vector3 maxPointGlobal = Point3dExtensions.ToVector3(maxPoint);
+                            Vector3 minVector = Point3dExtensions.ToVector3(minPoint);
+                            Vector3 maxVector = Point3dExtensions.ToVector3(maxPoint);
 
                             // Each corner is mapped into the parent's coordinates on its own. The
                             // min and max are then taken again below, because a quarter turn can
                             // swap which corner is the lower one.
-                            Vector3 minPointLocal = ToWorldPoint(minPointGlobal, br);
-                            Vector3 maxPointLocal = ToWorldPoint(maxPointGlobal, br);
+                            Vector3 transformedMin = ToWorldPoint(minVector, br);
+                            Vector3 transformedMax = ToWorldPoint(maxVector, br);
 
                             // Z is flattened to 0, so the area compares only the XY footprint.
-                            Extents3d extents = new Extents3d(new Point3d(Math.Min(minPointLocal.X, maxPointLocal.X), Math.Min(minPointLocal.Y, maxPointLocal.Y), 0), new Point3d(Math.Max(minPointLocal.X, maxPointLocal.X), Math.Max(minPointLocal.Y, maxPointLocal.Y), 0));
+                            Extents3d extents = new Extents3d(new Point3d(Math.Min(transformedMin.X, transformedMax.X), Math.Min(transformedMin.Y, transformedMax.Y), 0), new Point3d(Math.Max(transformedMin.X, transformedMax.X), Math.Max(transformedMin.Y, transformedMax.Y), 0));
                             Double area = (extents.MaxPoint.X - extents.MinPoint.X) * (extents.MaxPoint.Y - extents.MinPoint.Y);
                             // Strict > keeps the first of two equal-area candidates. A zero-area
                             // result is never returned.
-                            if (area > maxV)
+                            if (area > maxArea)
                             {
-                                maxV = area;
+                                maxArea = area;
                                 ret = extents;
                             }
                         }
@@ -342,19 +342,18 @@ namespace CadTableExport
                         Line ln = obj as Line;
                         if (ln.Visible && ln.IsErased == false)
                         {
-                            SegmentBounds rectLine = new SegmentBounds();
-                            rectLine.MinPoint = ToWorldPoint(Point3dExtensions.ToVector3(ln.StartPoint), br);
-                            rectLine.MaxPoint = ToWorldPoint(Point3dExtensions.ToVector3(ln.EndPoint), br);
-                            SegmentBounds line = rectLine;
+                            SegmentBounds line = new SegmentBounds();
+                            line.MinPoint = ToWorldPoint(Point3dExtensions.ToVector3(ln.StartPoint), br);
+                            line.MaxPoint = ToWorldPoint(Point3dExtensions.ToVector3(ln.EndPoint), br);
                             // Exact equality is required here, so a line that is off vertical or
                             // horizontal by any rounding error takes no part in the frame.
                             if (line.MinPoint.X == line.MaxPoint.X)
                             {
-                                Double valueTmpX = Math.Abs(line.MinPoint.Y - line.MaxPoint.Y);
+                                Double verticalLength = Math.Abs(line.MinPoint.Y - line.MaxPoint.Y);
                                 // This tracks the longest vertical span seen, whether or not its
                                 // line ends up in a slot. It is later compared against the height
                                 // of the rectangle found.
-                                preMaxLengthY = (valueTmpX > preMaxLengthY) ? valueTmpX : preMaxLengthY;
+                                preMaxLengthY = (verticalLength > preMaxLengthY) ? verticalLength : preMaxLengthY;
                                 if (lineMaxLength[0] == null)
                                 {
                                     lineMaxLength[0] = new SegmentBounds() { MinPoint = line.MinPoint, MaxPoint = line.MaxPoint };
@@ -367,7 +366,7 @@ namespace CadTableExport
                                     // Slot 0 keeps the leftmost of the longest vertical lines and
                                     // slot 2 keeps the rightmost. Because of >=, a later line of
                                     // equal length at the same X replaces the earlier one.
-                                    if (valueTmpX >= lengthTmpUpLeft)
+                                    if (verticalLength >= lengthTmpUpLeft)
                                     {
                                         if (line.MinPoint.X <= lineMaxLength[0].MinPoint.X)
                                         {
@@ -375,7 +374,7 @@ namespace CadTableExport
                                             lineMaxLength[0].MaxPoint = line.MaxPoint;
                                         }
                                     }
-                                    if (valueTmpX >= lengthTmpDownRight)
+                                    if (verticalLength >= lengthTmpDownRight)
                                     {
                                         if (line.MinPoint.X >= lineMaxLength[2].MinPoint.X)
                                         {
@@ -387,8 +386,8 @@ namespace CadTableExport
                             }
                             else if (line.MinPoint.Y == line.MaxPoint.Y)
                             {
-                                Double valueTmpY = Math.Abs(line.MinPoint.X - line.MaxPoint.X);
-                                preMaxLengthX = (valueTmpY > preMaxLengthX) ? valueTmpY : preMaxLengthX;
+                                Double horizontalLength = Math.Abs(line.MinPoint.X - line.MaxPoint.X);
+                                preMaxLengthX = (horizontalLength > preMaxLengthX) ? horizontalLength : preMaxLengthX;
                                 if (lineMaxLength[1] == null)
                                 {
                                     lineMaxLength[1] = new SegmentBounds() { MinPoint = line.MinPoint, MaxPoint = line.MaxPoint };
@@ -400,7 +399,7 @@ namespace CadTableExport
                                     Double lengthTmpDownLeft = Math.Abs(lineMaxLength[3].MinPoint.X - lineMaxLength[3].MaxPoint.X);
                                     // Slot 1 keeps the topmost of the longest horizontal lines and
                                     // slot 3 keeps the bottommost.
-                                    if (valueTmpY >= lengthTmpUpRight)
+                                    if (horizontalLength >= lengthTmpUpRight)
                                     {
                                         if (line.MinPoint.Y >= lineMaxLength[1].MinPoint.Y)
                                         {
@@ -408,7 +407,7 @@ namespace CadTableExport
                                             lineMaxLength[1].MaxPoint = line.MaxPoint;
                                         }
                                     }
-                                    if (valueTmpY >= lengthTmpDownLeft)
+                                    if (horizontalLength >= lengthTmpDownLeft)
                                     {
                                         if (line.MinPoint.Y <= lineMaxLength[3].MinPoint.Y)
                                         {
@@ -425,21 +424,21 @@ namespace CadTableExport
                     // are rotated off a right angle are skipped, and so are those carrying an
                     // ACAD_FILTER dictionary (a clipped block), because their extents would not be
                     // axis-aligned or whole.
-                    if (3 > actionValueFirstNum && 0 <= actionValueFirstNum && obj is BlockReference)
+                    if (3 > depth && 0 <= depth && obj is BlockReference)
                     {
                         BlockReference br2 = obj as BlockReference;
                         if (br2.Visible && br2.IsErased == false && false == HasFilterDictionary(br2, tr) && IsRightAngleRotated(br2))
                         {
-                            Extents3d? extents = FindLargestRectangle(obj as BlockReference, tr, actionValueFirstNum + 1);
+                            Extents3d? extents = FindLargestRectangle(br2, tr, depth + 1);
                             if (extents != null)
                             {
                                 // The child result is in the child block's space, so it is mapped
                                 // into this block's space before its area is compared.
-                                extents = Point3dExtensions.TransformExtents((Extents3d)extents, br);
-                                Double area = (((Extents3d)extents).MaxPoint.X - ((Extents3d)extents).MinPoint.X) * (((Extents3d)extents).MaxPoint.Y - ((Extents3d)extents).MinPoint.Y);
-                                if (area > maxV)
+                                extents = Point3dExtensions.TransformExtents(extents.Value, br);
+                                Double area = (extents.Value.MaxPoint.X - extents.Value.MinPoint.X) * (extents.Value.MaxPoint.Y - extents.Value.MinPoint.Y);
+                                if (area > maxArea)
                                 {
-                                    maxV = area;
+                                    maxArea = area;
                                     ret = extents;
                                 }
                             }
@@ -484,9 +483,9 @@ namespace CadTableExport
                         // line's X and the top line's Y.
                         Extents3d extents = new Extents3d(new Point3d(table[0].X, table[7].Y, 0), new Point3d(table[4].X, table[3].Y, 0));
                         Double area = (extents.MaxPoint.X - extents.MinPoint.X) * (extents.MaxPoint.Y - extents.MinPoint.Y);
-                        if (area > maxV)
+                        if (area > maxArea)
                         {
-                            maxV = area;
+                            maxArea = area;
                             ret = extents;
                         }
                     }
@@ -508,7 +507,7 @@ namespace CadTableExport
             Vector3 pos = Point3dExtensions.ToVector3(br.Position);
             // The insertion point is multiplied by the block's own scale. For example, a position
             // of (10, 0) with scale 2 gives an offset of (20, 0).
-            Vector3 posScale = new Vector3(pos.X * brScale.X, pos.Y * brScale.Y, pos.Z * brScale.Z);
+            Vector3 origin = new Vector3(pos.X * brScale.X, pos.Y * brScale.Y, pos.Z * brScale.Z);
 
             PlotVariant spinDir = BlockReferenceExtensions.GetQuarterTurn(br);
             Matrix3d mat = br.CompoundObjectTransform;
@@ -518,27 +517,27 @@ namespace CadTableExport
 
             if (compoundTranslation != default(Vector3d))
             {
-                posScale = new Vector3(compoundTranslation.X, compoundTranslation.Y, compoundTranslation.Z);
+                origin = new Vector3(compoundTranslation.X, compoundTranslation.Y, compoundTranslation.Z);
             }
 
-            Vector3 len = new Vector3(pt.X * brScale.X, pt.Y * brScale.Y, pt.Z * brScale.Z);
-            Vector3 lenWithPos = len + posScale;
+            Vector3 scaled = new Vector3(pt.X * brScale.X, pt.Y * brScale.Y, pt.Z * brScale.Z);
+            Vector3 result = scaled + origin;
             // Only quarter turns are applied. Extended maps (x, y) to (-y, x), Compact to (-x, -y)
             // and Expanded to (y, -x). In those three cases Z takes no offset.
             if (spinDir == PlotVariant.Extended)
             {
-                lenWithPos = new Vector3(posScale.X - len.Y, posScale.Y + len.X, len.Z);
+                result = new Vector3(origin.X - scaled.Y, origin.Y + scaled.X, scaled.Z);
             }
             else if (spinDir == PlotVariant.Compact)
             {
-                lenWithPos = new Vector3(posScale.X - len.X, posScale.Y - len.Y, len.Z);
+                result = new Vector3(origin.X - scaled.X, origin.Y - scaled.Y, scaled.Z);
             }
             else if (spinDir == PlotVariant.Expanded)
             {
-                lenWithPos = new Vector3(posScale.X + len.Y, posScale.Y - len.X, len.Z);
+                result = new Vector3(origin.X + scaled.Y, origin.Y - scaled.X, scaled.Z);
             }
 
-            return lenWithPos;
+            return result;
         }
     }
 

@@ -92,8 +92,7 @@ namespace CadTableExport
         /// </summary>
         public static ArrayList SortLines(ArrayList lines)
         {
-            PointOrderComparer comparer = new PointOrderComparer();
-            lines.Sort(comparer);
+            lines.Sort(new PointOrderComparer());
             return lines;
         }
 

@@ -51,32 +51,31 @@ namespace CadTableExport
         /// <summary>
         /// 部品坐标转换成实际坐标
         /// </summary>
-        public static Vector3 TransformPoint(this Vector3 d, BlockReference blockReference)
+        public static Vector3 TransformPoint(this Vector3 point, BlockReference blockReference)
         {
             var scale = blockReference.ScaleFactors;
-            Vector3 point = ToVector3(blockReference.Position);
-            Vector3 deviation = new Vector3(point.X * scale.X, point.Y * scale.Y, point.Z * scale.Z);
+            Vector3 position = ToVector3(blockReference.Position);
+            Vector3 deviation = new Vector3(position.X * scale.X, position.Y * scale.Y, position.Z * scale.Z);
             PlotVariant roAngle = blockReference.GetQuarterTurn();
             var matrix3D = blockReference.CompoundObjectTransform;
-            var translation = blockReference.CompoundObjectTransform.Translation;
             // The translation from the compound transform replaces the scaled position computed
             // above as the offset.
             deviation = new Vector3(matrix3D.Translation.X, matrix3D.Translation.Y, matrix3D.Translation.Z);
 
-            var temp = new Vector3(d.X * scale.X, d.Y * scale.Y, d.Z * scale.Z); 
+            var scaled = new Vector3(point.X * scale.X, point.Y * scale.Y, point.Z * scale.Z); 
             switch (roAngle)
             {
                 case PlotVariant.Standard:
-                    return new Vector3(deviation.X + temp.X, deviation.Y + temp.Y, deviation.Z + temp.Z);
+                    return new Vector3(deviation.X + scaled.X, deviation.Y + scaled.Y, deviation.Z + scaled.Z);
                 // 90 degree turn maps (x, y) to (-y, x); e.g. (2, 1) becomes (-1, 2) before the
                 // offset.
                 case PlotVariant.Extended:
-                    return new Vector3(deviation.X - temp.Y, deviation.Y + temp.X, deviation.Z + temp.Z);
+                    return new Vector3(deviation.X - scaled.Y, deviation.Y + scaled.X, deviation.Z + scaled.Z);
                 case PlotVariant.Compact:
-                    return new Vector3(deviation.X - temp.X, deviation.Y - temp.Y, deviation.Z + temp.Z);
+                    return new Vector3(deviation.X - scaled.X, deviation.Y - scaled.Y, deviation.Z + scaled.Z);
                 // 270 degree turn maps (x, y) to (y, -x).
                 case PlotVariant.Expanded:
-                    return new Vector3(deviation.X + temp.Y, deviation.Y - temp.X, deviation.Z + temp.Z);
+                    return new Vector3(deviation.X + scaled.Y, deviation.Y - scaled.X, deviation.Z + scaled.Z);
                 default:
                     throw new ArgumentOutOfRangeException("Invalid rotation.");
             }

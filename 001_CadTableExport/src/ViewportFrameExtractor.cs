@@ -407,7 +407,7 @@ namespace CadTableExport
         /// </summary>
         private List<Extents3d?> FindFrameExtents(List<ObjectId> objectIds, Transaction transaction)
         {
-            var minLength = EplotPlugin_Cad_Core.Design.Singleton<Config>.Instance.IgnoreLengthThreshold;
+            var minLength = Singleton<Config>.Instance.IgnoreLengthThreshold;
             var extents = new List<Extents3d?>();
             var horizontalLines = new ArrayList();
             var verticalLines = new ArrayList();
@@ -422,7 +422,7 @@ namespace CadTableExport
                 // Progress is reported only when the whole percent rises. For 300 ids it fires
                 // about once every three items. An empty id list never enters the loop, so the
                 // division by a zero total never runs.
-                percent = (int)((double)processed / (double)total * 100);
+                percent = (int)((double)processed / total * 100);
                 if (percent <= lastPercent) continue; // 如果进度增加，则更新进度条
                 lastPercent = percent;
                 ProgressChanged?.Invoke(percent);
@@ -458,23 +458,23 @@ namespace CadTableExport
                 if (!extents[i].HasValue) break;
                 if (!extents[j].HasValue) continue;
 
-                var minXDelta = extents[i]!.Value.MinPoint.X - extents[j]!.Value.MinPoint.X;
-                var minYDelta = extents[i]!.Value.MinPoint.Y - extents[j]!.Value.MinPoint.Y;
-                var maxXDelta = extents[i]!.Value.MaxPoint.X - extents[j]!.Value.MaxPoint.X;
-                var maxYDelta = extents[i]!.Value.MaxPoint.Y - extents[j]!.Value.MaxPoint.Y;
-                var toleranceX = Math.Max(extents[i]!.Value.MaxPoint.X - extents[i]!.Value.MinPoint.X,
-                                          extents[j]!.Value.MaxPoint.X - extents[j]!.Value.MinPoint.X) * .1;
-                var toleranceY = Math.Max(extents[i]!.Value.MaxPoint.Y - extents[i]!.Value.MinPoint.Y,
-                                          extents[j]!.Value.MaxPoint.Y - extents[j]!.Value.MinPoint.Y) * .1;
+                var minXDelta = extents[i].Value.MinPoint.X - extents[j].Value.MinPoint.X;
+                var minYDelta = extents[i].Value.MinPoint.Y - extents[j].Value.MinPoint.Y;
+                var maxXDelta = extents[i].Value.MaxPoint.X - extents[j].Value.MaxPoint.X;
+                var maxYDelta = extents[i].Value.MaxPoint.Y - extents[j].Value.MaxPoint.Y;
+                var toleranceX = Math.Max(extents[i].Value.MaxPoint.X - extents[i].Value.MinPoint.X,
+                                          extents[j].Value.MaxPoint.X - extents[j].Value.MinPoint.X) * .1;
+                var toleranceY = Math.Max(extents[i].Value.MaxPoint.Y - extents[i].Value.MinPoint.Y,
+                                          extents[j].Value.MaxPoint.Y - extents[j].Value.MinPoint.Y) * .1;
                 if (Math.Abs(minXDelta) < toleranceX && Math.Abs(maxXDelta) < toleranceX &&
                     Math.Abs(minYDelta) < toleranceY && Math.Abs(maxYDelta) < toleranceY)
                 {
                     extents[i] = new Extents3d(
-                                               new Point3d(Math.Min(extents[i]!.Value.MinPoint.X, extents[j]!.Value.MinPoint.X),
-                                                           Math.Min(extents[i]!.Value.MinPoint.Y, extents[j]!.Value.MinPoint.Y),
+                                               new Point3d(Math.Min(extents[i].Value.MinPoint.X, extents[j].Value.MinPoint.X),
+                                                           Math.Min(extents[i].Value.MinPoint.Y, extents[j].Value.MinPoint.Y),
                                                            0),
-                                               new Point3d(Math.Max(extents[i]!.Value.MaxPoint.X, extents[j]!.Value.MaxPoint.X),
-                                                           Math.Max(extents[i]!.Value.MaxPoint.Y, extents[j]!.Value.MaxPoint.Y),
+                                               new Point3d(Math.Max(extents[i].Value.MaxPoint.X, extents[j].Value.MaxPoint.X),
+                                                           Math.Max(extents[i].Value.MaxPoint.Y, extents[j].Value.MaxPoint.Y),
                                                            0));
                     extents[j] = null;
                     continue;
@@ -482,9 +482,9 @@ namespace CadTableExport
 
                 // When box j lies fully inside box i, box j is dropped, so nested title blocks or
                 // borders inside a frame do not become frames of their own.
-                if (extents[i]!.Value.MinPoint.X <= extents[j]!.Value.MinPoint.X && extents[i]!.Value.MinPoint.Y <= extents[j]!.Value.MinPoint.Y
-                                                                  && extents[i]!.Value.MaxPoint.X >= extents[j]!.Value.MaxPoint.X &&
-                                                                  extents[i]!.Value.MaxPoint.Y >= extents[j]!.Value.MaxPoint.Y)
+                if (extents[i].Value.MinPoint.X <= extents[j].Value.MinPoint.X && extents[i].Value.MinPoint.Y <= extents[j].Value.MinPoint.Y
+                                                                  && extents[i].Value.MaxPoint.X >= extents[j].Value.MaxPoint.X &&
+                                                                  extents[i].Value.MaxPoint.Y >= extents[j].Value.MaxPoint.Y)
                 {
                     extents[j] = null;
                     continue;
@@ -492,9 +492,9 @@ namespace CadTableExport
 
                 // When box i lies inside box j, box i is dropped and box j stays to be compared
                 // later.
-                if (extents[i]!.Value.MinPoint.X >= extents[j]!.Value.MinPoint.X && extents[i]!.Value.MinPoint.Y >= extents[j]!.Value.MinPoint.Y
-                                                                  && extents[i]!.Value.MaxPoint.X <= extents[j]!.Value.MaxPoint.X &&
-                                                                  extents[i]!.Value.MaxPoint.Y <= extents[j]!.Value.MaxPoint.Y)
+                if (extents[i].Value.MinPoint.X >= extents[j].Value.MinPoint.X && extents[i].Value.MinPoint.Y >= extents[j].Value.MinPoint.Y
+                                                                  && extents[i].Value.MaxPoint.X <= extents[j].Value.MaxPoint.X &&
+                                                                  extents[i].Value.MaxPoint.Y <= extents[j].Value.MaxPoint.Y)
                 {
                     extents[i] = null;
                     break;
@@ -506,8 +506,8 @@ namespace CadTableExport
             for (var k = 0; k < extents.Count; k++)
             {
                 if (!extents[k].HasValue) continue;
-                if (Math.Min(extents[k]!.Value.MaxPoint.X - extents[k]!.Value.MinPoint.X,
-                             extents[k]!.Value.MaxPoint.Y - extents[k]!.Value.MinPoint.Y)
+                if (Math.Min(extents[k].Value.MaxPoint.X - extents[k].Value.MinPoint.X,
+                             extents[k].Value.MaxPoint.Y - extents[k].Value.MinPoint.Y)
                   < minLength)
                 {
                     extents[k] = null;
@@ -519,7 +519,7 @@ namespace CadTableExport
         }
         private async Task<List<Extents3d?>> FindFrameExtentsAsync(List<ObjectId> objectIds, Transaction transaction)
         {
-            var minLength = EplotPlugin_Cad_Core.Design.Singleton<Config>.Instance.IgnoreLengthThreshold;
+            var minLength = Singleton<Config>.Instance.IgnoreLengthThreshold;
             var extents = new List<Extents3d?>();
             var horizontalLines = new ArrayList();
             var verticalLines = new ArrayList();
@@ -531,7 +531,7 @@ namespace CadTableExport
             {
                 CollectGeometry(objectId, transaction, Matrix3d.Identity, extents, horizontalLines, verticalLines, minLength, 0);
                 processed++;
-                percent = (int)((double)processed / (double)total * 100);
+                percent = (int)((double)processed / total * 100);
                 if (percent <= lastPercent) continue; // 如果进度增加，则更新进度条
                 lastPercent = percent;
                 // Each progress report is awaited before the next entity is read.
@@ -562,39 +562,39 @@ namespace CadTableExport
                 if (!extents[i].HasValue) break;
                 if (!extents[j].HasValue) continue;
 
-                var minXDelta = extents[i]!.Value.MinPoint.X - extents[j]!.Value.MinPoint.X;
-                var minYDelta = extents[i]!.Value.MinPoint.Y - extents[j]!.Value.MinPoint.Y;
-                var maxXDelta = extents[i]!.Value.MaxPoint.X - extents[j]!.Value.MaxPoint.X;
-                var maxYDelta = extents[i]!.Value.MaxPoint.Y - extents[j]!.Value.MaxPoint.Y;
-                var toleranceX = Math.Max(extents[i]!.Value.MaxPoint.X - extents[i]!.Value.MinPoint.X,
-                                          extents[j]!.Value.MaxPoint.X - extents[j]!.Value.MinPoint.X) * .1;
-                var toleranceY = Math.Max(extents[i]!.Value.MaxPoint.Y - extents[i]!.Value.MinPoint.Y,
-                                          extents[j]!.Value.MaxPoint.Y - extents[j]!.Value.MinPoint.Y) * .1;
+                var minXDelta = extents[i].Value.MinPoint.X - extents[j].Value.MinPoint.X;
+                var minYDelta = extents[i].Value.MinPoint.Y - extents[j].Value.MinPoint.Y;
+                var maxXDelta = extents[i].Value.MaxPoint.X - extents[j].Value.MaxPoint.X;
+                var maxYDelta = extents[i].Value.MaxPoint.Y - extents[j].Value.MaxPoint.Y;
+                var toleranceX = Math.Max(extents[i].Value.MaxPoint.X - extents[i].Value.MinPoint.X,
+                                          extents[j].Value.MaxPoint.X - extents[j].Value.MinPoint.X) * .1;
+                var toleranceY = Math.Max(extents[i].Value.MaxPoint.Y - extents[i].Value.MinPoint.Y,
+                                          extents[j].Value.MaxPoint.Y - extents[j].Value.MinPoint.Y) * .1;
                 if (Math.Abs(minXDelta) < toleranceX && Math.Abs(maxXDelta) < toleranceX &&
                     Math.Abs(minYDelta) < toleranceY && Math.Abs(maxYDelta) < toleranceY)
                 {
                     extents[i] = new Extents3d(
-                                               new Point3d(Math.Min(extents[i]!.Value.MinPoint.X, extents[j]!.Value.MinPoint.X),
-                                                           Math.Min(extents[i]!.Value.MinPoint.Y, extents[j]!.Value.MinPoint.Y),
+                                               new Point3d(Math.Min(extents[i].Value.MinPoint.X, extents[j].Value.MinPoint.X),
+                                                           Math.Min(extents[i].Value.MinPoint.Y, extents[j].Value.MinPoint.Y),
                                                            0),
-                                               new Point3d(Math.Max(extents[i]!.Value.MaxPoint.X, extents[j]!.Value.MaxPoint.X),
-                                                           Math.Max(extents[i]!.Value.MaxPoint.Y, extents[j]!.Value.MaxPoint.Y),
+                                               new Point3d(Math.Max(extents[i].Value.MaxPoint.X, extents[j].Value.MaxPoint.X),
+                                                           Math.Max(extents[i].Value.MaxPoint.Y, extents[j].Value.MaxPoint.Y),
                                                            0));
                     extents[j] = null;
                     continue;
                 }
 
-                if (extents[i]!.Value.MinPoint.X <= extents[j]!.Value.MinPoint.X && extents[i]!.Value.MinPoint.Y <= extents[j]!.Value.MinPoint.Y
-                                                                  && extents[i]!.Value.MaxPoint.X >= extents[j]!.Value.MaxPoint.X &&
-                                                                  extents[i]!.Value.MaxPoint.Y >= extents[j]!.Value.MaxPoint.Y)
+                if (extents[i].Value.MinPoint.X <= extents[j].Value.MinPoint.X && extents[i].Value.MinPoint.Y <= extents[j].Value.MinPoint.Y
+                                                                  && extents[i].Value.MaxPoint.X >= extents[j].Value.MaxPoint.X &&
+                                                                  extents[i].Value.MaxPoint.Y >= extents[j].Value.MaxPoint.Y)
                 {
                     extents[j] = null;
                     continue;
                 }
 
-                if (extents[i]!.Value.MinPoint.X >= extents[j]!.Value.MinPoint.X && extents[i]!.Value.MinPoint.Y >= extents[j]!.Value.MinPoint.Y
-                                                                  && extents[i]!.Value.MaxPoint.X <= extents[j]!.Value.MaxPoint.X &&
-                                                                  extents[i]!.Value.MaxPoint.Y <= extents[j]!.Value.MaxPoint.Y)
+                if (extents[i].Value.MinPoint.X >= extents[j].Value.MinPoint.X && extents[i].Value.MinPoint.Y >= extents[j].Value.MinPoint.Y
+                                                                  && extents[i].Value.MaxPoint.X <= extents[j].Value.MaxPoint.X &&
+                                                                  extents[i].Value.MaxPoint.Y <= extents[j].Value.MaxPoint.Y)
                 {
                     extents[i] = null;
                     break;
@@ -604,8 +604,8 @@ namespace CadTableExport
             for (var k = 0; k < extents.Count; k++)
             {
                 if (!extents[k].HasValue) continue;
-                if (Math.Min(extents[k]!.Value.MaxPoint.X - extents[k]!.Value.MinPoint.X,
-                             extents[k]!.Value.MaxPoint.Y - extents[k]!.Value.MinPoint.Y)
+                if (Math.Min(extents[k].Value.MaxPoint.X - extents[k].Value.MinPoint.X,
+                             extents[k].Value.MaxPoint.Y - extents[k].Value.MinPoint.Y)
                   < minLength)
                 {
                     extents[k] = null;
