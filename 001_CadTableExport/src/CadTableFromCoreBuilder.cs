@@ -96,11 +96,11 @@ namespace CadTableExport
             {
                 // Each cell's Row and Col must lie inside the table, since no bounds check is made
                 // here.
-                var r = tb.Cells[cell.Row, cell.Col];
-                r.TextString = cell.Text;
+                var cadCell = tb.Cells[cell.Row, cell.Col];
+                cadCell.TextString = cell.Text;
                 // MapCoreAlign returns a boxed CellAlignment, so the 'as' cast always yields a
                 // value and never null.
-                r.Alignment = MapCoreAlign(cell.HAlign, cell.VAlign) as CellAlignment?;
+                cadCell.Alignment = MapCoreAlign(cell.HAlign, cell.VAlign) as CellAlignment?;
             }
 
             // Layout is regenerated after merges and text so that row heights reflect the wrapped
@@ -284,7 +284,7 @@ namespace CadTableExport
                 try
                 {
                     // 使用样式名，而不是 CellType
-                    ((CellRange)tb.Cells[r, -1]).Style = "_DATA";
+                    tb.Cells[r, -1].Style = "_DATA";
                 }
                 catch
                 {
@@ -376,8 +376,7 @@ namespace CadTableExport
                         // 若不检查主格，则每个 slave 都会产生一份相同的 merge 记录，序列化后出现重复合并。
                         if (r == topRow && c == leftCol)
                         {
-                            CoreMergeRegion mr;
-                            mr = new CoreMergeRegion { R1 = topRow, C1 = leftCol, R2 = bottomRow, C2 = rightCol };
+                            CoreMergeRegion mr = new CoreMergeRegion { R1 = topRow, C1 = leftCol, R2 = bottomRow, C2 = rightCol };
 
                             // A degenerate 1x1 range is not recorded, which matches the 1x1 skip
                             // in BuildFromCoreModel.

@@ -117,10 +117,10 @@ namespace CadTableExport
                     // Rows are filled top-down, but ys runs bottom-up, so data row 0 lands between
                     // ys[RowCount-1] and ys[RowCount], just under the header band. Example:
                     // RowCount 3 gives row 0 using ys[2]..ys[3] and row 2 using ys[0]..ys[1].
-                    int lineIndexTop = template.RowCount - 1 - row;
-                    int lineIndexBottom = lineIndexTop + 1;
-                    double cellBottomY = ys[lineIndexTop];
-                    double cellTopY = ys[lineIndexBottom];
+                    int bottomLineIndex = template.RowCount - 1 - row;
+                    int topLineIndex = bottomLineIndex + 1;
+                    double cellBottomY = ys[bottomLineIndex];
+                    double cellTopY = ys[topLineIndex];
 
                     // 数据区下方没有数据的行整行留空，不绘制模板值或编号
                     Dictionary<string, string> rowData = null;
@@ -260,7 +260,7 @@ namespace CadTableExport
             tr.AddNewlyCreatedDBObject(dbText, true);
         }
 
-        private static void ComputeTextPosition(string align, double left, double right, double bottom, double top, double dummy, out AttachmentPoint ap, out double tx, out double ty)
+        private static void ComputeTextPosition(string align, double left, double right, double bottom, double top, double padding, out AttachmentPoint ap, out double tx, out double ty)
         {
             // "中心" is replaced last, after "中" has already become "middle", so that replacement
             // never matches. "中心" therefore reads as "middle心", which still falls through to
@@ -287,8 +287,6 @@ namespace CadTableExport
 
             // The value passed in is used as the inset from the cell edge for left, right, top and
             // bottom alignment; centred text ignores it. Every caller here passes 1.0.
-            double padding = dummy;
-
             if (h == "left") tx = left + padding;
             else if (h == "right") tx = right - padding;
             else tx = (left + right) * 0.5;
@@ -393,7 +391,7 @@ namespace CadTableExport
             // The document is locked for the whole import, drag and insert sequence, since the
             // database is changed from outside a command context. Every early return leaves
             // through the using block, so the lock is always released.
-            using (var docLock = doc.LockDocument())
+            using (doc.LockDocument())
             {
                 #region 将外部模板库
                 // 将外部模板库直接导入为块定义。

@@ -69,9 +69,7 @@ namespace CadTableExport
 				BlockTableRecord blockTableRecord = (BlockTableRecord)transaction.GetObject(blockId, OpenMode.ForRead);
 				for (int i = 0; i < count; i++)
 				{
-					Point3d origin = basePoint;
-					Vector3d step = pageOffset;
-					using (BlockReference blockReference = new BlockReference(origin + step.MultiplyBy(i) - baseOffset, blockId))
+					using (BlockReference blockReference = new BlockReference(basePoint + pageOffset.MultiplyBy(i) - baseOffset, blockId))
 					{
 						blockReference.ScaleFactors = new Scale3d(1.0);
 						blockReference.Rotation = 0.0;

@@ -18,11 +18,11 @@ namespace CadTableExport
 		private Point3d lastPoint;
 		private const double TextMargin = 1.0;
 
-		public TableGridJig(TemplateDefinition template, List<Dictionary<string, string>> list, Point3d origin)
+		public TableGridJig(TemplateDefinition template, List<Dictionary<string, string>> dataRows, Point3d origin)
 		{
 			BlankTable = template;
 			// A null data list is treated as empty, so the grid still draws with blank cells.
-			DrawData = list ?? new List<Dictionary<string, string>>();
+			DrawData = dataRows ?? new List<Dictionary<string, string>>();
 			basePoint = origin;
 			lastPoint = origin;
 		}
@@ -31,11 +31,11 @@ namespace CadTableExport
 
 		protected override SamplerStatus Sampler(JigPrompts prompts)
 		{
-			JigPromptPointOptions val = new JigPromptPointOptions("\n移动以定位表格左下角，回车确定：")
+			JigPromptPointOptions options = new JigPromptPointOptions("\n移动以定位表格左下角，回车确定：")
 			{
 				UserInputControls = UserInputControls.NullResponseAccepted | UserInputControls.NoZeroResponseAccepted | UserInputControls.NoNegativeResponseAccepted | UserInputControls.Accept3dCoordinates
 			};
-			PromptPointResult pointResult = prompts.AcquirePoint(val);
+			PromptPointResult pointResult = prompts.AcquirePoint(options);
 			if (pointResult.Status == PromptStatus.OK)
 			{
 				// Returning NoChange for an unchanged point avoids redrawing the whole grid on
@@ -66,87 +66,87 @@ namespace CadTableExport
 			}
 			// Holds the column edge X values, one more than the column count; widths 10 and 20
 			// from X=0 give 0, 10, 30.
-			List<double> list = new List<double>(BlankTable.Columns.Count + 1);
-			list.Add(basePoint.X);
+			List<double> xs = new List<double>(BlankTable.Columns.Count + 1);
+			xs.Add(basePoint.X);
 			for (int i = 0; i < BlankTable.Columns.Count; i++)
 			{
-				list.Add(list[i] + BlankTable.Columns[i].Width);
+				xs.Add(xs[i] + BlankTable.Columns[i].Width);
 			}
-			double num = list[0];
-			double num2 = list[list.Count - 1];
+			double xLeft = xs[0];
+			double xRight = xs[xs.Count - 1];
 			int rowCount = BlankTable.RowCount;
 			// Holds the row edge Y values, running bottom-up: RowCount data rows of CellHeight,
 			// then the header on top.
-			List<double> list2 = new List<double>(rowCount + 2);
-			list2.Add(basePoint.Y);
-			double item = basePoint.Y;
+			List<double> ys = new List<double>(rowCount + 2);
+			ys.Add(basePoint.Y);
+			double currentY = basePoint.Y;
 			for (int j = 0; j < rowCount; j++)
 			{
-				item += BlankTable.CellHeight;
-				list2.Add(item);
+				currentY += BlankTable.CellHeight;
+				ys.Add(currentY);
 			}
-			double num3 = item;
+			double tableTopY = currentY;
 			// The header band sits above all data rows, so the grid top is the data top plus
 			// HeaderHeight.
-			double num4 = num3 + BlankTable.HeaderHeight;
-			list2.Add(num4);
-			for (int k = 0; k < list.Count; k++)
+			double headerTopY = tableTopY + BlankTable.HeaderHeight;
+			ys.Add(headerTopY);
+			for (int k = 0; k < xs.Count; k++)
 			{
-				DrawLine(draw, new Point3d(list[k], basePoint.Y, basePoint.Z), new Point3d(list[k], num4, basePoint.Z));
+				DrawLine(draw, new Point3d(xs[k], basePoint.Y, basePoint.Z), new Point3d(xs[k], headerTopY, basePoint.Z));
 			}
-			for (int l = 0; l < list2.Count; l++)
+			for (int l = 0; l < ys.Count; l++)
 			{
-				DrawLine(draw, new Point3d(num, list2[l], basePoint.Z), new Point3d(num2, list2[l], basePoint.Z));
+				DrawLine(draw, new Point3d(xLeft, ys[l], basePoint.Z), new Point3d(xRight, ys[l], basePoint.Z));
 			}
 			for (int m = 0; m < BlankTable.Columns.Count; m++)
 			{
-				ColumnTemplate val = BlankTable.Columns[m];
-				double left = list[m];
-				double right = list[m + 1];
-				ResolveAlignment(val.HeaderAlign, left, right, num3, num4, 1.0, out var headerAlign, out var headerX, out var headerY);
-				string text = ((val.ColumnText == null) ? (val.ColumnText ?? string.Empty) : val.ColumnText);
+				ColumnTemplate column = BlankTable.Columns[m];
+				double left = xs[m];
+				double right = xs[m + 1];
+				ResolveAlignment(column.HeaderAlign, left, right, tableTopY, headerTopY, TextMargin, out var headerAlign, out var headerX, out var headerY);
+				string text = column.ColumnText ?? string.Empty;
 				// Header text height is clamped to at least 0.1 so a zero or missing height still
 				// gives visible text.
-				double num5 = ((BlankTable.Columns[m].HeaderTextHeight > 0.1) ? BlankTable.Columns[m].HeaderTextHeight : 0.1);
-				double heightText = BlankTable.Columns[m].HeaderWidthRatio;
-				DrawText(draw, text, new Point3d(headerX, headerY, basePoint.Z), headerAlign, num5, heightText);
+				double headerTextHeight = ((BlankTable.Columns[m].HeaderTextHeight > 0.1) ? BlankTable.Columns[m].HeaderTextHeight : 0.1);
+				double widthRatio = BlankTable.Columns[m].HeaderWidthRatio;
+				DrawText(draw, text, new Point3d(headerX, headerY, basePoint.Z), headerAlign, headerTextHeight, widthRatio);
 			}
 			// Rows beyond RowCount are not previewed; extra data items are ignored.
-			int num6 = ((DrawData == null) ? 0 : DrawData.Count);
-			if (num6 > rowCount)
+			int dataRowsCount = ((DrawData == null) ? 0 : DrawData.Count);
+			if (dataRowsCount > rowCount)
 			{
-				num6 = rowCount;
+				dataRowsCount = rowCount;
 			}
 			for (int n = 0; n < rowCount; n++)
 			{
 				// Data row 0 goes in the top data row, just under the header, and later rows go
 				// downward.
-				int num7 = rowCount - 1 - n;
-				int num8 = num7 + 1;
-				double bottom = list2[num7];
-				double top = list2[num8];
-				Dictionary<string, string> dictionary = ((n < num6) ? DrawData[n] : null);
-				for (int num9 = 0; num9 < BlankTable.Columns.Count; num9++)
+				int bottomLineIndex = rowCount - 1 - n;
+				int topLineIndex = bottomLineIndex + 1;
+				double bottom = ys[bottomLineIndex];
+				double top = ys[topLineIndex];
+				Dictionary<string, string> rowData = ((n < dataRowsCount) ? DrawData[n] : null);
+				for (int col = 0; col < BlankTable.Columns.Count; col++)
 				{
-					ColumnTemplate val = BlankTable.Columns[num9];
-					double left2 = list[num9];
-					double right2 = list[num9 + 1];
+					ColumnTemplate column = BlankTable.Columns[col];
+					double cellLeft = xs[col];
+					double cellRight = xs[col + 1];
 					string value = string.Empty;
-					if (dictionary != null)
+					if (rowData != null)
 					{
-						string columnText = val.ColumnKey;
+						string columnKey = column.ColumnKey;
 						// A cell stays blank when the column has no key, the row lacks that key,
 						// or the value is null.
-						if (!string.IsNullOrEmpty(columnText) && dictionary.ContainsKey(columnText) && dictionary[columnText] != null)
+						if (!string.IsNullOrEmpty(columnKey) && rowData.ContainsKey(columnKey) && rowData[columnKey] != null)
 						{
-							value = dictionary[columnText];
+							value = rowData[columnKey];
 						}
 					}
-					ResolveAlignment(val.CellAlign, left2, right2, bottom, top, 1.0, out var cellAlign, out var cellX, out var cellY);
-					double num10 = ((val.CellTextHeight > 0.1) ? val.CellTextHeight : 0.1);
+					ResolveAlignment(column.CellAlign, cellLeft, cellRight, bottom, top, TextMargin, out var cellAlign, out var cellX, out var cellY);
+					double cellTextHeight = ((column.CellTextHeight > 0.1) ? column.CellTextHeight : 0.1);
 					// A non-positive width ratio falls back to 1.0.
-					double heightText = ((val.CellWidthRatio > 0.0) ? val.CellWidthRatio : 1.0);
-					DrawText(draw, value, new Point3d(cellX, cellY, basePoint.Z), cellAlign, num10, heightText);
+					double widthRatio = ((column.CellWidthRatio > 0.0) ? column.CellWidthRatio : 1.0);
+					DrawText(draw, value, new Point3d(cellX, cellY, basePoint.Z), cellAlign, cellTextHeight, widthRatio);
 				}
 			}
 			return true;
@@ -154,11 +154,10 @@ namespace CadTableExport
 
 		private void DrawLine(ZwSoft.ZwCAD.GraphicsInterface.WorldDraw draw, Point3d start, Point3d end)
 		{
-			Point3dCollection val = new Point3dCollection();
-			val.Add(start);
-			val.Add(end);
-			Point3dCollection val2 = val;
-			draw.Geometry.Polyline(val2, Vector3d.ZAxis, System.IntPtr.Zero);
+			Point3dCollection points = new Point3dCollection();
+			points.Add(start);
+			points.Add(end);
+			draw.Geometry.Polyline(points, Vector3d.ZAxis, System.IntPtr.Zero);
 		}
 
 		/// <summary>
@@ -169,7 +168,6 @@ namespace CadTableExport
 		{
 			Vector3d normal = Vector3d.ZAxis;
 			Vector3d direction = Vector3d.XAxis;
-			double heightText = widthRatio;
 			double oblique = 0.0;
 			double x = position.X;
 			double y = position.Y;
@@ -205,8 +203,8 @@ namespace CadTableExport
 				x -= 4.5;
 				break;
 			}
-			Point3d vector = new Point3d(x, y, position.Z);
-			draw.Geometry.Text(vector, normal, direction, textHeight, heightText, oblique, text ?? string.Empty);
+			Point3d textPosition = new Point3d(x, y, position.Z);
+			draw.Geometry.Text(textPosition, normal, direction, textHeight, widthRatio, oblique, text ?? string.Empty);
 		}
 
 		/// <summary>
@@ -223,55 +221,55 @@ namespace CadTableExport
 				.Replace("上", "top")
 				.Replace("下", "bottom")
 				.Replace("中心", "center");
-			string text2 = null;
-			string text3 = null;
+			string horizontal = null;
+			string vertical = null;
 			// Later checks overwrite earlier ones: "center" wins over "left" or "right", and
 			// "bottom" wins over "top".
 			if (text.IndexOf("left") >= 0)
 			{
-				text2 = "left";
+				horizontal = "left";
 			}
 			if (text.IndexOf("right") >= 0)
 			{
-				text2 = "right";
+				horizontal = "right";
 			}
 			if (text.IndexOf("center") >= 0)
 			{
-				text2 = "center";
+				horizontal = "center";
 			}
 			if (text.IndexOf("middle") >= 0)
 			{
 				// "Middle" with no horizontal word sets only the vertical part, while horizontal
 				// defaults to center.
-				if (text2 == null)
+				if (horizontal == null)
 				{
-					text2 = "center";
+					horizontal = "center";
 				}
-				text3 = "middle";
+				vertical = "middle";
 			}
 			if (text.IndexOf("top") >= 0)
 			{
-				text3 = "top";
+				vertical = "top";
 			}
 			if (text.IndexOf("bottom") >= 0)
 			{
-				text3 = "bottom";
+				vertical = "bottom";
 			}
-			if (text2 == null)
+			if (horizontal == null)
 			{
-				text2 = "center";
+				horizontal = "center";
 			}
-			if (text3 == null)
+			if (vertical == null)
 			{
-				text3 = "middle";
+				vertical = "middle";
 			}
 			// Left, right, top and bottom anchors sit `margin` inside the cell edge; centre and
 			// middle use the midpoint.
-			if (text2 == "left")
+			if (horizontal == "left")
 			{
 				x = left + margin;
 			}
-			else if (text2 == "right")
+			else if (horizontal == "right")
 			{
 				x = right - margin;
 			}
@@ -279,11 +277,11 @@ namespace CadTableExport
 			{
 				x = (left + right) * 0.5;
 			}
-			if (text3 == "top")
+			if (vertical == "top")
 			{
 				y = top - margin;
 			}
-			else if (text3 == "bottom")
+			else if (vertical == "bottom")
 			{
 				y = bottom + margin;
 			}
@@ -291,47 +289,47 @@ namespace CadTableExport
 			{
 				y = (bottom + top) * 0.5;
 			}
-			if (text2 == "left" && text3 == "top")
+			if (horizontal == "left" && vertical == "top")
 			{
 				attachment = AttachmentPoint.TopLeft;
 				return;
 			}
-			if (text2 == "left" && text3 == "middle")
+			if (horizontal == "left" && vertical == "middle")
 			{
 				attachment = AttachmentPoint.MiddleLeft;
 				return;
 			}
-			if (text2 == "left" && text3 == "bottom")
+			if (horizontal == "left" && vertical == "bottom")
 			{
 				attachment = AttachmentPoint.BottomLeft;
 				return;
 			}
-			if (text2 == "center" && text3 == "top")
+			if (horizontal == "center" && vertical == "top")
 			{
 				attachment = AttachmentPoint.TopCenter;
 				return;
 			}
-			if (text2 == "center" && text3 == "middle")
+			if (horizontal == "center" && vertical == "middle")
 			{
 				attachment = AttachmentPoint.MiddleCenter;
 				return;
 			}
-			if (text2 == "center" && text3 == "bottom")
+			if (horizontal == "center" && vertical == "bottom")
 			{
 				attachment = AttachmentPoint.BottomCenter;
 				return;
 			}
-			if (text2 == "right" && text3 == "top")
+			if (horizontal == "right" && vertical == "top")
 			{
 				attachment = AttachmentPoint.TopRight;
 				return;
 			}
-			if (text2 == "right" && text3 == "middle")
+			if (horizontal == "right" && vertical == "middle")
 			{
 				attachment = AttachmentPoint.MiddleRight;
 				return;
 			}
-			if (text2 == "right" && text3 == "bottom")
+			if (horizontal == "right" && vertical == "bottom")
 			{
 				attachment = AttachmentPoint.BottomRight;
 				return;

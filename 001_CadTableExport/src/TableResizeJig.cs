@@ -50,8 +50,7 @@ namespace CadTableExport
 				BasePoint = basePoint,
 				UseBasePoint = true
 			};
-			JigPromptPointOptions aB = options;
-			PromptPointResult promptPointResult = prompts.AcquirePoint(aB);
+			PromptPointResult promptPointResult = prompts.AcquirePoint(options);
 			if (promptPointResult.Status != PromptStatus.OK)
 			{
 				return SamplerStatus.Cancel;
@@ -67,46 +66,46 @@ namespace CadTableExport
 		protected override bool Update()
 		{
 			Vector3d v = currentPoint - basePoint;
-			double num = v.DotProduct(xAxis);
-			double num2 = v.DotProduct(yAxis);
-			double num3 = 5.0;
-			double num4 = 5.0;
+			double alongX = v.DotProduct(xAxis);
+			double alongY = v.DotProduct(yAxis);
+			double minWidth = 5.0;
+			double minHeight = 5.0;
 			// Drag size uses its absolute value with a 5-unit minimum, so dragging left or down
 			// still gives a positive table size.
-			double num5 = Math.Max(num3, Math.Abs(num));
-			double num6 = Math.Max(num4, Math.Abs(num2));
+			double width = Math.Max(minWidth, Math.Abs(alongX));
+			double height = Math.Max(minHeight, Math.Abs(alongY));
 			// The table position is its top-left corner: from the start point, back by the width
 			// along X when dragged left and up by the height along Y when dragged up.
-			Point3d position = basePoint + xAxis * (num < 0.0 ? -num5 : 0.0) + yAxis * (num2 > 0.0 ? num6 : 0.0);
+			Point3d position = basePoint + xAxis * (alongX < 0.0 ? -width : 0.0) + yAxis * (alongY > 0.0 ? height : 0.0);
 			table.Position = position;
 			for (int i = 0; i < table.NumColumns; i++)
 			{
 				// Weights 1 and 3 over a 40-unit width give 10 and 30; each column is kept at
 				// least 0.5 wide.
-				double num7 = num5 * (columnWeights[i] / columnWeightSum);
-				if (num7 < 0.5)
+				double columnWidth = width * (columnWeights[i] / columnWeightSum);
+				if (columnWidth < 0.5)
 				{
-					num7 = 0.5;
+					columnWidth = 0.5;
 				}
-				table.Columns[i].Width = num7;
+				table.Columns[i].Width = columnWidth;
 			}
 			for (int j = 0; j < table.NumRows; j++)
 			{
-				double num8 = num6 * (rowWeights[j] / rowWeightSum);
-				if (num8 < 0.5)
+				double rowHeight = height * (rowWeights[j] / rowWeightSum);
+				if (rowHeight < 0.5)
 				{
-					num8 = 0.5;
+					rowHeight = 0.5;
 				}
-				table.Rows[j].Height = num8;
+				table.Rows[j].Height = rowHeight;
 			}
 			for (int k = 0; k < table.NumRows; k++)
 			{
-				double num9 = table.Rows[k].Height;
+				double rowHeight = table.Rows[k].Height;
 				// Text is 60% of row height with a 1.8 floor; a 10-unit row gives 6.
-				double num10 = Math.Max(1.8, num9 * 0.6);
+				double textHeight = Math.Max(1.8, rowHeight * 0.6);
 				for (int l = 0; l < table.NumColumns; l++)
 				{
-					table.Cells[k, l].TextHeight = num10;
+					table.Cells[k, l].TextHeight = textHeight;
 				}
 			}
 			table.GenerateLayout();

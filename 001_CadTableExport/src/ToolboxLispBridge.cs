@@ -276,14 +276,12 @@ namespace CadTableExport
         {
             try
             {
-                string before = Convert.ToString(Application.GetSystemVariable("TRUSTEDPATHS")) ?? string.Empty;
                 // The getter and setter are passed so that EnsureRecursive works directly on the
                 // live TRUSTEDPATHS system variable.
                 ToolboxTrustedPath.EnsureRecursive(
                     targetLispFolder,
                     () => Convert.ToString(Application.GetSystemVariable("TRUSTEDPATHS")),
                     v => Application.SetSystemVariable("TRUSTEDPATHS", v));
-                string after = Convert.ToString(Application.GetSystemVariable("TRUSTEDPATHS")) ?? string.Empty;
             }
             catch (Exception ex)
             {
