@@ -19,7 +19,7 @@ namespace CadTableExport
         public object GetPlotSettingValidator(object plotSetting, object objct, PlotFrameInfo plotFrameInfo)
         {
             PlotSettings plotSettings = plotSetting as PlotSettings;
-            Extents2d test = (Extents2d)objct;
+            Extents2d plotWindow = (Extents2d)objct;
             PlotSettingsValidator plotSettingsValidator = PlotSettingsValidator.Current;
 
             // 设置打印机样式
@@ -27,7 +27,7 @@ namespace CadTableExport
             plotSettingsValidator.SetCurrentStyleSheet(plotSettings, styleSheetName);
 
             // 设置打印范围
-            plotSettingsValidator.SetPlotWindowArea(plotSettings, test);
+            plotSettingsValidator.SetPlotWindowArea(plotSettings, plotWindow);
             //设置打印为矩形框传入值
             plotSettingsValidator.SetPlotType(plotSettings, PlotType.Window);
 

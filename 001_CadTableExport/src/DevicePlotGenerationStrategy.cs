@@ -21,7 +21,7 @@ namespace CadTableExport
             try
             {
                 // 开始执行打印
-                plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, false, "");
+                plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, 1, false, "");
                 plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
                 plotEngineInv.BeginGenerateGraphics(null);
                 plotEngineInv.EndGenerateGraphics(null);
@@ -47,7 +47,7 @@ namespace CadTableExport
             try
             {
                 {
-                    plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, false, "");
+                    plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, 1, false, "");
                     plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
                     plotEngineInv.BeginGenerateGraphics(null);
                     plotEngineInv.EndGenerateGraphics(null);

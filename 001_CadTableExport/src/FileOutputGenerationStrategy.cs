@@ -32,7 +32,7 @@ namespace CadTableExport
             try
             {
                 // 开始执行打印
-                plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
+                plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, 1, true, filePath);
                 plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
                 plotEngineInv.BeginGenerateGraphics(null);
                 plotEngineInv.EndGenerateGraphics(null);
@@ -65,7 +65,7 @@ namespace CadTableExport
             try
             {
                 {
-                    plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
+                    plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, 1, true, filePath);
                     plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
                     plotEngineInv.BeginGenerateGraphics(null);
                     plotEngineInv.EndGenerateGraphics(null);

@@ -31,7 +31,7 @@ namespace CadTableExport
             try
             {
                 // 开始执行打印
-                plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
+                plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, 1, true, filePath);
                 plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
                 plotEngineInv.BeginGenerateGraphics(null);
                 plotEngineInv.EndGenerateGraphics(null);
@@ -63,7 +63,7 @@ namespace CadTableExport
             {
                 // Engine exceptions reach the catch, the logger and the caller.
                 {
-                    plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, (short)1, true, filePath);
+                    plotEngineInv.BeginDocument(plotInfoInv, deviceName, null, 1, true, filePath);
                     plotEngineInv.BeginPage(plotPageInfoInv, plotInfoInv, true, null);
                     plotEngineInv.BeginGenerateGraphics(null);
                     plotEngineInv.EndGenerateGraphics(null);

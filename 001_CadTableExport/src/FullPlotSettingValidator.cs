@@ -18,7 +18,7 @@ namespace CadTableExport
         {
             PlotSettings plotSettings = plotSetting as PlotSettings;
             // The extents arrive boxed; any other type throws here rather than later.
-            Extents2d test = (Extents2d)objct;
+            Extents2d plotWindow = (Extents2d)objct;
             PlotSettingsValidator plotSettingsValidator = PlotSettingsValidator.Current;
 
             //设置打印渲染
@@ -71,7 +71,7 @@ namespace CadTableExport
             plotSettingsValidator.SetCurrentStyleSheet(plotSettings, styleSheetName);
 
             // 设置打印范围
-            plotSettingsValidator.SetPlotWindowArea(plotSettings, test);
+            plotSettingsValidator.SetPlotWindowArea(plotSettings, plotWindow);
             //设置打印为矩形框传入值
             plotSettingsValidator.SetPlotType(plotSettings, PlotType.Window);
             //setStdScaleType设置适配图

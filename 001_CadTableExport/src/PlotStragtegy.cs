@@ -165,9 +165,8 @@ namespace CadTableExport
                 // transaction.
                 return trans.GetObject(layoutManager.GetLayoutId(layoutManager.CurrentLayout), OpenMode.ForRead) as Layout;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var msg = e.Message;
                 throw;
             }
         }

@@ -27,10 +27,9 @@ namespace DwfExport
         /// </summary>
         public override int ExecutePlotTask(List<PlotFrameInfo> plotFrames, object doc, string defaultProgressString = "(1-1)")
         {
-            int value = 0;
+            int plottedCount = 0;
             Document curdoc = doc as Document;
-            Database database;
-            database = curdoc.Database;
+            Database database = curdoc.Database;
             // The document lock and the transaction span every plotted frame. The layout is read
             // inside this transaction.
             using (curdoc.LockDocument())
@@ -77,14 +76,14 @@ namespace DwfExport
                             // The adjusted settings must be on plotInfo before the info validator
                             // is built from it.
                             plotInfo.OverrideSettings = plotSetting;
-                            PlotInfoValidator piv = (PlotInfoValidator)plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
+                            plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
                             OnExecuteStart?.Invoke(new PlotPdfProgressData(plotFrame.FileSavePath, plotFrames.Count, i));
 
                             string curdocName = curdoc.Name;
                             // The batch dialog is passed as the engine's progress object, so the
                             // engine reports into the same window the loop checks for
                             // cancellation.
-                            PublishEngine.BeginPlot((PlotProgress)progressDialog, null);
+                            PublishEngine.BeginPlot(progressDialog, null);
                             try
                             {
                                 using (PlotPageInfo info = new PlotPageInfo())
@@ -94,8 +93,8 @@ namespace DwfExport
                                     // Sheet progress is the share of frames handed to the engine
                                     // so far. With 3 frames, i = 0 gives 33, i = 1 gives 66 and i
                                     // = 2 gives 100.
-                                    int lowplotProgressRangePos = (int)(((i + 1) * 1.0 / plotFrames.Count) * 100);
-                                    progressDialog.SheetProgressPos = lowplotProgressRangePos;
+                                    int sheetProgressPos = (int)(((i + 1) * 1.0 / plotFrames.Count) * 100);
+                                    progressDialog.SheetProgressPos = sheetProgressPos;
                                 }
                             }
                             catch
@@ -105,7 +104,7 @@ namespace DwfExport
                             }
                             // A failure in file generation ends the plot and goes to the outer
                             // catch, so that frame neither counts nor raises OnExportPdfEnd.
-                            value++;
+                            plottedCount++;
                             OnExportPdfEnd?.Invoke(new PlotPdfProgressData(plotFrame.FileSavePath, plotFrames.Count, i));
                             // Each frame gets its own BeginPlot and EndPlot pair on the same
                             // engine. The engine itself is closed only once, after the loop.
@@ -126,7 +125,7 @@ namespace DwfExport
                     transaction.Commit();
                 }
             }
-            return value;
+            return plottedCount;
         }
 
         /// <summary>
@@ -135,8 +134,7 @@ namespace DwfExport
         public override async Task ExecutePlotTaskAsync(List<PlotFrameInfo> plotFrames, object doc)
         {
             Document curdoc = doc as Document;
-            Database database;
-            database = curdoc.Database;
+            Database database = curdoc.Database;
             using (curdoc.LockDocument())
             {
                 using (Transaction transaction = database.TransactionManager.StartTransaction())
@@ -185,7 +183,7 @@ namespace DwfExport
                             psv.SetPlotConfigurationName(plotSetting, GetDeviceName() + ".pc5", plotFrame.Plotsize);//公制
                             psv.SetPlotPaperUnits(plotSetting, PlotPaperUnit.Millimeters);
                             plotInfo.OverrideSettings = plotSetting;
-                            PlotInfoValidator piv = (PlotInfoValidator)plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
+                            plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
 
                             OnExecuteStart?.Invoke(new PlotPdfProgressData(plotFrame.FileSavePath, plotFrames.Count, i));
                             string curdocName = curdoc.Name;
@@ -222,11 +220,11 @@ namespace DwfExport
                         // Progress counts only frames that finished. With 4 frames, 3 of them done
                         // gives 75. A failed frame leaves a gap, so the last value can stay below
                         // 100.
-                        int lowplotProgressRangePos = (int)((double)completedCount / plotFrames.Count * 100);
+                        int progressPercent = (int)((double)completedCount / plotFrames.Count * 100);
                         stopwatch.Stop();
-                        int mseconTime = (int)stopwatch.Elapsed.TotalMilliseconds;
+                        int elapsedMilliseconds = (int)stopwatch.Elapsed.TotalMilliseconds;
                         if (OnExecuteTaskUpdateAsync != null)
-                            await OnExecuteTaskUpdateAsync(lowplotProgressRangePos, plotFrame.Index, mseconTime, bSucceeded);
+                            await OnExecuteTaskUpdateAsync(progressPercent, plotFrame.Index, elapsedMilliseconds, bSucceeded);
                     }
 
                     // No end strategy runs on this path, so the engine is released here.
@@ -244,10 +242,8 @@ namespace DwfExport
         /// </summary>
         public override async Task ExecutePlotTaskAsyncWithDefaultProgress(List<PlotFrameInfo> plotFrames, object doc, string defaultProgressString)
         {
-            int value = 0;
             Document curdoc = doc as Document;
-            Database database;
-            database = curdoc.Database;
+            Database database = curdoc.Database;
             using (curdoc.LockDocument())
             {
                 using (Transaction transaction = database.TransactionManager.StartTransaction())
@@ -294,10 +290,10 @@ namespace DwfExport
                             psv.SetPlotConfigurationName(plotSetting, GetDeviceName() + ".pc5", plotFrame.Plotsize);//公制
                             psv.SetPlotPaperUnits(plotSetting, PlotPaperUnit.Millimeters);
                             plotInfo.OverrideSettings = plotSetting;
-                            PlotInfoValidator piv = (PlotInfoValidator)plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
+                            plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
 
                             string curdocName = curdoc.Name;
-                            PublishEngine.BeginPlot((PlotProgress)progressDialog, null);
+                            PublishEngine.BeginPlot(progressDialog, null);
                             try
                             {
                                 using (PlotPageInfo info = new PlotPageInfo())
@@ -307,8 +303,8 @@ namespace DwfExport
                                     // The dialog position follows the loop index. The value passed
                                     // to the update callback below follows completed frames, so
                                     // after a failed frame the two can differ.
-                                    int lowplotProgressRangePos = (int)(((i + 1) * 1.0 / plotFrames.Count) * 100);
-                                    progressDialog.SheetProgressPos = lowplotProgressRangePos;
+                                    int sheetProgressPos = (int)(((i + 1) * 1.0 / plotFrames.Count) * 100);
+                                    progressDialog.SheetProgressPos = sheetProgressPos;
                                 }
                             }
                             catch
@@ -316,7 +312,6 @@ namespace DwfExport
                                 PublishEngine.EndPlot(null);
                                 throw;
                             }
-                            value++;
                             bSucceeded = true;
 
                             PublishEngine.EndPlot(null);
@@ -327,11 +322,11 @@ namespace DwfExport
                             continue;
                         }
                         completedCount++;
-                        int lowplotProgressRangePosation = (int)((double)completedCount / plotFrames.Count * 100);
+                        int progressPercent = (int)((double)completedCount / plotFrames.Count * 100);
                         stopwatch.Stop();
-                        int mseconTime = (int)stopwatch.Elapsed.TotalMilliseconds;
+                        int elapsedMilliseconds = (int)stopwatch.Elapsed.TotalMilliseconds;
                         if (OnExecuteTaskUpdateAsync != null)
-                            await OnExecuteTaskUpdateAsync(lowplotProgressRangePosation, plotFrame.Index, mseconTime, bSucceeded);
+                            await OnExecuteTaskUpdateAsync(progressPercent, plotFrame.Index, elapsedMilliseconds, bSucceeded);
 
                     }
 
@@ -350,8 +345,7 @@ namespace DwfExport
         public override async Task ExecuteSinglePlotTaskAsync(PlotFrameInfo plotFrame, object doc)
         {
             Document curdoc = doc as Document;
-            Database database;
-            database = curdoc.Database;
+            Database database = curdoc.Database;
             using (curdoc.LockDocument())
             {
                 using (Transaction transaction = database.TransactionManager.StartTransaction())
@@ -381,7 +375,7 @@ namespace DwfExport
                         psv.SetPlotConfigurationName(plotSetting, GetDeviceName() + ".pc5", plotFrame.Plotsize);//公制
                         psv.SetPlotPaperUnits(plotSetting, PlotPaperUnit.Millimeters);
                         plotInfo.OverrideSettings = plotSetting;
-                        PlotInfoValidator piv = (PlotInfoValidator)plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
+                        plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
 
                         string curdocName = curdoc.Name;
                         PublishEngine.BeginPlot(null, null);

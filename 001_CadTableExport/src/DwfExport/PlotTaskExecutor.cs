@@ -33,9 +33,8 @@ namespace DwfExport
         {
             int iPlotDwgCount = 0;
             Document docCurrent = CurrentDocument as ZwSoft.ZwCAD.ApplicationServices.Document;
-            ZwSoft.ZwCAD.DatabaseServices.Database db;
-            db = docCurrent.Database;
-            using (DocumentLock documentLock = docCurrent.LockDocument())
+            ZwSoft.ZwCAD.DatabaseServices.Database db = docCurrent.Database;
+            using (docCurrent.LockDocument())
             using (ZwSoft.ZwCAD.DatabaseServices.Transaction trans = db.TransactionManager.StartTransaction())
             {
                 OnGetPlotFrameFormDwgComplete?.Invoke(ListPlotFrame);
@@ -89,7 +88,7 @@ namespace DwfExport
                         // The per-frame settings are attached as an override, so the layout's own
                         // stored settings are not changed.
                         plotInfo.OverrideSettings = plotSettings;
-                        PlotInfoValidator plotInfoValidator = (PlotInfoValidator)plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
+                        plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
 
 
 
@@ -174,9 +173,8 @@ namespace DwfExport
         public override async Task ExecutePlotTaskAsync(List<PlotFrameInfo> ListPlotFrame, object CurrentDocument)
         {
             Document docCurrent = CurrentDocument as Document;
-            Database db;
-            db = docCurrent.Database;
-            using (DocumentLock documentLock = docCurrent.LockDocument())
+            Database db = docCurrent.Database;
+            using (docCurrent.LockDocument())
             using (ZwSoft.ZwCAD.DatabaseServices.Transaction trans = db.TransactionManager.StartTransaction())
             {
                 OnGetPlotFrameFormDwgComplete?.Invoke(ListPlotFrame);
@@ -215,7 +213,7 @@ namespace DwfExport
 
                     // The layout is read on the UI thread; the transaction is still owned by this
                     // method.
-                    if (EplotPlugin_Cad_Core.AbstractClass.AbstractPlotter.InvokeUiThreadAction != null)
+                    if (AbstractPlotter.InvokeUiThreadAction != null)
                     {
                         AbstractPlotter.InvokeUiThreadAction.InvokeOnUIThread(() => { layout = (Layout)plotStrategy.LayoutStrategy.GetLayout(trans); });
 
@@ -247,7 +245,7 @@ namespace DwfExport
 
                         plotSettingsValidator.SetPlotPaperUnits(plotSettings, PlotPaperUnit.Millimeters);
                         plotInfo.OverrideSettings = plotSettings;
-                        PlotInfoValidator plotInfoValidator = (PlotInfoValidator)plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
+                        plotStrategy.PlotInfoValidatorStragtgy.GetPlotInfoValidator(plotInfo);
 
 
                         OnExecuteStart?.Invoke(new PlotPdfProgressData(plotFrameInfo.FileSavePath, ListPlotFrame.Count, i));
@@ -308,7 +306,7 @@ namespace DwfExport
                 PublishEngine.Dispose();
                 if (OnExecuteTaskCompleteAsync != null)
                 {
-                    await OnExecuteTaskCompleteAsync?.Invoke();
+                    await OnExecuteTaskCompleteAsync();
                 }
 
                 trans.Commit();
