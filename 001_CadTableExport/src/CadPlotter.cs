@@ -1720,7 +1720,7 @@ namespace CadTableExport
                                 string mergedPdfPath = Path.Combine(outputFolder, dwgName + "_合并.pdf");
 
 
-                                pdfMerger.FileStreamItexsharp(pageFiles, mergedPdfPath);
+                                pdfMerger.MergeFiles(pageFiles, mergedPdfPath);
 
                                 //修改要求变为前置文件夹所有PDF都被删除
 
@@ -1983,7 +1983,7 @@ namespace CadTableExport
 
                                 string mergedPdfPath = Path.Combine(outputFolder, dwgName + "_合并.pdf");
 
-                                await pdfMerger.FileStreamItexsharpAsync(pageFiles, mergedPdfPath);
+                                await pdfMerger.MergeFilesAsync(pageFiles, mergedPdfPath);
 
                                 //修改要求变为前置文件夹所有PDF都被删除
 
@@ -2214,7 +2214,7 @@ namespace CadTableExport
                                 }
 
                                 string mergedPdfPath = Path.Combine(outputFolder, dwgName + "_合并.pdf");
-                                await pdfMerger.FileStreamItexsharpAsync(pageFiles, mergedPdfPath);
+                                await pdfMerger.MergeFilesAsync(pageFiles, mergedPdfPath);
 
                                 //修改要求变为前置文件夹所有PDF都被删除
 

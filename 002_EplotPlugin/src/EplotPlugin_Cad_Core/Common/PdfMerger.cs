@@ -8,7 +8,7 @@ namespace EplotPlugin_Cad_Core.Common
 {
     public class PdfMerger
     {
-        public void FileStreamItexsharp(List<string> sourceFiles, string outputPath)
+        public void MergeFiles(List<string> sourceFiles, string outputPath)
         {
             using (PdfDocument output = new PdfDocument())
             {
@@ -27,9 +27,9 @@ namespace EplotPlugin_Cad_Core.Common
             }
         }
 
-        public Task FileStreamItexsharpAsync(List<string> sourceFiles, string outputPath)
+        public Task MergeFilesAsync(List<string> sourceFiles, string outputPath)
         {
-            return Task.Run(() => FileStreamItexsharp(sourceFiles, outputPath));
+            return Task.Run(() => MergeFiles(sourceFiles, outputPath));
         }
     }
 }
